@@ -1,0 +1,6 @@
+namespace DevExpress.Xpf.Editors.Themes
+{
+    public class RangeEditThemeKeyExtension : DevExpress.Xpf.Utils.Themes.ThemeKeyExtensionBase<RangeEditThemeKeys>
+    {
+    }
+}

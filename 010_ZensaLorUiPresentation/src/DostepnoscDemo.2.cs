@@ -1,0 +1,14 @@
+namespace ZensaLor.Ui.Presentation
+{
+    /// <summary>
+    /// Jest is the zero member, so default(DostepnoscDemo) reads as Jest.
+    /// </summary>
+    public enum DostepnoscDemo
+    {
+        Jest,
+
+        Brak,
+
+        Nieznana
+    }
+}

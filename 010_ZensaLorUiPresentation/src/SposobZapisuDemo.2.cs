@@ -1,0 +1,14 @@
+namespace ZensaLor.Ui.Presentation
+{
+    public enum SposobZapisuDemo
+    {
+        /// <summary>
+        /// Aktywowane is zero, so default(SposobZapisuDemo) is Aktywowane, not NieZapisane.
+        /// </summary>
+        Aktywowane,
+
+        ZapisaneBezAktywacji,
+
+        NieZapisane
+    }
+}

@@ -1,0 +1,9 @@
+namespace Pridefen.Installer.BootstrapperApp.ViewModels;
+
+/// <summary>
+/// No members beyond the base; the type alone distinguishes this page.
+/// </summary>
+public sealed class WelcomePageViewModel : PageViewModelBase
+{
+    public WelcomePageViewModel(MainViewModel main) : base(main) { }
+}

@@ -1,0 +1,14 @@
+namespace ZensaLor.SDK.Client.Core.Models;
+
+/// <summary>Rodzaj powiadomienia o licencji.</summary>
+public enum RodzajPowiadomienia
+{
+    /// <summary>
+    /// Kinds of licence notices, which include offline-work expiry and clock changes.
+    /// </summary>
+    WygasaWkrotce,
+    Wygasla,
+    KoniecPracyBezPolaczenia,
+    DemoSieKonczy,
+    ZmianaCzasu
+}

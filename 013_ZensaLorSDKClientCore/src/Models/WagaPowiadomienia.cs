@@ -1,0 +1,11 @@
+namespace ZensaLor.SDK.Client.Core.Models;
+
+/// <summary>Waga powiadomienia.</summary>
+public enum WagaPowiadomienia
+{
+    /// <summary>
+    /// Two levels only: Pilne ranks above Ostrzezenie.
+    /// </summary>
+    Ostrzezenie,
+    Pilne
+}

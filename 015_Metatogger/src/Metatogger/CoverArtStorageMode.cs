@@ -1,0 +1,9 @@
+namespace Metatogger
+{
+	public enum CoverArtStorageMode
+	{
+		EmbeddedTag,
+		ExternalFile,
+		CustomExternalFile
+	}
+}

@@ -1,0 +1,14 @@
+namespace Metatogger;
+
+public enum FileProcess
+{
+    /// <summary>
+    /// Default is the zero value and is distinct from Rename.
+    /// </summary>
+    Default,
+    Rename,
+    Copy,
+    Move,
+    MoveDeleteEmptyFolder,
+    SoftLink
+}

@@ -1,0 +1,66 @@
+using System;
+using System.Net.Mail;
+using System.Net.NetworkInformation;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace MetatOGGer
+{
+	/// <summary>
+	/// Entry point of the application.
+	/// </summary>
+	static class Program
+	{
+		/// <summary>
+		/// The main entry point for the application.
+		/// </summary>
+		[STAThread]
+		public static void Main()
+		{
+			// This catches exceptions on non-UI threads; ThreadException below catches those from
+			// Windows Forms message handling.
+			AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
+			Application.ThreadException += new ThreadExceptionEventHandler(Application_ThreadException);
+			Application.EnableVisualStyles();
+			Application.Run(new MainForm());
+		}
+		static void Application_ThreadException(object sender, ThreadExceptionEventArgs e) {
+			SendBugReport(e.Exception);
+		}
+		static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e) {
+			SendBugReport((Exception)e.ExceptionObject);
+		}
+		/// <summary>
+		/// Sends the bug report.
+		/// </summary>
+		/// <param name="ex">The ex.</param>
+		static void SendBugReport(Exception ex) {
+			// Test for network
+			if (NetworkInterface.GetIsNetworkAvailable()) {
+				StringBuilder msg = new StringBuilder();
+				msg.AppendLine("Message :").AppendLine(ex.Message);
+				msg.AppendLine().AppendLine("Source :").AppendLine(ex.Source);
+				msg.AppendLine().AppendLine("Stack Trace :").AppendLine(ex.StackTrace);
+				if (ex.InnerException != null) {
+					msg.AppendLine().AppendLine("Inner Message :").AppendLine(ex.InnerException.Message);
+					msg.AppendLine().AppendLine("Inner Source :").AppendLine(ex.InnerException.Source);
+					msg.AppendLine().AppendLine("Inner Stack Trace :").AppendLine(ex.InnerException.StackTrace);
+				}
+				MailMessage mail = new MailMessage();
+				MailAddress reportAddress = new MailAddress("bugreport@mail.example", "MetatOGGer");
+				mail.To.Add(reportAddress);
+				mail.From = reportAddress;
+				// To know the version
+				mail.Subject = string.Format("[MetatOGGer {0}] Unhandled Exception", Assembly.GetExecutingAssembly().GetName().Version);
+				mail.Body = msg.ToString();
+				mail.Priority = MailPriority.High;
+				SmtpClient client = new SmtpClient("smtp.free.fr");
+				// This sends synchronously from the failing thread, and any SMTP exception raised
+				// here is not caught.
+				client.Send(mail);
+			}
+		}
+	}
+}

@@ -1,0 +1,15 @@
+namespace QUARANIA.DAO.Model.Tabelas
+{
+    public class Caixa
+    {
+        public int ID { get; set; }
+        public string VlCaixaAbertura { get; set; }
+        public string DataHoraAbertura { get; set; }
+        public int IdUsuarioAbertura { get; set; }
+        public string VlCaixaFechamento { get; set; }
+        public string DataHoraFechamento { get; set; }
+        public int IdUsuarioFechamento { get; set; }
+        public int Sincronizado { get; set; }
+
+    }
+}
