@@ -324,7 +324,7 @@ namespace Cybevia.Framework.TCP.TEF
             var ret = await _client.SendAsync(MODULE, nameof(MenuPinPad), request);
             if (ret != null)
             {
-                var result = JsonSerializer.Deserialize<TefResponse<int>>(ret.Payload);
+                var result = JsonSerializer.Deserialize<TefResponse<int?>>(ret.Payload);
                 // -1 marks no reply or no value, so callers can tell it apart from a real item
                 // index.
                 return result?.Value ?? -1;
