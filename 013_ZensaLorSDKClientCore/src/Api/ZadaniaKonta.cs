@@ -96,7 +96,8 @@ namespace ZensaLor.SDK.Client.Core.Api
                         false,
                         status,
                         "PARSE_ERROR",
-                        "Nie udało się wykonać operacji na koncie. Spróbuj ponownie za chwilę.");
+                        "Nie udało się wykonać operacji na koncie. Spróbuj ponownie za chwilę.",
+                        default);
                 }
             }
         }

@@ -39,7 +39,7 @@ namespace ZensaLor.SDK.Client.Core.Core
                 doWygasnieciaOdswiezania);
         }
 
-        public async Task<SessionTokens> LoadAsync(System.Threading.CancellationToken cancellationToken = default)
+        public async Task<SessionTokens?> LoadAsync(System.Threading.CancellationToken cancellationToken = default)
         {
             // The cancellation token is not passed to the cache, so loading and clearing cannot be
             // cancelled.

@@ -73,7 +73,7 @@ namespace ZensaLor.SDK.Client.Core.Core
         Task<List<Api.FeatureUsageInfo>> GetLicenseFeaturesAsync(string licenseKey, string nip = null, CancellationToken cancellationToken = default);
 
         /// <summary>Pobiera aktywne poświadczenia Bedrock.</summary>
-        Task<Models.BedrockCredentials> GetActiveBedrockKeyAsync(CancellationToken cancellationToken = default);
+        Task<Models.BedrockCredentials?> GetActiveBedrockKeyAsync(CancellationToken cancellationToken = default);
 
         /// <summary>Pobiera aktywne prompty Bedrock dla funkcji.</summary>
         Task<List<Models.BedrockPrompt>> GetBedrockPromptsAsync(string featureCode, CancellationToken cancellationToken = default);

@@ -157,8 +157,8 @@ public sealed class LicencjonowaniePridefen : IDisposable
             {
                 if (!zmiana.IsSignedIn) return;
                 // The client's remembered account-activation attempt is cleared only when the
-                // token was replaced. Sign-outs are ignored.
-                if (zmiana.Reason == SessionChangeReason.TokenReplaced)
+                // token was replaced by a sign-in. Sign-outs are ignored.
+                if (zmiana.Reason == SessionChangeReason.SignedIn)
                     ((klient as LicenseClient))?.ZapomnijProbeAktywacjiZKonta();
                 // This runs fire-and-forget, and failures only reach the log.
                 _ = OdswiezPoZalogowaniuAsync();

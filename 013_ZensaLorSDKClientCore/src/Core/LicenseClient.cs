@@ -628,7 +628,7 @@ namespace ZensaLor.SDK.Client.Core.Core
                 IsValid = false,
                 Status = kod == KodCofnietegoZegara || kod == KodBlokadyZegara
                     ? LicenseStatus.Blocked
-                    : LicenseStatus.Inactive,
+                    : LicenseStatus.Invalid,
                 License = licencja,
                 ErrorCode = kod,
                 ErrorMessage = opis,

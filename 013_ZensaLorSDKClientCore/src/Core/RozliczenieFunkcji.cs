@@ -98,6 +98,7 @@ namespace ZensaLor.SDK.Client.Core.Core
                 dostep.Limit ?? 0,
                 zuzyto,
                 zaleglosci,
+                odmowa: null,
                 rozliczanieMiesieczne: dostep.RozliczanieMiesieczne,
                 koniecOkresu: dostep.KoniecOkresu,
                 jednostka: dostep.Jednostka,
@@ -391,7 +392,7 @@ namespace ZensaLor.SDK.Client.Core.Core
                 await _bufor.OznaczRozliczoneAsync(
                     pozycja.Id,
                     przyjete: false,
-                    anotacja: "pozycja powstala na innej licencji - nie wyslano",
+                    odpowiedz: "pozycja powstala na innej licencji - nie wyslano",
                     cancellationToken).ConfigureAwait(false);
 
                 niewyslane += pozycja.Ilosc;

@@ -6,9 +6,11 @@ public enum RodzajPowiadomienia
     /// <summary>
     /// Kinds of licence notices, which include offline-work expiry and clock changes.
     /// </summary>
-    WygasaWkrotce,
+    Wygasa,
     Wygasla,
     KoniecPracyBezPolaczenia,
-    DemoSieKonczy,
-    ZmianaCzasu
+    Demo,
+    ZmianaCzasu,
+    PodstawaWygasa,
+    PodstawaWygasla
 }

@@ -4,8 +4,8 @@ namespace ZensaLor.SDK.Client.Core.Models;
 public enum WagaPowiadomienia
 {
     /// <summary>
-    /// Two levels only: Pilne ranks above Ostrzezenie.
+    /// Two levels only: Pilne ranks above Informacja.
     /// </summary>
-    Ostrzezenie,
+    Informacja,
     Pilne
 }

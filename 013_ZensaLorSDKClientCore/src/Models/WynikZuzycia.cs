@@ -12,7 +12,7 @@ namespace ZensaLor.SDK.Client.Core.Models
             string kodFunkcji,
             int ilosc,
             string opis,
-            int? pozostalo,
+            int? pozostalo = null,
             PowodOdmowyZuzycia powod = PowodOdmowyZuzycia.Brak,
             string? kodOdmowy = null)
         {

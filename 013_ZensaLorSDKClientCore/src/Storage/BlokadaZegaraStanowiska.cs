@@ -117,7 +117,7 @@ namespace ZensaLor.SDK.Client.Core.Storage
                     return;
                 }
                 // Copies every field except the lock ones, which are nulled, and stamps
-                // okazjaBlokadyOd with the current UTC time.
+                // zegarStanowiskaPrzyZapisie with the current UTC time.
                 await znaczniki.ZapiszAsync(new ZnacznikPracy(
                     biezacy.Otwarte,
                     biezacy.OstatnieBicie,
@@ -129,7 +129,7 @@ namespace ZensaLor.SDK.Client.Core.Storage
                     blokadaOd: null,
                     blokadaOpis: null,
                     pokazanePowiadomienia: biezacy.PokazanePowiadomienia,
-                    okazjaBlokadyOd: DateTime.UtcNow), anulowanie).ConfigureAwait(false);
+                    zegarStanowiskaPrzyZapisie: DateTime.UtcNow), anulowanie).ConfigureAwait(false);
             }
             catch (OperationCanceledException) when (anulowanie.IsCancellationRequested)
             {

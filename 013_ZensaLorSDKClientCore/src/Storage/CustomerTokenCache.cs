@@ -608,7 +608,7 @@ WHERE program_name = @programName AND odcisk = @odcisk AND uzytkownik = @uzytkow
 
                 }
 
-                catch (CryptographicException)
+                catch (Exception ex) when (ex is CryptographicException || ex is PlatformNotSupportedException)
 
                 {
 
