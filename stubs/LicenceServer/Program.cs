@@ -40,6 +40,7 @@ public sealed class SerwerLicencji
     private readonly ConcurrentDictionary<string, Konto> _tokenyDostepu = new();
     private readonly ConcurrentDictionary<string, Konto> _tokenyOdswiezania = new();
     private readonly ConcurrentDictionary<string, bool> _sesjePlatnosci = new();
+    private readonly ConcurrentDictionary<string, (int Ile, DateTime Kiedy)> _blokadyZegara = new();
     private int _ostatnieId;
 
     public SerwerLicencji(int port)
@@ -134,10 +135,17 @@ public sealed class SerwerLicencji
         }
 
         // Licence path: always refuses.
-        if (sciezka.StartsWith("/api/v1/licenses/clock-lock/status", StringComparison.Ordinal))
-            return (200, new { zablokowana = false, ktoryRaz = 0, ostatnieZgloszenie = (DateTime?)null });
-        if (sciezka.StartsWith("/api/v1/licenses/clock-lock/report", StringComparison.Ordinal))
-            return (200, new { przyjete = true, licencjaZablokowana = false, ktoryRaz = 1, message = "Zgłoszenie przyjęte." });
+        // A reported clock change locks the key; nothing here lifts a lock.
+        if (sciezka == "/api/v1/licenses/clock-lock/status")
+        {
+            bool jest = _blokadyZegara.TryGetValue(Tekst(d, "licenseKey"), out var blokada);
+            return (200, new { zablokowana = jest, ktoryRaz = jest ? blokada.Ile : 0, ostatnieZgloszenie = jest ? blokada.Kiedy : (DateTime?)null });
+        }
+        if (sciezka == "/api/v1/licenses/clock-lock/report")
+        {
+            var wpis = _blokadyZegara.AddOrUpdate(Tekst(d, "licenseKey"), _ => (1, DateTime.UtcNow), (_, b) => (b.Ile + 1, DateTime.UtcNow));
+            return (200, new { przyjete = true, licencjaZablokowana = true, ktoryRaz = wpis.Ile, message = "Zgłoszenie przyjęte - licencja na tym stanowisku zablokowana." });
+        }
         if (sciezka is "/api/v1/licenses/features/consume" or "/api/v1/licenses/features/consume-tokens")
             return (403, Blad("LICENSE_NOT_FOUND", "Serwer licencji nie zna tej licencji - zużycie odrzucone."));
         if (sciezka == "/api/v1/licenses/activate-from-account")
