@@ -51,10 +51,10 @@ namespace ZensaLor.Ui.Presentation
             foreach (var p in pozycje)
             {
                 if (p is null || p.ZListyKonta) continue;
-                // Only the Swiezy, Odzyskano and Demo panel states count. Any other state is
+                // Only the Aktywna, Ostrzezenie and Demo panel states count. Any other state is
                 // treated as not active, even when a license is present and not ended.
                 if (p.MaLicencje && !p.Zakonczona && !p.ZablokowanaZmianaCzasu
-                    && (p.Stan == StanPanelu.Swiezy || p.Stan == StanPanelu.Odzyskano
+                    && (p.Stan == StanPanelu.Aktywna || p.Stan == StanPanelu.Ostrzezenie
                         || p.Stan == StanPanelu.Demo)) return true;
             }
             return false;

@@ -46,10 +46,10 @@ namespace ZensaLor.Ui.Presentation
                 // Tiers are fetched one product at a time, so the list costs one tier request per
                 // named product.
                 oferta.Add(new PozycjaOferty(
-                    nazwa: produkt.Name,
+                    nazwaProgramu: produkt.Name,
                     podtytul: Podtytul(poziomy, produkt.CurrentVersion),
                     opis: produkt.Description ?? string.Empty,
-                    cena: Cena(poziomy),
+                    cenaTekst: Cena(poziomy),
                     idProduktu: produkt.ProductId,
                     symbol: produkt.Symbol));
             }
@@ -214,8 +214,8 @@ namespace ZensaLor.Ui.Presentation
                     poziom.MaxDevices,
                     poziom.MaxNips,
                     funkcje,
-                    tierCode: poziom.TierCode,
-                    poziomKolejnosc: poziom.DisplayOrder,
+                    kodPoziomu: poziom.TierCode,
+                    kolejnosc: poziom.DisplayOrder,
                     okresy: Okresy(poziom)));
             }
 

@@ -177,7 +177,7 @@ namespace ZensaLor.Ui.Presentation
             if (stan.IsExpired)
             {
                 return WynikPlatnosci.Odmowa("Płatność nie została dokończona, sesja wygasła. Możesz spróbować ponownie.",
-                    ponowicMozna: false);
+                    wymagaKontaktu: false);
             }
 
             // Sesja zakończona, ale płatność nieprzyjęta.
@@ -186,7 +186,7 @@ namespace ZensaLor.Ui.Presentation
                 // Status is compared ordinally and case-sensitively with "complete". Any other
                 // status without a grant or expiry keeps polling.
                 return WynikPlatnosci.Odmowa("Płatność nie została przyjęta. Sprawdź dane karty i spróbuj ponownie.",
-                    ponowicMozna: false);
+                    wymagaKontaktu: false);
             }
 
             return null;
@@ -201,12 +201,12 @@ namespace ZensaLor.Ui.Presentation
             {
                 return WynikPlatnosci.Odmowa(
                     "Płatność przyjęliśmy, ale moduł jeszcze się nie zapisał. Naciśnij Synchronizuj za minutę, a jeśli modułu nie będzie, napisz na pomoc@pridefen.pl.",
-                    ponowicMozna: false);
+                    wymagaKontaktu: false);
             }
 
             return WynikPlatnosci.Odmowa(
                 "Nie udało się potwierdzić płatności. Naciśnij Synchronizuj za minutę, a jeśli modułu nie będzie, napisz na pomoc@pridefen.pl.",
-                ponowicMozna: false);
+                wymagaKontaktu: false);
         }
 
         /// <summary>Zdanie sukcesu dla nadanego modułu — z nazwą i terminem, gdy są znane.</summary>

@@ -154,9 +154,9 @@ namespace ZensaLor.Ui.Presentation
         /// </summary>
         public static WynikPlatnosci BrakOfert()
         {
-            // This is the only refusal in this class with ponowicMozna: true.
+            // This is the only refusal in this class with wymagaKontaktu: true.
             return WynikPlatnosci.Odmowa("Pakiet do tej funkcji nie jest jeszcze w sprzedaży. Napisz na pomoc@pridefen.pl - przygotujemy go dla Ciebie.",
-                ponowicMozna: true);
+                wymagaKontaktu: true);
         }
 
         /// <summary>Rozstrzyga migawkę stanu pakietu: <c>null</c>, gdy to jeszcze nie koniec.</summary>
@@ -177,7 +177,7 @@ namespace ZensaLor.Ui.Presentation
             if (stan.IsExpired)
             {
                 return WynikPlatnosci.Odmowa("Płatność nie została dokończona - sesja wygasła. Możesz spróbować ponownie.",
-                    ponowicMozna: false);
+                    wymagaKontaktu: false);
             }
 
             // Sesja zakończona, ale płatność nieprzyjęta.
@@ -186,7 +186,7 @@ namespace ZensaLor.Ui.Presentation
                 // Status is compared ordinally and case-sensitively with "complete". Any other
                 // status keeps polling.
                 return WynikPlatnosci.Odmowa("Płatność nie została przyjęta. Sprawdź dane karty albo wybierz inną metodę i spróbuj ponownie."
-                    , ponowicMozna: false);
+                    , wymagaKontaktu: false);
             }
 
             return null;
@@ -201,12 +201,12 @@ namespace ZensaLor.Ui.Presentation
             {
                 return WynikPlatnosci.Odmowa(
                     "Płatność została przyjęta, ale pakiet jeszcze się nie zapisał. Naciśnij Synchronizuj za chwilę - jeśli pakietu nie będzie, napisz do nas.",
-                    ponowicMozna: false);
+                    wymagaKontaktu: false);
             }
 
             return WynikPlatnosci.Odmowa(
                 "Nie udało się potwierdzić płatności. Naciśnij Synchronizuj za chwilę, a jeśli pakietu nie będzie - napisz do nas.",
-                ponowicMozna: false);
+                wymagaKontaktu: false);
         }
 
         /// <summary>Zdanie sukcesu dla dodanego pakietu — ile dostał i czy ma termin.</summary>

@@ -182,7 +182,7 @@ namespace ZensaLor.Ui.Presentation
             if (stan.IsExpired)
             {
                 return WynikPlatnosci.Odmowa("Płatność nie została dokończona - sesja wygasła. Możesz spróbować ponownie.",
-                    ponowicMozna: false);
+                    wymagaKontaktu: false);
             }
 
             // Sesja zakończona, ale płatność nieprzyjęta.
@@ -190,7 +190,7 @@ namespace ZensaLor.Ui.Presentation
             {
                 // Status is compared ordinally and case-sensitively with "complete". Any other
                 // status keeps polling.
-                return WynikPlatnosci.Odmowa("Płatność nie została przyjęta. Sprawdź dane karty albo wybierz inną metodę i spróbuj ponownie.", ponowicMozna: false);
+                return WynikPlatnosci.Odmowa("Płatność nie została przyjęta. Sprawdź dane karty albo wybierz inną metodę i spróbuj ponownie.", wymagaKontaktu: false);
             }
 
             return null;
@@ -204,12 +204,12 @@ namespace ZensaLor.Ui.Presentation
             {
                 return WynikPlatnosci.Odmowa(
                     "Płatność została przyjęta, ale przedłużenie jeszcze się nie zapisało. Naciśnij Synchronizuj za chwilę - jeśli termin się nie zmieni, napisz do nas.",
-                    ponowicMozna: false);
+                    wymagaKontaktu: false);
             }
 
             return WynikPlatnosci.Odmowa(
                 "Nie udało się potwierdzić płatności. Naciśnij Synchronizuj za chwilę, a jeśli termin się nie zmieni - napisz do nas.",
-                ponowicMozna: false);
+                wymagaKontaktu: false);
         }
 
         /// <summary>

@@ -386,8 +386,8 @@ public sealed class StanKontPracowniczych : ObiektObserwowalny, IDisposable
                     ZdaniaKontPracowniczych.StanowiskaKontaFirmy(poza),
                     "Panel zna tylko liczbę tych stanowisk. Zwolnisz je z programu na tamtym komputerze albo przez obsługę Pridefen.",
                     null,
-                    MoznaZwalniac: false,
-                    CzekaNaPridefen: false,
+                    moznaZwolnic: false,
+                    czekaNaPridefen: false,
                     "Panel zna tylko liczbę tych stanowisk. Zwolnisz je z programu na tamtym komputerze albo przez obsługę Pridefen.")]));
         }
 

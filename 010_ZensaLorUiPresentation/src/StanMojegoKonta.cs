@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using ZensaLor.SDK.Client.Core;
 using ZensaLor.SDK.Client.Core.Api;
 using ZensaLor.SDK.Client.Core.Core;
 using ZensaLor.SDK.Client.Core.Models;
@@ -441,7 +442,7 @@ namespace ZensaLor.Ui.Presentation
                     // Zmiana hasła zablokowana po błędnych próbach - wstążka zamiast zdania pod polem.
                     BlokadaHasla = new WstazkaKontaPracownika(
                         wynik.KodBledu,
-                        StanPanelu.Izolacja,
+                        StanPanelu.Ostrzezenie,
                         wynik.PonowZaMinut is { } minut && minut != 15
                             ? "Zmiana hasła wstrzymana na " + OdmianaMinut(minut)
                             : ZdaniaKontaPracownika.Tytul(wynik.KodBledu),

@@ -45,13 +45,13 @@ namespace ZensaLor.Ui.Presentation
                 // icon.
                 switch (Powiadomienie.Rodzaj)
                 {
-                    case RodzajPowiadomienia.BrakAktywacji:
+                    case RodzajPowiadomienia.ZmianaCzasu:
                         return ZnakPowiadomienia.Tarcza;
-                    case RodzajPowiadomienia.TerminWygasa:
+                    case RodzajPowiadomienia.Wygasa:
                         return ZnakPowiadomienia.Alarm;
-                    case RodzajPowiadomienia.ZblizaSieLimit:
+                    case RodzajPowiadomienia.PodstawaWygasa:
                         return ZnakPowiadomienia.Alarm;
-                    case RodzajPowiadomienia.BrakPolaczenia:
+                    case RodzajPowiadomienia.KoniecPracyBezPolaczenia:
                         return ZnakPowiadomienia.Alarm;
                     default:
                         return ZnakPowiadomienia.Zegar;
@@ -64,18 +64,18 @@ namespace ZensaLor.Ui.Presentation
         {
             get
             {
-                // Only BrakAktywacji returns null. AkcjaOtwieraPanel and ZamkniecieJestGlowne are
-                // derived from this null, but EtykietaZamkniecia tests BrakAktywacji directly, so
+                // Only ZmianaCzasu returns null. AkcjaOtwieraPanel and ZamkniecieJestGlowne are
+                // derived from this null, but EtykietaZamkniecia tests ZmianaCzasu directly, so
                 // change both places together.
                 switch (Powiadomienie.Rodzaj)
                 {
-                    case RodzajPowiadomienia.BrakAktywacji:
+                    case RodzajPowiadomienia.ZmianaCzasu:
                         return null;
-                    case RodzajPowiadomienia.BrakPolaczenia:
+                    case RodzajPowiadomienia.KoniecPracyBezPolaczenia:
                         return "Sprawdź połączenie";
-                    case RodzajPowiadomienia.TerminWygasa:
+                    case RodzajPowiadomienia.Wygasa:
                         return "Przedłuż licencję";
-                    case RodzajPowiadomienia.PrzekroczonyLimit:
+                    case RodzajPowiadomienia.Demo:
                         return "Kup pełną licencję";
                     default:
                         return "Przedłuż licencję";
@@ -92,7 +92,7 @@ namespace ZensaLor.Ui.Presentation
         /// "Rozumiem", a nie "Później".
         /// </remarks>
         public string EtykietaZamkniecia =>
-            Powiadomienie.Rodzaj == RodzajPowiadomienia.BrakAktywacji ? "Rozumiem" : "Później";
+            Powiadomienie.Rodzaj == RodzajPowiadomienia.ZmianaCzasu ? "Rozumiem" : "Później";
 
         /// <summary>Termin pokazany pod tytułem powiadomienia - data w czasie lokalnym.</summary>
         public string Termin => Powiadomienie.Termin?.ToLocalTime().ToString("dd.MM.yyyy");
@@ -106,8 +106,8 @@ namespace ZensaLor.Ui.Presentation
                 // others.
                 switch (Powiadomienie.Rodzaj)
                 {
-                    case RodzajPowiadomienia.TerminWygasa:
-                    case RodzajPowiadomienia.ZblizaSieLimit:
+                    case RodzajPowiadomienia.Wygasa:
+                    case RodzajPowiadomienia.PodstawaWygasa:
                         return "Data wygaśnięcia";
                     default:
                         return "Termin";

@@ -199,7 +199,7 @@ namespace ZensaLor.Ui.Presentation
                     var stan = licencja.Stan;
                     // A license blocked after a clock change counts even in a state that needs no
                     // action. Each license is counted at most once.
-                    if (stan == StanPanelu.WartoSprawdzic || stan == StanPanelu.Wygasla || licencja.ZablokowanaZmianaCzasu)
+                    if (stan == StanPanelu.Ostrzezenie || stan == StanPanelu.Zablokowana || licencja.ZablokowanaZmianaCzasu)
                     {
                         liczba++;
                     }

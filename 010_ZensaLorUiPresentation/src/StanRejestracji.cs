@@ -663,10 +663,10 @@ public sealed class StanRejestracji : ObiektObserwowalny, IDisposable
                 Adres.Trim(),
                 Miasto.Trim(),
                 KodPocztowy.Trim(),
-                biuroRachunkowe: BiuroRachunkowe,
-                zgodaMarketing: ZgodaMarketing,
-                zgodaTelemetria: ZgodaTelemetria,
-                telefon: Walidacja.NumerTelefonu.Normalizuj(Telefon)).ConfigureAwait(true);
+                isAccountingOffice: BiuroRachunkowe,
+                consentMarketingEmails: ZgodaMarketing,
+                consentAnalytics: ZgodaTelemetria,
+                phone: Walidacja.NumerTelefonu.Normalizuj(Telefon)).ConfigureAwait(true);
             // The server has already accepted the account by this point. A cancellation arriving
             // now still skips the success message and the confirmation event. The exception is
             // rethrown below, and the finally block still clears both passwords.

@@ -796,7 +796,7 @@ namespace ZensaLor.Ui.Presentation
 
             try
             {
-                var pozycje = await _zrodlo.PobierzAsync(forceRefresh: true, anulowanie).ConfigureAwait(true);
+                var pozycje = await _zrodlo.PobierzAsync(wymusSynchronizacje: true, anulowanie).ConfigureAwait(true);
                 // A cancellation that arrives after the fetch stops here, so the card is not
                 // replaced with data nobody waited for.
                 anulowanie.ThrowIfCancellationRequested();
@@ -1069,7 +1069,7 @@ namespace ZensaLor.Ui.Presentation
             // only adds a hint to synchronize.
             try
             {
-                var pozycje = await _zrodlo.PobierzAsync(forceRefresh: true, anulowanie).ConfigureAwait(true);
+                var pozycje = await _zrodlo.PobierzAsync(wymusSynchronizacje: true, anulowanie).ConfigureAwait(true);
                 var nowa = ZnajdzTaSama(pozycje);
                 if (nowa != null)
                 {

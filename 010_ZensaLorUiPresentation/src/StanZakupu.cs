@@ -29,13 +29,16 @@ namespace ZensaLor.Ui.Presentation
         /// <summary>
         /// <paramref name="posiadaneProgramy"/> - kody programów już posiadanych
         /// (licencja i kupione moduły). Z oferty wypadają same.
+        /// <paramref name="moznaKupowac"/> - czy host podał obsługę zakupu w panelu.
         /// </summary>
         public StanZakupu(
             IKatalogOfert katalog,
             IOtwieraczAdresu otwieracz,
-            IEnumerable<string> posiadaneProgramy = null
+            IEnumerable<string> posiadaneProgramy = null,
+            bool moznaKupowac = false
         )
         {
+            MoznaKupowac = moznaKupowac;
             _katalog = katalog ?? throw new ArgumentNullException(nameof(katalog));
             _otwieracz = otwieracz ?? throw new ArgumentNullException(nameof(otwieracz));
             // Codes are compared case-insensitively after trimming, and blanks are skipped. For
@@ -60,6 +63,9 @@ namespace ZensaLor.Ui.Presentation
 
         public Polecenie Wczytaj { get; }
         public bool Trwa => Wczytaj.Trwa;
+
+        /// <summary>Czy poziomy z oferty da się kupić w panelu.</summary>
+        public bool MoznaKupowac { get; }
 
         public string Komunikat
         {

@@ -23,6 +23,18 @@ public static class ZdaniaWylogowania
             "Wylogować?";
     }
 
+    /// <summary>
+    /// Pytanie przed wylogowaniem konta pracownika - stanowisko zostaje na komputerze.
+    /// </summary>
+    public static string PytanieOPotwierdzeniePracownika(string? email = null)
+    {
+        var kim = string.IsNullOrWhiteSpace(email) ? "z konta pracownika" : "z konta " + email;
+        return
+            "Wylogowanie " + kim + " zamknie Twoją sesję na tym komputerze. " +
+            "Stanowisko zostaje przy Tobie - po ponownym zalogowaniu nie trzeba aktywować programu od nowa.\n\n" +
+            "Wylogować?";
+    }
+
     /// <summary>Podsumowanie wyniku wylogowania.</summary>
     public static string Podsumowanie(WynikWylogowania? wynik)
     {

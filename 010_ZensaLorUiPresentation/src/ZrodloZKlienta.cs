@@ -101,9 +101,9 @@ public sealed class ZrodloZKlienta : IZrodloLicencji
             funkcje,
             MapowanieStanu.CzyDoplataMaSens(werdykt),
             MapowanieStanu.CzyAbonament(licencja),
-            widoczny: licencja != null,
+            maLicencje: licencja != null,
             // NIP nieprzypisany — licencja nie jest aktywowana na tej maszynie
-            jestAktywowanaNaTejMaszynie: MapowanieStanu.CzyNipNieprzypisany(werdykt) ? false : licencja?.IsActivatedHere,
+            aktywowanaTutaj: MapowanieStanu.CzyNipNieprzypisany(werdykt) ? false : licencja?.IsActivatedHere,
             licencja?.Tier,
             MapowanieStanu.CzyWymagaNowejLicencji(werdykt),
             MapowanieStanu.CzyBlokadaZegara(werdykt),
@@ -136,26 +136,26 @@ public sealed class ZrodloZKlienta : IZrodloLicencji
         typ: string.Empty,
         stan: StanPanelu.Spokoj,
         etykietaStanu: "Inne konto",
-        zdanieStanu: "Licencja zapisana na tym komputerze nalezy do innego konta Pridefen, wiec nie pokazujemy tu jej " +
+        zdanie: "Licencja zapisana na tym komputerze nalezy do innego konta Pridefen, wiec nie pokazujemy tu jej " +
                      "szczegolow. Program dziala dalej. Zeby zarzadzac ta licencja, zaloguj sie na " +
                      "konto, na ktore zostala kupiona.",
-        numer: string.Empty,
-        koniec: null,
+        klucz: string.Empty,
+        waznaDo: null,
         dniDoKonca: 0,
-        dlugoscOkresuDni: 1,
-        dniOdSynchronizacji: 0,
-        dniKarencji: 0,
-        ostatniaSynchronizacja: DateTime.MinValue,
-        aktywacje: 0,
-        limitAktywacji: 0,
-        demo: false,
-        offline: false,
-        przedluzaMoze: false,
+        dniOkresu: 1,
+        dniOffline: 0,
+        limitOffline: 0,
+        ostatniaSync: DateTime.MinValue,
+        urzadzeniaUzyte: 0,
+        urzadzeniaMax: 0,
+        jestDemo: false,
+        pracujeBezPolaczenia: false,
+        moznaPrzedluzyc: false,
         funkcje: Array.Empty<PozycjaFunkcji>(),
-        dokupicMozna: false,
-        abonament: false,
-        widoczny: false,
-        jestAktywowanaNaTejMaszynie: null);
+        moznaDoplacic: false,
+        odnawiaSieSama: false,
+        maLicencje: false,
+        aktywowanaTutaj: null);
 
     /// <summary>
     /// Funkcje licencji: z serwera, gdy jest połączenie i klucz, inaczej z zapisanej licencji.

@@ -352,7 +352,7 @@ namespace ZensaLor.Ui.Presentation
         }
 
         /// <summary>
-        /// State is Odblokowana when active, Zakonczona when ended, otherwise Zablokowana.
+        /// State is Aktywna when active, otherwise Zablokowana.
         /// Arguments are positional and must follow the PozycjaLicencji constructor order.
         /// </summary>
         private static PozycjaLicencji ZLicencjiKonta(LicencjaKonta licencja, string? symbolProgramu)
@@ -365,8 +365,7 @@ namespace ZensaLor.Ui.Presentation
             var poziom = licencja.Poziom ?? string.Empty;
             var typ = innyProgram == null ? "Licencja konta" : "Licencja innego programu";
 
-            var stan = licencja.Czynna ? StanPanelu.Odblokowana
-                : zaslugi ? StanPanelu.Zakonczona
+            var stan = licencja.Czynna ? StanPanelu.Aktywna
                 : StanPanelu.Zablokowana;
             var etykieta = licencja.Czynna ? "Aktywna" : EtykietaNieczynnej(licencja);
             var zdanie = Zdanie(licencja, innyProgram);

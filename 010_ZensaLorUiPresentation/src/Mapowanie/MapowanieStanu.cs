@@ -46,11 +46,11 @@ namespace ZensaLor.Ui.Presentation.Mapowanie
             // the status switch, so it shows the blocked colours.
             if (CzyDemo(werdykt.License) && !werdykt.IsBlocked) return StanPanelu.Demo;
 
-            // The default branch covers Suspended, Expired, NoLicense, Blocked and any status
+            // The default branch covers Suspended, Expired, Invalid, Blocked and any status
             // added later. All of them map to Zablokowana.
             switch (werdykt.Status)
             {
-                case LicenseStatus.Active: return StanPanelu.Aktywna;
+                case LicenseStatus.Valid: return StanPanelu.Aktywna;
                 case LicenseStatus.Warning: return StanPanelu.Ostrzezenie;
                 default: return StanPanelu.Zablokowana;
             }
@@ -87,8 +87,8 @@ namespace ZensaLor.Ui.Presentation.Mapowanie
             // This switch is reached only when none of the SDK reason codes above matched.
             switch (werdykt.Status)
             {
-                case LicenseStatus.Active:
-                    // The Demo label appears only under Active. A demo in Warning gets the Warning
+                case LicenseStatus.Valid:
+                    // The Demo label appears only under Valid. A demo in Warning gets the Warning
                     // labels.
                     return CzyDemo(werdykt.License) ? "Demo" : "Aktywna";
                 case LicenseStatus.Warning:
@@ -97,7 +97,7 @@ namespace ZensaLor.Ui.Presentation.Mapowanie
                     return "Zawieszona";
                 case LicenseStatus.Expired:
                     return "Wygasła";
-                case LicenseStatus.NoLicense:
+                case LicenseStatus.Invalid:
                     return "Brak licencji";
                 default:
                     return "Zablokowana";
@@ -136,7 +136,7 @@ namespace ZensaLor.Ui.Presentation.Mapowanie
             }
 
             // Nieudane sprawdzenie mówi więcej niż to, że licencji nie ma.
-            if (werdykt.Status == LicenseStatus.NoLicense
+            if (werdykt.Status == LicenseStatus.Invalid
                 && (werdykt.ErrorCode == "FETCH_FAILED" || werdykt.ErrorCode == "VALIDATION_ERROR"))
             {
                 return "Nie udało się sprawdzić licencji na tym stanowisku - program nie zapisał jej w bazie firmy. "
@@ -144,7 +144,7 @@ namespace ZensaLor.Ui.Presentation.Mapowanie
             }
 
             // Pojedyncza wiadomość o braku licencji w całej aplikacji.
-            if (werdykt.Status == LicenseStatus.NoLicense)
+            if (werdykt.Status == LicenseStatus.Invalid)
             {
                 return "Nie znaleziono licencji dla tego programu na Twoim koncie Pridefen. "
                      + "Jeśli licencję masz, napisz do nas - przypiszemy ją do konta.";
@@ -389,7 +389,7 @@ namespace ZensaLor.Ui.Presentation.Mapowanie
 
             switch (werdykt.Status)
             {
-                case LicenseStatus.NoLicense:
+                case LicenseStatus.Invalid:
                 case LicenseStatus.Expired:
                 case LicenseStatus.Suspended:
                     return true;
@@ -417,7 +417,7 @@ namespace ZensaLor.Ui.Presentation.Mapowanie
             // A result never offers both top-up and extension.
             if (CzyDemo(werdykt.License) || CzyPrzedluzenieMaSens(werdykt)) return false;
 
-            if (werdykt.Status != LicenseStatus.Active && werdykt.Status != LicenseStatus.Warning)
+            if (werdykt.Status != LicenseStatus.Valid && werdykt.Status != LicenseStatus.Warning)
             {
                 return false;
             }
@@ -501,10 +501,10 @@ namespace ZensaLor.Ui.Presentation.Mapowanie
                     terminPrzedluzenia,
                     wygasl
                         ? StanFunkcji.Wygasla
-                        : !funkcja.IsAvailable ? StanFunkcji.Niedostepna : konczySie ? StanFunkcji.Ostrzezenie : StanFunkcji.Dostepna,
+                        : !funkcja.IsAvailable ? StanFunkcji.PozaLicencja : konczySie ? StanFunkcji.KonczySie : StanFunkcji.Aktywna,
                     string.Equals(funkcja.UsageKind?.Trim(), "tokens", StringComparison.OrdinalIgnoreCase)
                         ? RodzajZuzyciaFunkcji.Tokeny
-                        : RodzajZuzyciaFunkcji.Operacje,
+                        : RodzajZuzyciaFunkcji.Sztuki,
                     maLimit && funkcja.ResetsMonthly
                         ? funkcja.NextResetDate.HasValue ? DzienOdnowienia(funkcja.NextResetDate.Value) : CzasPolski.PierwszyDzienNastepnegoMiesiaca(DateTime.UtcNow)
                         : (DateTime?)null,

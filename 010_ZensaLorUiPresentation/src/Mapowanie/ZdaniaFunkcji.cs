@@ -165,7 +165,7 @@ namespace ZensaLor.Ui.Presentation.Mapowanie
                 Stan = stan,
                 Rodzaj = funkcja.RozliczanaWTokenach && funkcja.MaLimit
                     ? RodzajWierszaFunkcji.Zuzycie
-                    : funkcja.MaLimit ? RodzajWierszaFunkcji.TerminZLimitem : RodzajWierszaFunkcji.Termin,
+                    : funkcja.MaLimit ? RodzajWierszaFunkcji.Licznik : RodzajWierszaFunkcji.Zwykly,
                 PodpowiedzZakupu = ZakupPoWdrozeniu,
                 PodpowiedzDokupPakietu = ZakupPoWdrozeniu
             };

@@ -30,6 +30,7 @@ namespace ZensaLor.Ui.Presentation.Modele
         public string PodpowiedzZakupu { get; internal set; } = string.Empty;
         public bool DokupPakietGlowny { get; internal set; }
         public string NapisAkcji { get; internal set; }
+        public bool AkcjaAktywna { get; internal set; }
 
         // ---- kafelek zużycia ---------------------------------------------------------------------------
 
