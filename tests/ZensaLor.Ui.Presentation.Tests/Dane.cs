@@ -51,3 +51,24 @@ internal static class Dane
         },
     };
 }
+
+/// <summary>Odpowiada na każde zapytanie tą samą treścią JSON i zapamiętuje zapytania.</summary>
+internal sealed class OdpowiedzJson : HttpMessageHandler
+{
+    private readonly string _json;
+
+    public OdpowiedzJson(string json) => _json = json;
+
+    public List<HttpRequestMessage> Zapytania { get; } = new();
+
+    public HttpClient Klient() => new(this) { BaseAddress = new Uri("http://panel.test/") };
+
+    protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage zapytanie, CancellationToken anulowanie)
+    {
+        Zapytania.Add(zapytanie);
+        return Task.FromResult(new HttpResponseMessage(System.Net.HttpStatusCode.OK)
+        {
+            Content = new StringContent(_json, System.Text.Encoding.UTF8, "application/json"),
+        });
+    }
+}

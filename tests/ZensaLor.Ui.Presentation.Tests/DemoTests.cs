@@ -77,3 +77,31 @@ public class DemoTests
         Assert.Equal(SposobZapisuDemo.NieZapisane, (await ZapisDemoNaStanowisku.ZapiszAsync(klient.Object, " ", null, null, null)).Sposob);
     }
 }
+
+/// <summary>Uruchomienie demo na koncie i zapis jego klucza na tym komputerze.</summary>
+public class DemoNaKoncieTests
+{
+    [Fact]
+    public async Task DemoWydaneNaKontoTrafiaNaStanowisko()
+    {
+        var http = new OdpowiedzJson("""{ "licenseKey": "DEMO-1", "expirationDate": "2099-01-01T00:00:00Z", "days": 14, "tierCode": "demo", "email": "jan@firma.pl" }""");
+        var katalog = new Mock<IProductCatalogApi>();
+        katalog.Setup(k => k.GetCatalogAsync(It.IsAny<CancellationToken>()))
+            .ReturnsAsync(new List<ProductCatalogItem> { new() { ProductId = 4, Name = "Kadry", Symbol = "KADRY" } });
+        var sesja = new Mock<ILicenseSession>();
+        sesja.Setup(s => s.GetAccessTokenAsync(It.IsAny<CancellationToken>())).ReturnsAsync("token");
+        var demo = new RejestracjaDemoZApi(katalog.Object, "KADRY", () => "odcisk", new CustomerApiService(http.Klient()), sesja.Object);
+        var klient = new Mock<ILicenseClient>();
+        klient.Setup(k => k.ActivateLicenseAsync("DEMO-1", null, null, null, It.IsAny<CancellationToken>()))
+            .ReturnsAsync(new ActivationResult { Success = true });
+
+        var wynik = await demo.UruchomNaKoncieAsync(CancellationToken.None);
+        var zapis = await ZapisDemoNaStanowisku.ZapiszAsync(klient.Object, wynik.KluczLicencji, null, null, null);
+
+        Assert.Equal(14, wynik.Dni);
+        Assert.Equal(SposobZapisuDemo.Aktywowane, zapis.Sposob);
+        var tresc = await http.Zapytania[0].Content!.ReadAsStringAsync();
+        Assert.Contains("\"productId\":4", tresc);
+        Assert.Contains("\"deviceFingerprint\":\"odcisk\"", tresc);
+    }
+}

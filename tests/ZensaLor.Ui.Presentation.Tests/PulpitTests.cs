@@ -158,3 +158,58 @@ public class PulpitTests
         Assert.Equal("Sprawdź połączenie", offline.EtykietaAkcji);
     }
 }
+
+/// <summary>Licencje konta: lista z serwera i wybór licencji własnego programu na ten komputer.</summary>
+public class LicencjeKontaTests
+{
+    private const string Lista = """
+        [
+          { "licenseId": 1, "licenseKey": "AAAA-1111", "productName": "Kadry", "productSymbol": "KADRY", "tierName": "Pro",
+            "status": "active", "validTo": "2099-01-01T00:00:00Z", "activeDevices": 1, "maxDevices": 3 },
+          { "licenseId": 2, "licenseKey": "BBBB-****", "keyMasked": true, "productName": "Faktury", "productSymbol": "FAKT",
+            "status": "active", "validTo": "2099-01-01T00:00:00Z", "activeDevices": 0, "maxDevices": 3, "employeeAccess": true },
+          { "licenseId": 3, "licenseKey": "CCCC-3333", "productName": "Kadry", "productSymbol": "KADRY",
+            "status": "active", "validTo": "2099-01-01T00:00:00Z", "activeDevices": 2, "maxDevices": 2 }
+        ]
+        """;
+
+    [Fact]
+    public async Task WlasnaLicencjaZKontaJestPobieranaNaTenKomputer()
+    {
+        var http = new OdpowiedzJson(Lista);
+        var sesja = new Mock<ILicenseSession>();
+        sesja.Setup(s => s.GetAccessTokenAsync(It.IsAny<CancellationToken>())).ReturnsAsync("token");
+        var klient = new Mock<ILicenseClient>();
+        klient.Setup(k => k.FetchAndCacheLicenseAsync("AAAA-1111", "1234567890", It.IsAny<CancellationToken>()))
+            .ReturnsAsync(new ValidationResult { IsValid = true, Status = LicenseStatus.Valid });
+        using var stan = new StanLicencjiKonta(
+            new LicencjeKontaZApi(new CustomerApiService(http.Klient()), sesja.Object, klient.Object, "1234567890"), "KADRY");
+
+        var wciagnieta = await stan.WciagnijWlasnaAsync();
+
+        Assert.Equal("AAAA-1111", wciagnieta?.Klucz);
+        Assert.True(stan.KomunikatJestDobry);
+        Assert.Equal("Bearer token", http.Zapytania[0].Headers.Authorization?.ToString());
+        Assert.False(stan.Licencje.Single(l => l.IdLicencji == 3).MoznaWybrac);
+
+        var zamaskowana = stan.Licencje.Single(l => l.IdLicencji == 2);
+        Assert.Equal(string.Empty, zamaskowana.Klucz);
+        await stan.WybierzAsync(zamaskowana);
+        Assert.False(stan.KomunikatJestDobry);
+        klient.Verify(k => k.FetchAndCacheLicenseAsync(It.IsAny<string>(), It.IsAny<string>(), It.IsAny<CancellationToken>()), Times.Once);
+    }
+
+    [Fact]
+    public async Task BezZalogowaniaListaKontaNieJestPobierana()
+    {
+        var http = new OdpowiedzJson(Lista);
+        var sesja = new Mock<ILicenseSession>();
+        using var stan = new StanLicencjiKonta(
+            new LicencjeKontaZApi(new CustomerApiService(http.Klient()), sesja.Object, Mock.Of<ILicenseClient>()), "KADRY");
+
+        Assert.Null(await stan.WciagnijWlasnaAsync());
+
+        Assert.Empty(http.Zapytania);
+        Assert.StartsWith("Zaloguj się", stan.Komunikat);
+    }
+}
