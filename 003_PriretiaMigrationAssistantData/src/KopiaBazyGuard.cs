@@ -76,11 +76,11 @@ ORDER BY bs.backup_finish_date DESC;";
                 // Only the file name of the device path is kept, e.g. "D:\Kopie\gt.bak" becomes
                 // "gt.bak"; the full path is used when no file name can be taken from it.
                 return new KopiaBazyInfo(
-                    Znaleziona: true,
-                    NazwaPliku: Path.GetFileName(ostatnia.NazwaPliku) ?? ostatnia.NazwaPliku,
-                    Data: ostatnia.Data,
-                    RozmiarBajtow: (long)ostatnia.RozmiarBajtow,
-                    Serwer: ostatnia.Serwer ?? _ustawienia.Serwer);
+                    znaleziona: true,
+                    nazwaPliku: Path.GetFileName(ostatnia.NazwaPliku) ?? ostatnia.NazwaPliku,
+                    data: ostatnia.Data,
+                    rozmiarBajtow: (long)ostatnia.RozmiarBajtow,
+                    serwer: ostatnia.Serwer ?? _ustawienia.Serwer);
             }
             catch (SqlException)
             {

@@ -104,7 +104,7 @@ namespace Priretia.MigrationAssistant.Data
             // gathered so far instead of an exception.
             try
             {
-                var zrodla = System.Data.Sql.SqlDataSourceEnumerator.Instance.GetDataSources();
+                var zrodla = Microsoft.Data.Sql.SqlDataSourceEnumerator.Instance.GetDataSources();
                 foreach (System.Data.DataRow wiersz in zrodla.Rows)
                 {
                     string? serwer = wiersz["ServerName"] as string;

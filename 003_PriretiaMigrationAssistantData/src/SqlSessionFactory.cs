@@ -17,7 +17,7 @@ namespace Priretia.MigrationAssistant.Data
         /// Analysis sessions are read-only and take no undo script.
         /// </summary>
         public IGtSqlSession DlaAnalizy(ITaskLogger log) =>
-            new GtSqlSession(Ustawienia.Analiza, readOnly: true, bazaFirmowa: Ustawienia.Baza, undo: null, log: log);
+            new GtSqlSession(Ustawienia.Analiza, tylkoOdczyt: true, baza: Ustawienia.Baza, undo: null, log: log);
 
         /// <summary>
         /// A write session needs an undo script and a configured write connection; it throws before
@@ -35,7 +35,7 @@ namespace Priretia.MigrationAssistant.Data
                 throw new System.InvalidOperationException(
                     "Nie skonfigurowano połączenia z prawem zapisu — dostępna jest wyłącznie analiza.");
             }
-            return new GtSqlSession(Ustawienia.Zapis, readOnly: false, bazaFirmowa: Ustawienia.Baza, undo: undo, log: log);
+            return new GtSqlSession(Ustawienia.Zapis, tylkoOdczyt: false, baza: Ustawienia.Baza, undo: undo, log: log);
         }
     }
 }

@@ -12,13 +12,13 @@ namespace Priretia.MigrationAssistant.Reporting
         /// (bez przebiegu — w katalogu bieżącym).
         /// </param>
         string EksportujAnalize(TaskDescriptor deskryptor, ITaskParameters parametry,
-            AnalysisResult wynik, RunContext run, string sciezka);
+            AnalysisResult wynik, RunContext run, string sciezka = null);
 
         /// <param name="sciezka">
         /// Plik docelowy; <c>null</c> — domyślnie w katalogu raporty przebiegu
         /// (bez przebiegu — w katalogu bieżącym).
         /// </param>
         string EksportujWykonanie(TaskDescriptor deskryptor, ITaskParameters parametry,
-            ExecutionResult wynik, RunContext run, string sciezka);
+            ExecutionResult wynik, RunContext run, string sciezka = null);
     }
 }

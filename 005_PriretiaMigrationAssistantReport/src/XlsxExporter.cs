@@ -130,7 +130,7 @@ namespace Priretia.MigrationAssistant.Reporting
             {
                 case LosRekordu.Zmieniony:
                     return "zmieniony";
-                case LosRekordu.DoZmiany:
+                case LosRekordu.Symulowany:
                     return "do zmiany (symulacja)";
                 case LosRekordu.Pominiety:
                     return "pominięty";

@@ -70,8 +70,8 @@ namespace Priretia.MigrationAssistant.Data.GtQueries
             // Any mode not listed, including the default value, is described as deactivation.
             return tryb switch
             {
-                TrybDezaktywacji.DezaktywujIOznacz => "Dezaktywuj i nadaj flagę",
-                TrybDezaktywacji.TylkoOznacz => "Nadaj flagę",
+                TrybDezaktywacji.DezaktywujINadajFlage => "Dezaktywuj i nadaj flagę",
+                TrybDezaktywacji.TylkoNadajFlage => "Nadaj flagę",
                 _ => "Dezaktywuj",
             };
         }
