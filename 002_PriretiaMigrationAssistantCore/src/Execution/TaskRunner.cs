@@ -83,13 +83,16 @@ namespace Priretia.MigrationAssistant.Core.Execution
             var zadanie = _zadania.Utworz(deskryptor);
             ExecutionResult wynik;
             string sciezkaUndo = null;
+            int zapisanych = -1;
             try
             {
                 wynik = await Task.Run(() => zadanie.ExecuteAsync(ctx, zatwierdzone, ct), ct).ConfigureAwait(false);
             }
             catch (OperationCanceledException) when (ct.IsCancellationRequested)
             {
+                // The task's own result is lost; what it wrote is counted from the undo script.
                 wynik = new ExecutionResult();
+                zapisanych = ctx.Undo?.LiczbaInstrukcji ?? 0;
             }
             finally
             {
@@ -105,10 +108,11 @@ namespace Priretia.MigrationAssistant.Core.Execution
             if (wynik.Przerwane) log.Wrn("Wykonanie " + deskryptor.Id + " przerwane: " + wynik.Podsumowanie + ".");
             else log.Ok("Wykonanie " + deskryptor.Id + ": " + wynik.Podsumowanie + ".");
 
-            if (zapis && wynik.Zmienionych > 0)
+            if (zapisanych < 0) zapisanych = wynik.Zmienionych;
+            if (zapis && zapisanych > 0)
             {
                 // Usage is reported even after a cancel: the changed records are written.
-                var zuzycie = await _limit.ZuzyjAsync(deskryptor.Id, wynik.Zmienionych, CancellationToken.None).ConfigureAwait(false);
+                var zuzycie = await _limit.ZuzyjAsync(deskryptor.Id, zapisanych, CancellationToken.None).ConfigureAwait(false);
                 if (zuzycie != null)
                 {
                     if (zuzycie.Niepokojacy) log.Wrn("Licencja: " + zuzycie.Opis);
