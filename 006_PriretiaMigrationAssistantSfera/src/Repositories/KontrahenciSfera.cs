@@ -28,7 +28,7 @@ public sealed class KontrahenciSfera : IKontrahenciSfera
     {
         // Checked before going to the STA thread, so a missing flag name fails without opening the
         // record.
-        if (tryb != TrybDezaktywacji.WyłączAktywnośćBezFlagi && string.IsNullOrWhiteSpace(nazwaFlagi))
+        if (tryb != TrybDezaktywacji.Dezaktywuj && string.IsNullOrWhiteSpace(nazwaFlagi))
         {
             throw new ArgumentException($"Tryb {tryb} wymaga nazwy flagi ze słownika GT.", nameof(nazwaFlagi));
         }
@@ -55,12 +55,12 @@ public sealed class KontrahenciSfera : IKontrahenciSfera
                 var bylaAktywna = KrokSfery.Daj("odczyt stanu aktywności", () =>
                     SferaDostep.Prawda(kartoteka.Aktywny));
 
-                if (tryb != TrybDezaktywacji.TylkoFlaga)
+                if (tryb != TrybDezaktywacji.TylkoNadajFlage)
                 {
                     KrokSfery.Zrob("wyłączenie aktywności kartoteki", () => kartoteka.Aktywny = false);
                 }
 
-                if (tryb != TrybDezaktywacji.WyłączAktywnośćBezFlagi)
+                if (tryb != TrybDezaktywacji.Dezaktywuj)
                 {
                     KrokSfery.Zrob("nadanie flagi", () => kartoteka.FlagaNazwa = nazwaFlagi!.Trim());
                     KrokSfery.Zrob("opis flagi", () => kartoteka.FlagaKomentarz = KomentarzFlagi);

@@ -20,7 +20,7 @@ namespace Priretia.MigrationAssistant.Sfera.Repositories
             // Every mode except Aktywnosc writes the flag, so the flag name is checked here,
             // before any thread switch or record load, and a blank name fails without touching the
             // record.
-            if (tryb != TrybDezaktywacji.Aktywnosc && string.IsNullOrWhiteSpace(nazwaFlagi))
+            if (tryb != TrybDezaktywacji.Dezaktywuj && string.IsNullOrWhiteSpace(nazwaFlagi))
                 throw new ArgumentException("Tryb " + tryb + " wymaga nazwy flagi ze słownika GT.", nameof(nazwaFlagi));
 
             // The application and line are resolved on the caller's thread; only the lambda below
@@ -50,9 +50,9 @@ namespace Priretia.MigrationAssistant.Sfera.Repositories
                     });
 
                     // FlagaBezAktywnosci leaves Aktywny untouched; the other two modes clear it.
-                    if (tryb != TrybDezaktywacji.FlagaBezAktywnosci)
+                    if (tryb != TrybDezaktywacji.TylkoNadajFlage)
                         KrokSfery.Zrob("wyłączenie aktywności towaru", delegate { towar.Aktywny = false; });
-                    if (tryb != TrybDezaktywacji.Aktywnosc)
+                    if (tryb != TrybDezaktywacji.Dezaktywuj)
                         KrokSfery.Zrob("nadanie flagi", delegate { towar.FlagaNazwa = nazwaFlagi.Trim(); });
 
                     // Changes stay in memory until this save; if any earlier step throws, nothing

@@ -4,6 +4,7 @@ using System.Globalization;
 using Priretia.MigrationAssistant.Core.Execution;
 using Priretia.MigrationAssistant.Core.Parameters;
 using Priretia.MigrationAssistant.Tasks.Wspolne;
+using Priretia.MigrationAssistant.Core.Tasks;
 
 namespace Priretia.MigrationAssistant.Tasks.Dokumenty
 {
@@ -19,6 +20,9 @@ namespace Priretia.MigrationAssistant.Tasks.Dokumenty
     /// <summary>
     /// Wykonane dokumenty handlowe, które nie zostały rozliczone dokumentem magazynowym.
     /// </summary>
+    [MigrationTask(Id = "dokumenty.bez-powiazan-magazynowych", Nazwa = "Dokumenty bez powiązań magazynowych", Kategoria = TaskCategory.Dokumenty,
+        Resources = TaskResources.Sql, Ryzyko = TaskRisk.BezZapisu, Odwracalne = false, Podstawowe = false,
+        Wplyw = WplywNaMigracje.Higiena)]
     public sealed class BezPowiazanMagazynowychTask : ZadanieSqloweBase<BezPowiazanMagazynowychParams>
     {
         /// <summary>

@@ -8,6 +8,7 @@ using Priretia.MigrationAssistant.Core.Findings;
 using Priretia.MigrationAssistant.Core.Parameters;
 using Priretia.MigrationAssistant.Sfera.Repositories;
 using Priretia.MigrationAssistant.Tasks.Wspolne;
+using Priretia.MigrationAssistant.Core.Tasks;
 
 namespace Priretia.MigrationAssistant.Tasks.Dokumenty
 {
@@ -42,6 +43,9 @@ namespace Priretia.MigrationAssistant.Tasks.Dokumenty
     /// dokumentu, który by się do nich odwoływał. Zatwierdzone zamówienia są domykane przez
     /// Sferę: anulowane albo oznaczane jako zrealizowane.
     /// </summary>
+    [MigrationTask(Id = "dokumenty.domknij-zamowienia", Nazwa = "Domknij stare zamówienia", Kategoria = TaskCategory.Dokumenty,
+        Resources = TaskResources.Sql | TaskResources.Sfera, Ryzyko = TaskRisk.Srednie, Odwracalne = false, Podstawowe = true,
+        Wplyw = WplywNaMigracje.Wolumen)]
     public sealed class DomknijZamowieniaTask : ZadanieSqloweBase<DomknijZamowieniaParams>
     {
         private readonly IDokumentySfera _sfera;

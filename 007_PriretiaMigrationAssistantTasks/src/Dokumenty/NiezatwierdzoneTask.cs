@@ -3,6 +3,7 @@ using Priretia.MigrationAssistant.Core.Execution;
 using Priretia.MigrationAssistant.Core.Findings;
 using Priretia.MigrationAssistant.Core.Parameters;
 using Priretia.MigrationAssistant.Tasks.Wspolne;
+using Priretia.MigrationAssistant.Core.Tasks;
 
 namespace Priretia.MigrationAssistant.Tasks.Dokumenty
 {
@@ -30,6 +31,9 @@ namespace Priretia.MigrationAssistant.Tasks.Dokumenty
     /// na którym praca została nieskończona. Próg wieku oddziela bieżącą pracę od
     /// porzuconych dokumentów.</para>
     /// </remarks>
+    [MigrationTask(Id = "dokumenty.niezatwierdzone", Nazwa = "Dokumenty wycofane i odłożone", Kategoria = TaskCategory.Dokumenty,
+        Resources = TaskResources.Sql, Ryzyko = TaskRisk.BezZapisu, Odwracalne = false, Podstawowe = false,
+        Wplyw = WplywNaMigracje.Higiena)]
     public sealed class NiezatwierdzoneTask : ZadanieSqloweBase<NiezatwierdzoneParams>
     {
         protected override string Akcja(NiezatwierdzoneParams p) => "raport";
@@ -39,7 +43,7 @@ namespace Priretia.MigrationAssistant.Tasks.Dokumenty
             // This adds up the gross values of the listed documents and shows the total as a
             // warning.
             yield return MiaraAnalizy.SumaKwot(findings, "Brutto", "WARTOŚĆ DOKUMENTÓW ROBOCZYCH",
-                                               "zł", Severity.Warning);
+                                               "zł", Severity.Ostrzezenie);
         }
 
         protected override ZapytanieAnalizy Zapytanie(ITaskContext ctx, NiezatwierdzoneParams p)

@@ -5,6 +5,7 @@ using Priretia.MigrationAssistant.Core.Execution;
 using Priretia.MigrationAssistant.Core.Findings;
 using Priretia.MigrationAssistant.Core.Parameters;
 using Priretia.MigrationAssistant.Tasks.Wspolne;
+using Priretia.MigrationAssistant.Core.Tasks;
 
 namespace Priretia.MigrationAssistant.Tasks.Dokumenty
 {
@@ -37,14 +38,17 @@ namespace Priretia.MigrationAssistant.Tasks.Dokumenty
     /// Zadanie tylko raportuje. Granica liczona jest od daty odniesienia przebiegu, a
     /// ostrzeżenie obejmuje dokumenty starsze od granicy o 5 lat i więcej.
     /// </remarks>
+    [MigrationTask(Id = "dokumenty.starsze-niz-lat", Nazwa = "Dokumenty starsze niż N lat", Kategoria = TaskCategory.Dokumenty,
+        Resources = TaskResources.Sql, Ryzyko = TaskRisk.BezZapisu, Odwracalne = false, Podstawowe = true,
+        Wplyw = WplywNaMigracje.Wolumen)]
     public sealed class StarszeNizLatTask : ZadanieSqloweBase<StarszeNizLatParams>
     {
         protected override string Akcja(StarszeNizLatParams p) => "poza zakresem";
 
         protected override IEnumerable<MiaraAnalizy> Miary(IReadOnlyList<Finding> findings, StarszeNizLatParams p)
         {
-            yield return MiaraAnalizy.SumaKwot(findings, "Brutto", "WARTOŚĆ BRUTTO", "zł", Severity.Info);
-            yield return MiaraAnalizy.LiczbaRoznych(findings, "Symbol kontrahenta", "KONTRAHENTÓW", Severity.Info);
+            yield return MiaraAnalizy.SumaKwot(findings, "Brutto", "WARTOŚĆ BRUTTO", "zł", Severity.Czysty);
+            yield return MiaraAnalizy.LiczbaRoznych(findings, "Symbol kontrahenta", "KONTRAHENTÓW", Severity.Czysty);
         }
 
         protected override ZapytanieAnalizy Zapytanie(ITaskContext ctx, StarszeNizLatParams p)

@@ -4,6 +4,7 @@ using Priretia.MigrationAssistant.Core.Execution;
 using Priretia.MigrationAssistant.Core.Findings;
 using Priretia.MigrationAssistant.Core.Parameters;
 using Priretia.MigrationAssistant.Tasks.Wspolne;
+using Priretia.MigrationAssistant.Core.Tasks;
 
 namespace Priretia.MigrationAssistant.Tasks.Dokumenty;
 
@@ -31,6 +32,9 @@ public sealed class SumaPozycjiParams : ITaskParameters
 ///
 /// Suma kwot pozycji ma się zgadzać z wartością nagłówka.
 /// </summary>
+[MigrationTask(Id = "dokumenty.suma-pozycji", Nazwa = "Suma pozycji a wartość dokumentu", Kategoria = TaskCategory.Dokumenty,
+    Resources = TaskResources.Sql, Ryzyko = TaskRisk.BezZapisu, Odwracalne = false, Podstawowe = false,
+    Wplyw = WplywNaMigracje.Higiena)]
 public sealed class SumaPozycjiTask : ZadanieSqloweBase<SumaPozycjiParams>
 {
     protected override string Akcja(SumaPozycjiParams p) => "raport";
@@ -39,7 +43,7 @@ public sealed class SumaPozycjiTask : ZadanieSqloweBase<SumaPozycjiParams>
         IReadOnlyList<Finding> findings, SumaPozycjiParams p)
     {
         yield return MiaraAnalizy.SumaKwot(findings, "Różnica", "ŁĄCZNA RÓŻNICA",
-                                           jednostka: "zł", wPelnej: Severity.Ostrzezenie);
+                                           waluta: "zł", waga: Severity.Ostrzezenie);
     }
 
     /// <summary>
@@ -93,7 +97,7 @@ public sealed class SumaPozycjiTask : ZadanieSqloweBase<SumaPozycjiParams>
             ? OcenaWiersza.Czysty("zaokrąglenie")
             : OcenaWiersza.Ostrzezenie(
                 $"różnica {roznica.ToString("0.00", CultureInfo.CurrentCulture)}",
-                opisUzytkownikowi: true);
+                Przejrzane: true);
     }
 
     protected override string? Komunikat(AnalysisResult wynik, SumaPozycjiParams p) =>

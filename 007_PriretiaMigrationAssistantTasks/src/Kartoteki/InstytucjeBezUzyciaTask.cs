@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Priretia.MigrationAssistant.Core.Execution;
 using Priretia.MigrationAssistant.Tasks.Wspolne;
+using Priretia.MigrationAssistant.Core.Tasks;
 
 namespace Priretia.MigrationAssistant.Tasks.Kartoteki
 {
@@ -17,6 +18,9 @@ namespace Priretia.MigrationAssistant.Tasks.Kartoteki
     /// <para>Klucz to <c>is__Instytucja.is_Id</c>. Instytucje, których nazwa lub symbol
     /// zawiera jedną z nazw chronionych, są wykluczane.</para>
     /// </remarks>
+    [MigrationTask(Id = "kartoteki.instytucje-bez-uzycia", Nazwa = "Instytucje finansowe bez użycia", Kategoria = TaskCategory.Kartoteki,
+        Resources = TaskResources.Sql | TaskResources.SqlWrite, Ryzyko = TaskRisk.Niskie, Odwracalne = true, Podstawowe = true,
+        Wplyw = WplywNaMigracje.Wolumen)]
     public sealed class InstytucjeBezUzyciaTask : ZadanieUsuwaniaSql<InstytucjeBezUzyciaParams>
     {
         protected override string Tabela        => "is__Instytucja";

@@ -3,6 +3,7 @@ using Priretia.MigrationAssistant.Core.Execution;
 using Priretia.MigrationAssistant.Core.Findings;
 using Priretia.MigrationAssistant.Core.Parameters;
 using Priretia.MigrationAssistant.Tasks.Wspolne;
+using Priretia.MigrationAssistant.Core.Tasks;
 
 namespace Priretia.MigrationAssistant.Tasks.Kartoteki
 {
@@ -25,6 +26,9 @@ namespace Priretia.MigrationAssistant.Tasks.Kartoteki
     /// wpis w <c>nz__Finanse</c>. Wymaganie wszystkich czterech warunków jednocześnie jest
     /// celowe: wystarczy jeden ślad w historii i osoba przestaje być kandydatem.
     /// </remarks>
+    [MigrationTask(Id = "kartoteki.pracownicy-bez-powiazan", Nazwa = "Pracownicy bez powiązań", Kategoria = TaskCategory.Kartoteki,
+        Resources = TaskResources.Sql | TaskResources.SqlWrite, Ryzyko = TaskRisk.Niskie, Odwracalne = true, Podstawowe = true,
+        Wplyw = WplywNaMigracje.Wolumen)]
     public sealed class PracownicyBezPowiazanTask : ZadanieAktualizacjiSql<PracownicyBezPowiazanParams>
     {
         protected override string Tabela => "pr_Pracownik";

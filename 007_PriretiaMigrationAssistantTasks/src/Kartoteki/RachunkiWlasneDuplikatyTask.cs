@@ -3,6 +3,7 @@ using System.Globalization;
 using Priretia.MigrationAssistant.Core.Execution;
 using Priretia.MigrationAssistant.Core.Parameters;
 using Priretia.MigrationAssistant.Tasks.Wspolne;
+using Priretia.MigrationAssistant.Core.Tasks;
 
 namespace Priretia.MigrationAssistant.Tasks.Kartoteki
 {
@@ -27,6 +28,9 @@ namespace Priretia.MigrationAssistant.Tasks.Kartoteki
     /// <para>Normalizacja numeru: kolumna <c>rb_NumerZnormalizowany</c>, a gdy jest pusta –
     /// <c>rb_Numer</c> bez spacji i myślników.</para>
     /// </remarks>
+    [MigrationTask(Id = "kartoteki.rachunki-wlasne-duplikaty", Nazwa = "Rachunki własne z powtórzonym numerem", Kategoria = TaskCategory.Kartoteki,
+        Resources = TaskResources.Sql, Ryzyko = TaskRisk.BezZapisu, Odwracalne = false, Podstawowe = false,
+        Wplyw = WplywNaMigracje.Higiena)]
     public sealed class RachunkiWlasneDuplikatyTask : ZadanieSqloweBase<RachunkiWlasneDuplikatyParams>
     {
         /// <summary>

@@ -39,9 +39,9 @@ namespace Priretia.MigrationAssistant.Tasks.Kontrahenci
                 // Any result not listed below falls through and counts as a successful change.
                 switch (await zapis.DezaktywujAsync(ctx.Sql, khId, ct).ConfigureAwait(false))
                 {
-                    case WynikDezaktywacji.JuzNieaktywny:
+                    case WynikDezaktywacji.JuzNieaktywna:
                         return "kartoteka była już nieaktywna";
-                    case WynikDezaktywacji.Zniknal:
+                    case WynikDezaktywacji.BrakKartoteki:
                         return "kartoteki nie ma już w bazie";
                 }
 

@@ -113,6 +113,9 @@ namespace Priretia.MigrationAssistant.Tasks.Kontrahenci
     /// (<see cref="IKontrahenciQueries.BezDokumentowOdAsync"/>) i nie ma nic wspólnego z Sferą;
     /// Sfera wchodzi dopiero przy wykonaniu, i tylko gdy wybrany tryb to wskazuje.
     /// </summary>
+    [MigrationTask(Id = "kontrahenci.dezaktywuj-bez-transakcji", Nazwa = "Kontrahenci bez dokumentów", Kategoria = TaskCategory.Kontrahenci,
+        Resources = TaskResources.Sql | TaskResources.SqlWrite | TaskResources.Sfera, Ryzyko = TaskRisk.Srednie, Odwracalne = false, Podstawowe = true,
+        Wplyw = WplywNaMigracje.Wolumen)]
     public sealed class DezaktywujBezTransakcjiTask : MigrationTaskBase<DezaktywujBezTransakcjiParams>
     {
         private readonly IKontrahenciQueries _q;

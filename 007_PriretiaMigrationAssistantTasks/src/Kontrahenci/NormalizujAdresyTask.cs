@@ -2,9 +2,13 @@ using System.Collections.Generic;
 using Priretia.MigrationAssistant.Core.Execution;
 using Priretia.MigrationAssistant.Core.Findings;
 using Priretia.MigrationAssistant.Tasks.Wspolne;
+using Priretia.MigrationAssistant.Core.Tasks;
 
 namespace Priretia.MigrationAssistant.Tasks.Kontrahenci
 {
+    [MigrationTask(Id = "kontrahenci.normalizuj-adresy", Nazwa = "Kody pocztowe i spacje w adresach", Kategoria = TaskCategory.Kontrahenci,
+        Resources = TaskResources.Sql | TaskResources.SqlWrite, Ryzyko = TaskRisk.Niskie, Odwracalne = true, Podstawowe = false,
+        Wplyw = WplywNaMigracje.Higiena)]
     public sealed class NormalizujAdresyTask : ZadanieAktualizacjiSql<NormalizujAdresyParams>
     {
         protected override string Tabela => "adr__Ewid";

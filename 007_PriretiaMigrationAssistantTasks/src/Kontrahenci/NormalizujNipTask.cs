@@ -7,6 +7,7 @@ using Priretia.MigrationAssistant.Core.Findings;
 using Priretia.MigrationAssistant.Core.Parameters;
 using Priretia.MigrationAssistant.Data.GtCommands;
 using Priretia.MigrationAssistant.Tasks.Wspolne;
+using Priretia.MigrationAssistant.Core.Tasks;
 
 namespace Priretia.MigrationAssistant.Tasks.Kontrahenci
 {
@@ -18,6 +19,9 @@ namespace Priretia.MigrationAssistant.Tasks.Kontrahenci
         public ValidationResult Waliduj() => ValidationResult.Ok;
     }
 
+    [MigrationTask(Id = "kontrahenci.normalizuj-nip-regon", Nazwa = "Normalizacja NIP", Kategoria = TaskCategory.Kontrahenci,
+        Resources = TaskResources.Sql | TaskResources.SqlWrite, Ryzyko = TaskRisk.Niskie, Odwracalne = true, Podstawowe = true,
+        Wplyw = WplywNaMigracje.Bloker)]
     public sealed class NormalizujNipTask : ZadanieSqloweBase<NormalizujNipParams>
     {
         protected override string Akcja(NormalizujNipParams p) => "Normalizuj";

@@ -20,9 +20,9 @@ namespace Priretia.MigrationAssistant.Tasks.Kontrahenci
         public string? NazwaFlagi { get; set; }
 
         /// <summary>
-        /// Leaving the flag option off selects the Bezpiecznik mode; turning it on selects Flaga.
+        /// Leaving the flag option off selects plain deactivation (Dezaktywuj, the SQL path); turning it on selects DezaktywujINadajFlage.
         /// </summary>
-        public TrybDezaktywacji Tryb => NadajFlage ? TrybDezaktywacji.Flaga : TrybDezaktywacji.Bezpiecznik;
+        public TrybDezaktywacji Tryb => NadajFlage ? TrybDezaktywacji.DezaktywujINadajFlage : TrybDezaktywacji.Dezaktywuj;
 
         /// <summary>
         /// When flagging is turned on, a flag name is required; a blank name fails validation

@@ -25,6 +25,9 @@ namespace Priretia.MigrationAssistant.Tasks.Kontrahenci
     /// Zadanie podaje liczbę dokumentów i datę ostatniego dokumentu każdej
     /// kartoteki - ale decyzję podejmuje człowiek.
     /// </summary>
+    [MigrationTask(Id = "kontrahenci.uporzadkuj-powielone-nipy", Nazwa = "Powtórzone NIP-y", Kategoria = TaskCategory.Kontrahenci,
+        Resources = TaskResources.Sql | TaskResources.SqlWrite | TaskResources.Sfera, Ryzyko = TaskRisk.Srednie, Odwracalne = false, Podstawowe = true,
+        Wplyw = WplywNaMigracje.Bloker)]
     public sealed class UporzadkujPowieloneNipyTask
         : MigrationTaskBase<UporzadkujPowieloneNipyParams>
     {
@@ -173,7 +176,7 @@ ORDER BY z.NipCyfry, [Dokumentów] DESC, z.kh_Id;",
             wynik.Miary = new[]
             {
                 new MiaraAnalizy("GRUP DO ROZSTRZYGNIĘCIA", grup.ToString("N0", CultureInfo.CurrentCulture),
-                    grup > 0 ? Severity.Warning : Severity.Info),
+                    grup > 0 ? Severity.Ostrzezenie : Severity.Czysty),
             };
             if (grup > 0)
                 wynik.Komunikat = grup + " grup kartotek dzieli ten sam NIP. W każdej grupie zaznacz "

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Priretia.MigrationAssistant.Core.Parameters;
+using Priretia.MigrationAssistant.Core.Tasks;
 
 namespace Priretia.MigrationAssistant.Tasks.Kontrahenci
 {
@@ -17,6 +18,9 @@ namespace Priretia.MigrationAssistant.Tasks.Kontrahenci
     /// This task lists only customer groups that no customer record references. The Kart column is
     /// therefore always 0 here.
     /// </summary>
+    [MigrationTask(Id = "kontrahenci.usun-nieuzywane-grupy", Nazwa = "Nieużywane grupy kontrahentów", Kategoria = TaskCategory.Kontrahenci,
+        Resources = TaskResources.Sql | TaskResources.SqlWrite, Ryzyko = TaskRisk.Niskie, Odwracalne = true, Podstawowe = true,
+        Wplyw = WplywNaMigracje.Wolumen)]
     public sealed class UsunNieuzywaneGrupyTask : Wspolne.ZadanieUsuwaniaSql<UsunNieuzywaneGrupyParams>
     {
         protected override string Tabela => "sl_GrupaKh";

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Numerics;
 using Priretia.MigrationAssistant.Core.Parameters;
+using Priretia.MigrationAssistant.Core.Tasks;
 
 namespace Priretia.MigrationAssistant.Tasks.Kontrahenci
 {
@@ -38,6 +39,9 @@ namespace Priretia.MigrationAssistant.Tasks.Kontrahenci
     /// żeby nie sygnalizować fałszywych błędów.
     /// </para>
     /// </summary>
+    [MigrationTask(Id = "kontrahenci.waliduj-rachunki", Nazwa = "Rachunki bankowe bez poprawnego IBAN", Kategoria = TaskCategory.Kontrahenci,
+        Resources = TaskResources.Sql, Ryzyko = TaskRisk.BezZapisu, Odwracalne = false, Podstawowe = true,
+        Wplyw = WplywNaMigracje.Bloker)]
     public sealed class WalidujRachunkiTask : Wspolne.ZadanieSqloweBase<WalidujRachunkiParams>
     {
         protected override string Akcja(WalidujRachunkiParams p) => "raport";
@@ -94,7 +98,7 @@ ORDER BY k.kh_Symbol;", null, "RbId", new[] { "Symbol", "Nazwa" });
         /// provided its severity is not Info.
         /// </summary>
         protected override bool Pokazac(IDictionary<string, object> wiersz, Wspolne.OcenaWiersza ocena, WalidujRachunkiParams p)
-            => !p.TylkoBledne || ocena.Waga != Core.Findings.Severity.Info;
+            => !p.TylkoBledne || ocena.Waga != Core.Findings.Severity.Czysty;
 
         protected override string Komunikat(Core.Execution.AnalysisResult wynik, WalidujRachunkiParams p)
             => wynik.ZOstrzezeniem != 0 || wynik.Wykluczonych != 0

@@ -5,6 +5,7 @@ using Priretia.MigrationAssistant.Core.Execution;
 using Priretia.MigrationAssistant.Core.Findings;
 using Priretia.MigrationAssistant.Core.Parameters;
 using Priretia.MigrationAssistant.Tasks.Wspolne;
+using Priretia.MigrationAssistant.Core.Tasks;
 
 namespace Priretia.MigrationAssistant.Tasks.Magazyny;
 
@@ -27,6 +28,9 @@ public sealed class MagazynyBezRuchuParams : ITaskParameters
 /// Magazyn da się usunąć tylko pusty. Dlatego raport pokazuje osobno te ze stanem:
 /// najpierw zero, dopiero potem wykreślenie.
 /// </summary>
+[MigrationTask(Id = "magazyny.magazyny-bez-ruchu", Nazwa = "Magazyny bez ruchu", Kategoria = TaskCategory.Magazyny,
+    Resources = TaskResources.Sql, Ryzyko = TaskRisk.BezZapisu, Odwracalne = false, Podstawowe = true,
+    Wplyw = WplywNaMigracje.Wolumen)]
 public sealed class MagazynyBezRuchuTask : ZadanieSqloweBase<MagazynyBezRuchuParams>
 {
     protected override string Akcja(MagazynyBezRuchuParams p) => "raport";
@@ -36,7 +40,7 @@ public sealed class MagazynyBezRuchuTask : ZadanieSqloweBase<MagazynyBezRuchuPar
     {
         // Ile pozycji stanu trzeba wyzerować, żeby te magazyny dało się wykreślić.
         yield return MiaraAnalizy.SumaIlosci(findings, "Pozycji ze stanem",
-            "POZYCJI ZE STANEM", null, Severity.Info);
+            "POZYCJI ZE STANEM", null, Severity.Czysty);
     }
 
     // Limit w parametrze — nie hardcode. „Ruch” = dowolny dokument magazynowy.

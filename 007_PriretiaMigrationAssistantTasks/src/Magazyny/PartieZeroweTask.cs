@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Priretia.MigrationAssistant.Core.Execution;
 using Priretia.MigrationAssistant.Core.Findings;
 using Priretia.MigrationAssistant.Tasks.Wspolne;
+using Priretia.MigrationAssistant.Core.Tasks;
 
 namespace Priretia.MigrationAssistant.Tasks.Magazyny
 {
@@ -16,6 +17,9 @@ namespace Priretia.MigrationAssistant.Tasks.Magazyny
     /// Undo odtwarza każdy usunięty wiersz instrukcją INSERT.
     /// </para>
     /// </summary>
+    [MigrationTask(Id = "magazyny.partie-zerowe", Nazwa = "Zerowe wiersze stanów", Kategoria = TaskCategory.Magazyny,
+        Resources = TaskResources.Sql | TaskResources.SqlWrite, Ryzyko = TaskRisk.Niskie, Odwracalne = true, Podstawowe = true,
+        Wplyw = WplywNaMigracje.Wolumen)]
     public sealed class PartieZeroweTask : ZadanieSqloweBase<PartieZeroweParams>
     {
         /// <summary>

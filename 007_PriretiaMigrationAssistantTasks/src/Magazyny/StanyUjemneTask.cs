@@ -5,6 +5,7 @@ using Priretia.MigrationAssistant.Core.Execution;
 using Priretia.MigrationAssistant.Core.Findings;
 using Priretia.MigrationAssistant.Core.Parameters;
 using Priretia.MigrationAssistant.Tasks.Wspolne;
+using Priretia.MigrationAssistant.Core.Tasks;
 
 namespace Priretia.MigrationAssistant.Tasks.Magazyny
 {
@@ -27,6 +28,9 @@ namespace Priretia.MigrationAssistant.Tasks.Magazyny
     /// Raport wierszy <c>tw_Stan</c> z ujemnym <c>st_Stan</c>. Zadanie <b>nie zapisuje nic</b>
     /// — poprawa to dokument w GT. Ujemny stan blokuje <b>start w nexo</b>.
     /// </summary>
+    [MigrationTask(Id = "magazyny.stany-ujemne", Nazwa = "Stany ujemne", Kategoria = TaskCategory.Magazyny,
+        Resources = TaskResources.Sql, Ryzyko = TaskRisk.BezZapisu, Odwracalne = false, Podstawowe = true,
+        Wplyw = WplywNaMigracje.Bloker)]
     public sealed class StanyUjemneTask
         : ZadanieSqloweBase<StanyUjemneParams>
     {
@@ -40,7 +44,7 @@ namespace Priretia.MigrationAssistant.Tasks.Magazyny
             // Negative stock blocks the start in nexo, so the quantity total is raised at error
             // severity.
             yield return Core.Findings.MiaraAnalizy.SumaIlosci(findings, "Stan",
-                "SUMA STANÓW UJEMNYCH", null, Core.Findings.Severity.Blad);
+                "SUMA STANÓW UJEMNYCH", null, Core.Findings.Severity.Wykluczony);
             yield return Core.Findings.MiaraAnalizy.LiczbaRoznych(findings, "Magazyn", "MAGAZYNÓW");
         }
 
@@ -84,7 +88,7 @@ ORDER BY s.st_Stan;",
         {
             var stan = Kwota(wiersz, "Stan");
             return stan <= p.ProgOstrzezenia
-                ? OcenaWiersza.Ostrzezenie(stan.ToString("0.###", CultureInfo.CurrentCulture), aktywny: true)
+                ? OcenaWiersza.Ostrzezenie(stan.ToString("0.###", CultureInfo.CurrentCulture), Przejrzane: true)
                 : OcenaWiersza.Czysty(stan.ToString("0.###", CultureInfo.CurrentCulture));
         }
 

@@ -5,6 +5,7 @@ using Priretia.MigrationAssistant.Core.Execution;
 using Priretia.MigrationAssistant.Core.Findings;
 using Priretia.MigrationAssistant.Core.Parameters;
 using Priretia.MigrationAssistant.Tasks.Wspolne;
+using Priretia.MigrationAssistant.Core.Tasks;
 
 namespace Priretia.MigrationAssistant.Tasks.PolaWlasne;
 
@@ -24,6 +25,9 @@ public sealed class MapowanieNaNexoParams : ITaskParameters
 /// Zadanie analizowe: nic w bazie nie zmienia. To jest mapa do rozmowy —
 /// które kolumny <c>pw_Pole</c> są używane, a które można w ogóle pominąć.
 /// </summary>
+[MigrationTask(Id = "polawlasne.mapowanie-na-nexo", Nazwa = "Mapowanie pól własnych na nexo", Kategoria = TaskCategory.PolaWlasne,
+    Resources = TaskResources.Sql, Ryzyko = TaskRisk.BezZapisu, Odwracalne = false, Podstawowe = false,
+    Wplyw = WplywNaMigracje.Higiena)]
 public sealed class MapowanieNaNexoTask : ZadanieSqloweBase<MapowanieNaNexoParams>
 {
     protected override string Akcja(MapowanieNaNexoParams p) => "do mapowania";

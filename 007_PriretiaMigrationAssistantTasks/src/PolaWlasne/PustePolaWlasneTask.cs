@@ -5,6 +5,7 @@ using Priretia.MigrationAssistant.Core.Execution;
 using Priretia.MigrationAssistant.Core.Findings;
 using Priretia.MigrationAssistant.Core.Parameters;
 using Priretia.MigrationAssistant.Tasks.Wspolne;
+using Priretia.MigrationAssistant.Core.Tasks;
 
 namespace Priretia.MigrationAssistant.Tasks.PolaWlasne;
 
@@ -25,6 +26,9 @@ public sealed class PustePolaWlasneParams : ITaskParameters
 /// Pola, które mają nazwę, ale nikt ich nie wypełnia, nie potrzebują
 /// odpowiedników.
 /// </summary>
+[MigrationTask(Id = "polawlasne.puste-pola-wlasne", Nazwa = "Puste pola własne kontrahentów", Kategoria = TaskCategory.PolaWlasne,
+    Resources = TaskResources.Sql, Ryzyko = TaskRisk.BezZapisu, Odwracalne = false, Podstawowe = false,
+    Wplyw = WplywNaMigracje.Higiena)]
 public sealed class PustePolaWlasneTask : ZadanieSqloweBase<PustePolaWlasneParams>
 {
     protected override string Akcja(PustePolaWlasneParams p) => "raport";

@@ -4,6 +4,7 @@ using Priretia.MigrationAssistant.Core.Execution;
 using Priretia.MigrationAssistant.Core.Findings;
 using Priretia.MigrationAssistant.Core.Parameters;
 using Priretia.MigrationAssistant.Tasks.Wspolne;
+using Priretia.MigrationAssistant.Core.Tasks;
 
 namespace Priretia.MigrationAssistant.Tasks.Rozrachunki
 {
@@ -18,6 +19,9 @@ namespace Priretia.MigrationAssistant.Tasks.Rozrachunki
     /// <summary>
     /// Rozrachunki, którym zniknął dokument źródłowy.
     /// </summary>
+    [MigrationTask(Id = "rozrachunki.bez-dokumentu-zrodlowego", Nazwa = "Rozrachunki bez dokumentu źródłowego", Kategoria = TaskCategory.Rozrachunki,
+        Resources = TaskResources.Sql, Ryzyko = TaskRisk.BezZapisu, Odwracalne = false, Podstawowe = false,
+        Wplyw = WplywNaMigracje.Higiena)]
     public sealed class BezDokumentuZrodlowegoTask : ZadanieSqloweBase<BezDokumentuZrodlowegoParams>
     {
         protected override string Akcja(BezDokumentuZrodlowegoParams p) => "raport";

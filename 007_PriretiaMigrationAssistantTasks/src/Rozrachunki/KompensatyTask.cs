@@ -8,6 +8,7 @@ using Priretia.MigrationAssistant.Core.Findings;
 using Priretia.MigrationAssistant.Core.Parameters;
 using Priretia.MigrationAssistant.Sfera.Repositories;
 using Priretia.MigrationAssistant.Tasks.Wspolne;
+using Priretia.MigrationAssistant.Core.Tasks;
 
 namespace Priretia.MigrationAssistant.Tasks.Rozrachunki
 {
@@ -32,6 +33,9 @@ namespace Priretia.MigrationAssistant.Tasks.Rozrachunki
     /// Cofnięcie nie jest skryptem SQL: rozliczenie usuwa się ręcznie w GT.
     /// Raport dostaje adnotację.
     /// </summary>
+    [MigrationTask(Id = "rozrachunki.kompensaty", Nazwa = "Kompensaty należności i zobowiązań", Kategoria = TaskCategory.Rozrachunki,
+        Resources = TaskResources.Sql | TaskResources.Sfera, Ryzyko = TaskRisk.Srednie, Odwracalne = false, Podstawowe = true,
+        Wplyw = WplywNaMigracje.Wolumen)]
     public sealed class KompensatyTask : ZadanieSqloweBase<KompensatyParams>
     {
         private readonly IRozrachunkiSfera _sfera;
@@ -52,9 +56,9 @@ namespace Priretia.MigrationAssistant.Tasks.Rozrachunki
         protected override IEnumerable<MiaraAnalizy> Miary(IReadOnlyList<Finding> findings, KompensatyParams p)
         {
             yield return MiaraAnalizy.SumaKwot(findings, "Do kompensaty",
-                "ŁĄCZNA KWOTA KOMPENSAT", waluta: "zł", substancja: Severity.Warning);
+                "ŁĄCZNA KWOTA KOMPENSAT", waluta: "zł", waga: Severity.Ostrzezenie);
             yield return MiaraAnalizy.LiczbaRoznych(findings, "Symbol kontrahenta",
-                "KONTRAHENTÓW", substancja: Severity.Info);
+                "KONTRAHENTÓW", waga: Severity.Czysty);
         }
 
         /// <summary>
@@ -107,7 +111,7 @@ ORDER BY k.kh_Symbol, [Do kompensaty] DESC;", null, "FinId", new[] { "Symbol kon
             // When confirmation is required, pairs come in as warnings so that they start
             // unticked, because an offset cannot be undone in SQL.
             return p.WymagajPotwierdzenia
-                ? OcenaWiersza.Ostrzezenie(tekst, warunkowa: false)
+                ? OcenaWiersza.Ostrzezenie(tekst, Przejrzane: false)
                 : OcenaWiersza.Czysty(tekst);
         }
 

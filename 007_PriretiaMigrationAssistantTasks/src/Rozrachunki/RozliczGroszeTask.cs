@@ -8,6 +8,7 @@ using Priretia.MigrationAssistant.Core.Findings;
 using Priretia.MigrationAssistant.Core.Parameters;
 using Priretia.MigrationAssistant.Sfera.Repositories;
 using Priretia.MigrationAssistant.Tasks.Wspolne;
+using Priretia.MigrationAssistant.Core.Tasks;
 
 namespace Priretia.MigrationAssistant.Tasks.Rozrachunki;
 
@@ -17,6 +18,9 @@ namespace Priretia.MigrationAssistant.Tasks.Rozrachunki;
 /// Zadanie dotyczy właśnie tej drobnej wartości — nie wyrówna salda, które
 /// różni się o tysiące.
 /// </summary>
+[MigrationTask(Id = "rozrachunki.rozlicz-grosze", Nazwa = "Groszowe reszty rozrachunków", Kategoria = TaskCategory.Rozrachunki,
+    Resources = TaskResources.Sql | TaskResources.Sfera, Ryzyko = TaskRisk.Srednie, Odwracalne = false, Podstawowe = true,
+    Wplyw = WplywNaMigracje.Wolumen)]
 public sealed class RozliczGroszeTask : ZadanieSqloweBase<RozliczGroszeParams>
 {
     private const int TypNaleznosc = 39;
@@ -36,9 +40,9 @@ public sealed class RozliczGroszeTask : ZadanieSqloweBase<RozliczGroszeParams>
         // The total sums the remaining amounts of the findings, which is the amount the task would
         // write off.
         yield return MiaraAnalizy.SumaKwot(findings, "Pozostało", "ŁĄCZNIE DO ODPISANIA",
-            "zł", Severity.Info);
+            "zł", Severity.Czysty);
         yield return MiaraAnalizy.LiczbaRoznych(findings, "Symbol kontrahenta", "KONTRAHENTÓW",
-            Severity.None);
+            Severity.Czysty);
     }
 
     // Tylko zobowiązania i należności, bez nieściągalnych — u nich kwota zostaje celowo.

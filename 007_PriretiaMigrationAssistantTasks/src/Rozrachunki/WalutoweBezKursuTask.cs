@@ -5,6 +5,7 @@ using Priretia.MigrationAssistant.Core.Execution;
 using Priretia.MigrationAssistant.Core.Findings;
 using Priretia.MigrationAssistant.Core.Parameters;
 using Priretia.MigrationAssistant.Tasks.Wspolne;
+using Priretia.MigrationAssistant.Core.Tasks;
 
 namespace Priretia.MigrationAssistant.Tasks.Rozrachunki;
 
@@ -26,6 +27,9 @@ public sealed class WalutoweBezKursuParams : ITaskParameters
 /// Zadanie analizowe: niczego w bazie nie zmienia, pokazuje tylko, gdzie
 /// brakuje kursu albo kurs jest niedodatni.
 /// </summary>
+[MigrationTask(Id = "rozrachunki.walutowe-bez-kursu", Nazwa = "Rozrachunki walutowe bez kursu", Kategoria = TaskCategory.Rozrachunki,
+    Resources = TaskResources.Sql, Ryzyko = TaskRisk.BezZapisu, Odwracalne = false, Podstawowe = true,
+    Wplyw = WplywNaMigracje.Bloker)]
 public sealed class WalutoweBezKursuTask : ZadanieSqloweBase<WalutoweBezKursuParams>
 {
     protected override string Akcja(WalutoweBezKursuParams p) => "raport";

@@ -4,6 +4,7 @@ using Priretia.MigrationAssistant.Core.Execution;
 using Priretia.MigrationAssistant.Core.Findings;
 using Priretia.MigrationAssistant.Core.Parameters;
 using Priretia.MigrationAssistant.Tasks.Wspolne;
+using Priretia.MigrationAssistant.Core.Tasks;
 
 namespace Priretia.MigrationAssistant.Tasks.Slowniki
 {
@@ -12,6 +13,9 @@ namespace Priretia.MigrationAssistant.Tasks.Slowniki
     ///
     /// Wyszukiwanie po nazwie, nie po nazwie-i-typie.
     /// </summary>
+    [MigrationTask(Id = "slowniki.formy-platnosci-duplikaty", Nazwa = "Powtórzone formy płatności", Kategoria = TaskCategory.Slowniki,
+        Resources = TaskResources.Sql, Ryzyko = TaskRisk.BezZapisu, Odwracalne = false, Podstawowe = false,
+        Wplyw = WplywNaMigracje.Higiena)]
     public sealed class FormyPlatnosciDuplikatyTask
         : ZadanieSqloweBase<FormyPlatnosciDuplikatyParams>
     {

@@ -5,6 +5,7 @@ using Priretia.MigrationAssistant.Core.Execution;
 using Priretia.MigrationAssistant.Core.Findings;
 using Priretia.MigrationAssistant.Core.Parameters;
 using Priretia.MigrationAssistant.Tasks.Wspolne;
+using Priretia.MigrationAssistant.Core.Tasks;
 
 namespace Priretia.MigrationAssistant.Tasks.Slowniki
 {
@@ -22,6 +23,9 @@ namespace Priretia.MigrationAssistant.Tasks.Slowniki
     /// <summary>
     /// Nieużywane kategorie.
     /// </summary>
+    [MigrationTask(Id = "slowniki.nieuzywane-kategorie", Nazwa = "Nieużywane kategorie", Kategoria = TaskCategory.Slowniki,
+        Resources = TaskResources.Sql | TaskResources.SqlWrite, Ryzyko = TaskRisk.Niskie, Odwracalne = true, Podstawowe = true,
+        Wplyw = WplywNaMigracje.Wolumen)]
     public sealed class NieuzywaneKategorieTask : ZadanieUsuwaniaSql<NieuzywaneKategorieParams>
     {
         protected override string Tabela => "sl_Kategoria";

@@ -4,6 +4,7 @@ using Priretia.MigrationAssistant.Core.Execution;
 using Priretia.MigrationAssistant.Core.Findings;
 using Priretia.MigrationAssistant.Core.Parameters;
 using Priretia.MigrationAssistant.Tasks.Wspolne;
+using Priretia.MigrationAssistant.Core.Tasks;
 
 namespace Priretia.MigrationAssistant.Tasks.Slowniki
 {
@@ -15,6 +16,9 @@ namespace Priretia.MigrationAssistant.Tasks.Slowniki
         public ValidationResult Waliduj() => ValidationResult.Ok;
     }
 
+    [MigrationTask(Id = "slowniki.nieuzywane-pozycje-slownikow", Nazwa = "Nieużywane pozycje słowników", Kategoria = TaskCategory.Slowniki,
+        Resources = TaskResources.Sql | TaskResources.SqlWrite, Ryzyko = TaskRisk.Niskie, Odwracalne = true, Podstawowe = true,
+        Wplyw = WplywNaMigracje.Wolumen)]
     public sealed class NieuzywanePozycjeSlownikowTask : ZadanieUsuwaniaSql<NieuzywanePozycjeSlownikowParams>
     {
         protected override string Tabela => "sl_Wlasny";

@@ -4,6 +4,7 @@ using Priretia.MigrationAssistant.Core.Execution;
 using Priretia.MigrationAssistant.Core.Findings;
 using Priretia.MigrationAssistant.Core.Parameters;
 using Priretia.MigrationAssistant.Tasks.Wspolne;
+using Priretia.MigrationAssistant.Core.Tasks;
 
 namespace Priretia.MigrationAssistant.Tasks.Slowniki
 {
@@ -21,6 +22,9 @@ namespace Priretia.MigrationAssistant.Tasks.Slowniki
     /// <summary>
     /// Użytkownicy aktywni bez dokumentów za dany okres.
     /// </summary>
+    [MigrationTask(Id = "slowniki.uzytkownicy-nieaktywni", Nazwa = "Użytkownicy bez dokumentów", Kategoria = TaskCategory.Slowniki,
+        Resources = TaskResources.Sql | TaskResources.SqlWrite, Ryzyko = TaskRisk.Niskie, Odwracalne = true, Podstawowe = false,
+        Wplyw = WplywNaMigracje.Higiena)]
     public sealed class UzytkownicyNieaktywniTask
         : ZadanieAktualizacjiSql<UzytkownicyNieaktywniParams>
     {
@@ -75,7 +79,7 @@ ORDER BY u.uz_Login;", new { granica }, "UzId", new[] { "Login", "Nazwisko" })
             // A NULL MAX means the employee never issued any document. That is still a candidate,
             // but it gets a warning instead of a clean mark.
             if (!wiersz.TryGetValue("Ostatni dokument", out var ost) || ost is null)
-                return OcenaWiersza.Ostrzezenie("nigdy nie wystawił dokumentu", warunkowa: false);
+                return OcenaWiersza.Ostrzezenie("nigdy nie wystawił dokumentu", Przejrzane: false);
 
             return OcenaWiersza.Czysty("bez aktywności w okresie");
         }

@@ -2,6 +2,7 @@ using System.Globalization;
 using Priretia.MigrationAssistant.Core.Execution;
 using Priretia.MigrationAssistant.Core.Parameters;
 using Priretia.MigrationAssistant.Tasks.Wspolne;
+using Priretia.MigrationAssistant.Core.Tasks;
 
 namespace Priretia.MigrationAssistant.Tasks.Spojnosc;
 
@@ -28,6 +29,9 @@ public sealed class KontrahenciBezTypuParams : ITaskParameters
 /// ani odbiorcy (kh_Rodzaj = 3 lub pusty). Nowy rodzaj wynika z historii
 /// dokumentów sprzedaży i zakupu albo z parametru domyślnego.
 /// </summary>
+[MigrationTask(Id = "spojnosc.kontrahenci-bez-typu", Nazwa = "Kontrahenci bez rodzaju", Kategoria = TaskCategory.Spojnosc,
+    Resources = TaskResources.Sql | TaskResources.SqlWrite, Ryzyko = TaskRisk.Niskie, Odwracalne = true, Podstawowe = false,
+    Wplyw = WplywNaMigracje.Higiena)]
 public sealed class KontrahenciBezTypuTask : ZadanieAktualizacjiSql<KontrahenciBezTypuParams>
 {
     private const int RodzajOba = 0;

@@ -1,6 +1,7 @@
 using Priretia.MigrationAssistant.Core.Execution;
 using Priretia.MigrationAssistant.Core.Parameters;
 using Priretia.MigrationAssistant.Tasks.Wspolne;
+using Priretia.MigrationAssistant.Core.Tasks;
 
 namespace Priretia.MigrationAssistant.Tasks.Spojnosc;
 
@@ -20,6 +21,9 @@ public sealed class OsieroconeObiektyParams : ITaskParameters
 /// (typ -12 = kh_Id, -14 = tw_Id). Z włączonym parametrem zatwierdzone rekordy
 /// są kasowane; bez niego zadanie działa jako raport.
 /// </summary>
+[MigrationTask(Id = "spojnosc.osierocone-obiekty", Nazwa = "Osierocone wpisy pól własnych", Kategoria = TaskCategory.Spojnosc,
+    Resources = TaskResources.Sql | TaskResources.SqlWrite, Ryzyko = TaskRisk.Niskie, Odwracalne = true, Podstawowe = true,
+    Wplyw = WplywNaMigracje.Wolumen)]
 public sealed class OsieroconeObiektyTask : ZadanieUsuwaniaSql<OsieroconeObiektyParams>
 {
     protected override string Tabela => "pw_Dane";

@@ -4,6 +4,7 @@ using Priretia.MigrationAssistant.Core.Findings;
 using Priretia.MigrationAssistant.Core.Parameters;
 using Priretia.MigrationAssistant.Data.GtCommands;
 using Priretia.MigrationAssistant.Tasks.Wspolne;
+using Priretia.MigrationAssistant.Core.Tasks;
 
 namespace Priretia.MigrationAssistant.Tasks.Spojnosc;
 
@@ -31,6 +32,9 @@ public sealed class ZnakiWSymbolachParams : ITaskParameters
 /// wskazany znak zastępujący, powtórzenia zastępnika są scalane, a zastępnik
 /// znika z końców symbolu.
 /// </summary>
+[MigrationTask(Id = "spojnosc.znaki-w-symbolach", Nazwa = "Niedozwolone znaki w symbolach", Kategoria = TaskCategory.Spojnosc,
+    Resources = TaskResources.Sql | TaskResources.SqlWrite, Ryzyko = TaskRisk.Niskie, Odwracalne = true, Podstawowe = true,
+    Wplyw = WplywNaMigracje.Bloker)]
 public sealed class ZnakiWSymbolachTask : ZadanieSqloweBase<ZnakiWSymbolachParams>
 {
     /// <summary>

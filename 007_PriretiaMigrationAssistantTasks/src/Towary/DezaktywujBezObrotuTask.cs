@@ -19,6 +19,9 @@ namespace Priretia.MigrationAssistant.Tasks.Towary
     /// jest używany, choć ostatni dokument mógł go opuścić — takie wiersze są
     /// wykluczane albo dostają ostrzeżenie.
     /// </summary>
+    [MigrationTask(Id = "towary.dezaktywuj-bez-obrotu", Nazwa = "Towary bez obrotu", Kategoria = TaskCategory.Towary,
+        Resources = TaskResources.Sql | TaskResources.Sfera, Ryzyko = TaskRisk.Srednie, Odwracalne = false, Podstawowe = true,
+        Wplyw = WplywNaMigracje.Wolumen)]
     public sealed class DezaktywujBezObrotuTask : ZadanieSqloweBase<DezaktywujBezObrotuParams>
     {
         private readonly ITowarySfera _sfera;
@@ -32,9 +35,9 @@ namespace Priretia.MigrationAssistant.Tasks.Towary
         {
             switch (p.Tryb)
             {
-                case TrybDezaktywacji.WylaczKatalog:
+                case TrybDezaktywacji.DezaktywujINadajFlage:
                     return "Dezaktywuj i nadaj flagę";
-                case TrybDezaktywacji.TylkoOznacz:
+                case TrybDezaktywacji.TylkoNadajFlage:
                     return "Nadaj flagę";
                 default:
                     return "Dezaktywuj";

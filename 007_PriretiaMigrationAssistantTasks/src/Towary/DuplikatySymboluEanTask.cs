@@ -16,6 +16,9 @@ namespace Priretia.MigrationAssistant.Tasks.Towary
     ///
     /// Kod EAN szukamy najpierw w polu tw_PodstKodKresk, a gdy puste — w tw_KodKreskowy.
     /// </summary>
+    [MigrationTask(Id = "towary.duplikaty-symbolu-ean", Nazwa = "Powtórzone symbole i kody EAN", Kategoria = TaskCategory.Towary,
+        Resources = TaskResources.Sql, Ryzyko = TaskRisk.BezZapisu, Odwracalne = false, Podstawowe = true,
+        Wplyw = WplywNaMigracje.Bloker)]
     public sealed class DuplikatySymboluEanTask : ZadanieSqloweBase<DuplikatySymboluEanParams>
     {
         protected override string Akcja(DuplikatySymboluEanParams p) => "raport";
@@ -74,7 +77,7 @@ ORDER BY z.tw_Symbol;",
         protected override bool Pokazac(IDictionary<string, object> wiersz, OcenaWiersza ocena,
             DuplikatySymboluEanParams p) =>
             // Wiersze z kolizją tylko w niesprawdzanym polu nie pojawiają się w ogóle.
-            ocena.Waga != Core.Findings.FindingWeight.Ok;
+            ocena.Waga != Core.Findings.Severity.Czysty;
 
         protected override string Komunikat(AnalysisResult wynik, DuplikatySymboluEanParams p)
         {

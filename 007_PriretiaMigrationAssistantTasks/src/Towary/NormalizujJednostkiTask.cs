@@ -18,6 +18,9 @@ namespace Priretia.MigrationAssistant.Tasks.Towary
     ///
     /// Rekord to kartoteka, której którekolwiek z pól sprzedaży lub zakupu wymaga poprawy.
     /// </summary>
+    [MigrationTask(Id = "towary.normalizuj-jednostki", Nazwa = "Jednostki miary", Kategoria = TaskCategory.Towary,
+        Resources = TaskResources.Sql | TaskResources.Sfera, Ryzyko = TaskRisk.Srednie, Odwracalne = false, Podstawowe = false,
+        Wplyw = WplywNaMigracje.Higiena)]
     public sealed class NormalizujJednostkiTask : ZadanieSqloweBase<NormalizujJednostkiParams>
     {
         private readonly ITowarySfera _sfera;

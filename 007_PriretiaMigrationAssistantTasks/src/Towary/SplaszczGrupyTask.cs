@@ -16,6 +16,9 @@ namespace Priretia.MigrationAssistant.Tasks.Towary
     /// zakodowana w nazwie grupy separatorem i bywa głębsza niż zadany poziom —
     /// wtedy nazwa jest skracana do ostatnich segmentów ścieżki.
     /// </summary>
+    [MigrationTask(Id = "towary.splaszcz-grupy", Nazwa = "Spłaszczenie grup towarowych", Kategoria = TaskCategory.Towary,
+        Resources = TaskResources.Sql | TaskResources.SqlWrite, Ryzyko = TaskRisk.Niskie, Odwracalne = true, Podstawowe = false,
+        Wplyw = WplywNaMigracje.Higiena)]
     public sealed class SplaszczGrupyTask : ZadanieAktualizacjiSql<SplaszczGrupyParams>
     {
         protected override string Tabela => "sl_GrupaTw";

@@ -1,5 +1,6 @@
 using Priretia.MigrationAssistant.Core.Execution;
 using Priretia.MigrationAssistant.Tasks.Wspolne;
+using Priretia.MigrationAssistant.Core.Tasks;
 
 namespace Priretia.MigrationAssistant.Tasks.Towary;
 
@@ -7,6 +8,9 @@ namespace Priretia.MigrationAssistant.Tasks.Towary;
 /// Szablony cenników bez własnej zawartości (bez elementów, grup i kolumn).
 /// Wzorce cenników można pominąć parametrem.
 /// </summary>
+[MigrationTask(Id = "towary.usun-nieuzywane-cenniki", Nazwa = "Nieużywane szablony cenników", Kategoria = TaskCategory.Towary,
+    Resources = TaskResources.Sql | TaskResources.SqlWrite, Ryzyko = TaskRisk.Niskie, Odwracalne = true, Podstawowe = true,
+    Wplyw = WplywNaMigracje.Wolumen)]
 public sealed class UsunNieuzywaneCennikiTask : ZadanieUsuwaniaSql<UsunNieuzywaneCennikiParams>
 {
     protected override string Tabela => "cen_CennikSzablon";

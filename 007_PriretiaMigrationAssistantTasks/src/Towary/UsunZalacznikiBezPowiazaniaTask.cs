@@ -2,6 +2,7 @@ using System.Globalization;
 using Priretia.MigrationAssistant.Core.Execution;
 using Priretia.MigrationAssistant.Core.Parameters;
 using Priretia.MigrationAssistant.Tasks.Wspolne;
+using Priretia.MigrationAssistant.Core.Tasks;
 
 namespace Priretia.MigrationAssistant.Tasks.Towary;
 
@@ -20,6 +21,9 @@ public sealed class UsunZalacznikiBezPowiazaniaParams : ITaskParameters
 /// Załączniki przypięte do nieistniejących towarów. Załączniki większe niż
 /// wskazany próg (w MB) są pomijane.
 /// </summary>
+[MigrationTask(Id = "towary.usun-zalaczniki-bez-powiazania", Nazwa = "Załączniki bez towaru", Kategoria = TaskCategory.Towary,
+    Resources = TaskResources.Sql | TaskResources.SqlWrite, Ryzyko = TaskRisk.Niskie, Odwracalne = true, Podstawowe = true,
+    Wplyw = WplywNaMigracje.Wolumen)]
 public sealed class UsunZalacznikiBezPowiazaniaTask : ZadanieUsuwaniaSql<UsunZalacznikiBezPowiazaniaParams>
 {
     protected override string Tabela => "tw_Dokument";

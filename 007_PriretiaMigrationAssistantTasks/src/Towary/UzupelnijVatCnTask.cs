@@ -4,6 +4,7 @@ using Priretia.MigrationAssistant.Core.Findings;
 using Priretia.MigrationAssistant.Core.Parameters;
 using Priretia.MigrationAssistant.Sfera.Repositories;
 using Priretia.MigrationAssistant.Tasks.Wspolne;
+using Priretia.MigrationAssistant.Core.Tasks;
 
 namespace Priretia.MigrationAssistant.Tasks.Towary;
 
@@ -31,6 +32,9 @@ public sealed class UzupelnijVatCnParams : ITaskParameters
 }
 
 /// <summary>Towary bez stawki VAT sprzedaży/zakupu lub bez kodu CN, uzupełniane przez usługę Sfera („ustaw VAT i CN").</summary>
+[MigrationTask(Id = "towary.uzupelnij-vat-cn", Nazwa = "Stawki VAT i kody CN", Kategoria = TaskCategory.Towary,
+    Resources = TaskResources.Sql | TaskResources.Sfera, Ryzyko = TaskRisk.Srednie, Odwracalne = false, Podstawowe = false,
+    Wplyw = WplywNaMigracje.Higiena)]
 public sealed class UzupelnijVatCnTask(ITowarySfera sfera) : ZadanieSqloweBase<UzupelnijVatCnParams>
 {
     private readonly ITowarySfera _sfera = sfera ?? throw new ArgumentNullException(nameof(sfera));
