@@ -68,12 +68,13 @@ namespace Priretia.MigrationAssistant.Testy
     {
         public SesjaTestowa Sql { get; } = new();
         public Func<ISferaSession> Sfera { get; set; }
+        public int MaksRekordow { get; set; }
 
         public Task<ITaskContext> DlaAnalizyAsync(TaskDescriptor deskryptor, RunContext run, ITaskParameters parametry,
             ITaskLogger log, IProgress<TaskProgress> progress, CancellationToken ct)
         {
             Sql.TylkoOdczyt = true;
-            return Task.FromResult<ITaskContext>(new TaskContext(deskryptor, run, parametry, log, progress, null, Sql, null, true, 0, Sfera));
+            return Task.FromResult<ITaskContext>(new TaskContext(deskryptor, run, parametry, log, progress, null, Sql, null, true, MaksRekordow, Sfera));
         }
 
         public Task<ITaskContext> DlaWykonaniaAsync(TaskDescriptor deskryptor, RunContext run, ITaskParameters parametry,

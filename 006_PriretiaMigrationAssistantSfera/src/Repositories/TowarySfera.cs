@@ -17,7 +17,7 @@ namespace Priretia.MigrationAssistant.Sfera.Repositories
         public Task<bool> DezaktywujAsync(ISferaSession sesja, int twId, TrybDezaktywacji tryb, string nazwaFlagi,
             CancellationToken ct)
         {
-            // Every mode except Aktywnosc writes the flag, so the flag name is checked here,
+            // Every mode except Dezaktywuj writes the flag, so the flag name is checked here,
             // before any thread switch or record load, and a blank name fails without touching the
             // record.
             if (tryb != TrybDezaktywacji.Dezaktywuj && string.IsNullOrWhiteSpace(nazwaFlagi))
@@ -49,7 +49,7 @@ namespace Priretia.MigrationAssistant.Sfera.Repositories
                         return SferaDostep.Prawda(towar.Aktywny);
                     });
 
-                    // FlagaBezAktywnosci leaves Aktywny untouched; the other two modes clear it.
+                    // TylkoNadajFlage leaves Aktywny untouched; the other two modes clear it.
                     if (tryb != TrybDezaktywacji.TylkoNadajFlage)
                         KrokSfery.Zrob("wyłączenie aktywności towaru", delegate { towar.Aktywny = false; });
                     if (tryb != TrybDezaktywacji.Dezaktywuj)

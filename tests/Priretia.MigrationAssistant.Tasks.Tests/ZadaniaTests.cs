@@ -1,0 +1,200 @@
+using System.Reflection;
+using Microsoft.Extensions.DependencyInjection;
+using Priretia.MigrationAssistant.Core.Execution;
+using Priretia.MigrationAssistant.Core.Findings;
+using Priretia.MigrationAssistant.Core.Licencje;
+using Priretia.MigrationAssistant.Core.Parameters;
+using Priretia.MigrationAssistant.Core.Tasks;
+using Priretia.MigrationAssistant.Data;
+using Priretia.MigrationAssistant.Reporting;
+using Priretia.MigrationAssistant.Sfera;
+using Priretia.MigrationAssistant.Tasks;
+using Priretia.MigrationAssistant.Tasks.Dokumenty;
+using Priretia.MigrationAssistant.Tasks.Kontrahenci;
+using Priretia.MigrationAssistant.Tasks.Magazyny;
+using Priretia.MigrationAssistant.Tasks.Slowniki;
+using Xunit;
+
+namespace Priretia.MigrationAssistant.Testy
+{
+    /// <summary>
+    /// Zadania przez sterownik, z kontenerem złożonym jak w hoście (AddGtSql, AddSfera, AddReporting i zadania z
+    /// assembly), a baza podmiotu to sesja testowa z wierszami dla zapytania zadania.
+    /// </summary>
+    public sealed class ZadaniaTests : IDisposable
+    {
+        private static readonly Assembly Zadania = typeof(TasksAssemblyMarker).Assembly;
+        private readonly Przebieg _przebieg = new();
+        private readonly KontekstyTestowe _konteksty = new();
+        private readonly LimitTestowy _limit = new() { Limit = LimitZadania.BezLimitu() };
+        private readonly DziennikTestowy _log = new();
+        private readonly ServiceProvider _kontener;
+        private readonly TaskRunner _runner;
+        private readonly ITaskCatalog _katalog;
+
+        public ZadaniaTests()
+        {
+            var uslugi = new ServiceCollection();
+            uslugi.AddGtSql("Data Source=(local);Initial Catalog=GT_TEST;Integrated Security=true", null)
+                  .AddSfera(new SferaSettings { Serwer = "(local)", Baza = "GT_TEST" })
+                  .AddReporting(_przebieg.Katalog);
+            var typy = Zadania.GetTypes().Where(TaskDescriptor.JestZadaniem).ToArray();
+            foreach (var typ in typy) uslugi.AddTransient(typ);
+            uslugi.AddSingleton<ITaskCatalog>(_ => TaskCatalog.FromTypes(typy, true));
+            _kontener = uslugi.BuildServiceProvider(new ServiceProviderOptions { ValidateOnBuild = true });
+            _katalog = _kontener.GetRequiredService<ITaskCatalog>();
+            _runner = new TaskRunner(_konteksty, new ZadaniaTestowe { Tworz = t => (IMigrationTask)_kontener.GetRequiredService(t) }, _limit);
+            _przebieg.Run.PotwierdzKopie("gt.bak");
+        }
+
+        public void Dispose()
+        {
+            _kontener.Dispose();
+            _przebieg.Dispose();
+        }
+
+        private Task<AnalysisResult> Analizuj<T>(ITaskParameters p)
+            => _runner.AnalizujAsync(TaskDescriptor.Dla(typeof(T)), _przebieg.Run, p, _log, null, CancellationToken.None);
+
+        private Task<ExecutionResult> Wykonaj<T>(ITaskParameters p, AnalysisResult a, bool symulacja = false)
+            => _runner.WykonajAsync(TaskDescriptor.Dla(typeof(T)), _przebieg.Run, p, a, a.Zatwierdzone, symulacja, _log, null, CancellationToken.None);
+
+        private void Wiersze(params IDictionary<string, object>[] wiersze) => _konteksty.Sql.Wiersze = _ => wiersze;
+
+        [Fact]
+        public void Katalog_z_kontenera_ma_37_zadan_w_kategoriach_a_podstawowe_sa_podzbiorem()
+        {
+            var wszystkie = TaskCatalog.FromAssembly(Zadania);
+
+            Assert.Equal(37, wszystkie.Wszystkie.Count);
+            Assert.Equal(9, wszystkie.Drzewo.Count);
+            Assert.NotNull(wszystkie.Znajdz("kontrahenci.normalizuj-nip-regon"));
+            Assert.NotNull(wszystkie.Znajdz("kontrahenci.uporzadkuj-powielone-nipy"));
+            Assert.All(_katalog.Wszystkie, d => Assert.True(d.Podstawowe));
+            Assert.InRange(_katalog.Wszystkie.Count, 1, 36);
+            Assert.All(wszystkie.Wszystkie, d => Assert.IsAssignableFrom<IMigrationTask>(_kontener.GetRequiredService(d.TypZadania)));
+        }
+
+        [Fact]
+        public async Task Raport_nadaje_wagi_wierszom_i_nie_ma_fazy_wykonania()
+        {
+            Wiersze(SesjaTestowa.Wiersz(("TwId", 1), ("Symbol", "A1"), ("Stan", -5m)),
+                    SesjaTestowa.Wiersz(("TwId", 2), ("Symbol", "A2"), ("Stan", -0.5m)));
+            var p = new StanyUjemneParams();
+
+            var wynik = await Analizuj<StanyUjemneTask>(p);
+
+            Assert.Equal(new[] { Severity.Ostrzezenie, Severity.Czysty }, wynik.Findings.Select(f => f.Waga));
+            Assert.Contains("TwId", wynik.KolumnyUkryte);
+
+            _konteksty.MaksRekordow = 1;
+            var przyciety = await Analizuj<StanyUjemneTask>(p);
+            Assert.Single(przyciety.Findings);
+            Assert.Contains("limit", przyciety.Komunikat);
+            await Assert.ThrowsAsync<InvalidOperationException>(() => Wykonaj<StanyUjemneTask>(p, wynik));
+        }
+
+        [Fact]
+        public async Task Aktualizacja_SQL_zapisuje_zatwierdzone_i_cofa_do_starych_wartosci()
+        {
+            Wiersze(SesjaTestowa.Wiersz(("AdrId", 10), ("KhId", 1), ("Symbol", "K1"), ("Nazwa", "Alfa"), ("Kod przed", "61123"), ("Kod po", "61-123"), ("Miejscowość", "Poznań"), ("Ulica", "Długa")),
+                    SesjaTestowa.Wiersz(("AdrId", 11), ("KhId", 2), ("Symbol", "K2"), ("Nazwa", "Beta"), ("Kod przed", "6"), ("Kod po", null), ("Miejscowość", "Poznań"), ("Ulica", "")),
+                    SesjaTestowa.Wiersz(("AdrId", 12), ("KhId", 3), ("Symbol", "K3"), ("Nazwa", "Gamma"), ("Kod przed", "60 100"), ("Kod po", "60-100"), ("Miejscowość", ""), ("Ulica", "")));
+            var p = new NormalizujAdresyParams();
+
+            var analiza = await Analizuj<NormalizujAdresyTask>(p);
+            var wynik = await Wykonaj<NormalizujAdresyTask>(p, analiza);
+
+            Assert.Equal(new[] { Severity.Czysty, Severity.Wykluczony, Severity.Ostrzezenie }, analiza.Findings.Select(f => f.Waga));
+            Assert.Equal("K1 Alfa", analiza.Findings[0].Etykieta);
+            Assert.Equal(1, wynik.Zmienionych);
+            var zapis = Assert.Single(_konteksty.Sql.Zapisy);
+            Assert.StartsWith("UPDATE adr__Ewid SET adr_Kod = @w0", zapis.Sql);
+            Assert.Contains("UPDATE adr__Ewid SET adr_Kod = N'61123'", File.ReadAllText(wynik.SciezkaUndo));
+        }
+
+        [Fact]
+        public async Task Usuniecie_SQL_odtwarza_pelny_wiersz_a_wiersz_ktory_zniknal_jest_bledem()
+        {
+            _konteksty.Sql.Wiersze = sql => sql.StartsWith("SELECT * FROM sl_Kategoria")
+                ? new[] { SesjaTestowa.Wiersz(("kat_Id", 5), ("kat_Nazwa", "Stara")) }
+                : new[] { SesjaTestowa.Wiersz(("KatId", 5), ("Nazwa", "Stara"), ("Typ", 1)),
+                          SesjaTestowa.Wiersz(("KatId", 6), ("Nazwa", "Kasa"), ("Typ", 1)),
+                          SesjaTestowa.Wiersz(("KatId", 7), ("Nazwa", "Inna"), ("Typ", 1)) };
+            var p = new NieuzywaneKategorieParams { ChronioneNazwy = "kasa" };
+            var analiza = await Analizuj<NieuzywaneKategorieTask>(p);
+            _konteksty.Sql.Wiersze = sql => sql.StartsWith("SELECT * FROM sl_Kategoria") && !_konteksty.Sql.Zapisy.IsEmpty
+                ? Array.Empty<IDictionary<string, object>>()
+                : new[] { SesjaTestowa.Wiersz(("kat_Id", 5), ("kat_Nazwa", "Stara")) };
+
+            var wynik = await Wykonaj<NieuzywaneKategorieTask>(p, analiza);
+
+            Assert.Equal(new[] { Severity.Czysty, Severity.Wykluczony, Severity.Czysty }, analiza.Findings.Select(f => f.Waga));
+            Assert.Equal(1, wynik.Zmienionych);
+            Assert.Equal(1, wynik.Blednych);
+            Assert.Equal("DELETE FROM sl_Kategoria WHERE kat_Id = @klucz;", Assert.Single(_konteksty.Sql.Zapisy).Sql);
+            var undo = File.ReadAllText(wynik.SciezkaUndo);
+            Assert.Contains("SET IDENTITY_INSERT sl_Kategoria ON;", undo);
+            Assert.Contains("INSERT INTO sl_Kategoria (kat_Id, kat_Nazwa)", undo);
+        }
+
+        [Fact]
+        public async Task Wlasny_zapis_SQL_pomija_wiersz_bez_zmiany_a_bez_wierszy_analiza_jest_pusta()
+        {
+            Wiersze(SesjaTestowa.Wiersz(("KhId", 1), ("AdrId", 10), ("Symbol", "K1"), ("Nazwa", "Alfa"), ("NIP przed", "123-456-78-90"), ("NIP po", "1234567890")),
+                    SesjaTestowa.Wiersz(("KhId", 2), ("AdrId", 11), ("Symbol", "K2"), ("Nazwa", "Beta"), ("NIP przed", "1234567891"), ("NIP po", "1234567891")));
+            var p = new NormalizujNipParams();
+            var analiza = await Analizuj<NormalizujNipTask>(p);
+
+            var wynik = await Wykonaj<NormalizujNipTask>(p, analiza);
+
+            Assert.Equal(1, wynik.Zmienionych);
+            Assert.Equal(1, wynik.Pominietych);
+            Assert.Contains("UPDATE adr__Ewid SET adr_NIP = N'123-456-78-90' WHERE adr_Id = 10;", File.ReadAllText(wynik.SciezkaUndo));
+
+            Wiersze();
+            var pusta = await Analizuj<NormalizujNipTask>(p);
+            Assert.True(pusta.Pusty);
+            var nic = await Wykonaj<NormalizujNipTask>(p, pusta);
+            Assert.Equal(0, nic.Licznik);
+            Assert.Null(nic.SciezkaUndo);
+        }
+
+        [Fact]
+        public async Task Zadanie_Sfery_analizuje_przez_SQL_i_symuluje_bez_polaczenia_z_GT()
+        {
+            Wiersze(SesjaTestowa.Wiersz(("DokId", 1), ("Numer", "ZK 1/2020"), ("Symbol kontrahenta", "K1"), ("Brutto", 100m)),
+                    SesjaTestowa.Wiersz(("DokId", 2), ("Numer", "ZK 2/2020"), ("Symbol kontrahenta", "K2"), ("Brutto", 90000m)));
+            _konteksty.Sfera = () => throw new InvalidOperationException("Sfera nie powinna być otwierana w symulacji");
+            var p = new DomknijZamowieniaParams { PomijajPowyzej = 50000m };
+
+            var analiza = await Analizuj<DomknijZamowieniaTask>(p);
+            var wynik = await Wykonaj<DomknijZamowieniaTask>(p, analiza, symulacja: true);
+
+            Assert.Equal(new[] { Severity.Czysty, Severity.Wykluczony }, analiza.Findings.Select(f => f.Waga));
+            Assert.Equal(1, wynik.Symulowanych);
+            Assert.Empty(_limit.Zuzycia);
+        }
+
+        [Fact]
+        public async Task Powielone_NIPy_bez_flagi_dezaktywuja_duplikaty_zapisem_SQL()
+        {
+            _konteksty.Sql.Wiersze = sql => sql.Contains("SELECT CAST(ISNULL(kh_Zablokowany")
+                ? new[] { SesjaTestowa.Wiersz(("v", 0)) }
+                : new[] { SesjaTestowa.Wiersz(("KhId", 1), ("NIP", "1234567890"), ("Symbol", "K1"), ("Nazwa", "Alfa"), ("Zablokowany", false), ("Dokumentów", 9)),
+                          SesjaTestowa.Wiersz(("KhId", 2), ("NIP", "1234567890"), ("Symbol", "K2"), ("Nazwa", "Alfa bis"), ("Zablokowany", false), ("Dokumentów", 1)),
+                          SesjaTestowa.Wiersz(("KhId", 3), ("NIP", "9999999999"), ("Symbol", "K3"), ("Nazwa", "Solo"), ("Zablokowany", false), ("Dokumentów", 1)) };
+            _konteksty.Sfera = () => throw new InvalidOperationException("bez flagi zapis idzie przez SQL");
+            var p = new UporzadkujPowieloneNipyParams();
+
+            var analiza = await Analizuj<UporzadkujPowieloneNipyTask>(p);
+            Assert.All(analiza.Findings, f => Assert.Equal(Severity.Ostrzezenie, f.Waga));
+            Assert.Equal(2, analiza.Kandydatow);
+            analiza.Findings.Single(f => f.Klucz == "2").Zatwierdzone = true;
+            var wynik = await Wykonaj<UporzadkujPowieloneNipyTask>(p, analiza);
+
+            Assert.Equal(1, wynik.Zmienionych);
+            Assert.Contains("UPDATE kh__Kontrahent SET kh_Zablokowany = 0 WHERE kh_Id = 2;", File.ReadAllText(wynik.SciezkaUndo));
+        }
+    }
+}
