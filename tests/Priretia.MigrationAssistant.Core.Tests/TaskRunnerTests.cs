@@ -106,7 +106,8 @@ namespace Priretia.MigrationAssistant.Testy
             Assert.Contains("500", ex.Message);
 
             _limit.Limit = LimitZadania.Demo(1, 500);
-            await Assert.ThrowsAsync<LimitLicencjiException>(() => Wykonaj(p, analiza, symulacja: false));
+            ex = await Assert.ThrowsAsync<LimitLicencjiException>(() => Wykonaj(p, analiza, symulacja: false));
+            Assert.Contains("zatwierdzono 2 pozycji", ex.Message);
 
             Assert.Empty(_konteksty.Sql.Zapisy);
             Assert.Empty(_limit.Zuzycia);

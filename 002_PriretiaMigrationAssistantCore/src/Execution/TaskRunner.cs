@@ -74,8 +74,14 @@ namespace Priretia.MigrationAssistant.Core.Execution
             if (zapis)
             {
                 var limit = await _limit.SprawdzAsync(deskryptor.Id, ct).ConfigureAwait(false);
-                if (limit == null || !limit.Wolno || limit.Przytnij(zatwierdzone.Count) < zatwierdzone.Count)
+                if (limit == null || !limit.Wolno)
                     throw new LimitLicencjiException(deskryptor.Id, limit);
+                // More approved rows than the budget allows: refused whole, not cut silently.
+                int wolno = limit.Przytnij(zatwierdzone.Count);
+                if (wolno < zatwierdzone.Count)
+                    throw new LimitLicencjiException(deskryptor.Id, LimitZadania.Zablokowane(
+                        "Wersja demonstracyjna: zatwierdzono " + zatwierdzone.Count + " pozycji, a budżet tego zadania pozwala jeszcze na "
+                        + wolno + " (z " + limit.Pula + "). Odznacz część wierszy albo otwórz okno „Licencja”."));
             }
 
             var zegar = Stopwatch.StartNew();
