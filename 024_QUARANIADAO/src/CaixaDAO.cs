@@ -78,11 +78,8 @@ namespace QUARANIA.DAO
 
         public SomaFechamento SomaFechamento(SomaFechamento itens)
         {
-            // Counts distinct orders; because Pedido_item is joined, each payment row is repeated
-            // once per item, so ValorTotal is multiplied. For example, a payment of 10 on an order
-            // with 3 items adds 30.
+            // Counts distinct orders and sums each payment row once.
             var query = " select  count(distinct(Pedido.ID)) as QtdPedidos, sum(Pedido_Pagamento.VlTotal) as ValorTotal from Pedido ";
-            query += " 	inner join Pedido_item on Pedido_item.ID_Pedido = Pedido.ID ";
             query += " 	inner join Pedido_Pagamento on Pedido_Pagamento.ID_Pedido = Pedido.ID ";
             query += " 	inner join Pagamentos on Pagamentos.ID = Pedido_Pagamento.ID_Pagamento ";
             // The period is the latest Caixa row's opening to closing; with that register still

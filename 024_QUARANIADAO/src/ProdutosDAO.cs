@@ -91,7 +91,7 @@ namespace QUARANIA.DAO
             foreach (var i in Itens)
             {
                 var query = "   insert into Produtos                                                        ";
-                query += "      (Nome, Preco, Imagem, IdExterno)                                            ";
+                query += "      (Nome, Preco, imagem_b64, IdExterno)                                        ";
                 query += "         values                                                                   ";
                 query += "      (@Nome, @Preco, @Imagem, @IdExterno)  ";
 
