@@ -89,7 +89,7 @@ namespace IxdeMex
             InitializeComponent();
         }
 
-        private void button1_ClickAsync(object sender, EventArgs e)
+        private async void button1_ClickAsync(object sender, EventArgs e)
         {
             button1.Enabled = false;
             var Pedidos = Service.ListarPedidos(new PedidosSQL());
@@ -104,7 +104,7 @@ namespace IxdeMex
                 Envio.Produtos = Service.ListarProdutosPendentes(x.ID);
                 Envio.Pagamentos = Service.ListaPagamentosPendentes(x.ID);
                 string Json = JsonConvert.SerializeObject(Envio);
-                EnviaPost(Json, x.ID, "SendDadosPDVOffPedidos");
+                await EnviaPost(Json, x.ID, "SendDadosPDVOffPedidos");
             }
             MessageBox.Show("Registros Sincronizados com sucesso");
             button1.Enabled = true;
@@ -298,8 +298,8 @@ namespace IxdeMex
             print.BoldMode("*Resumo dos Pagamentos");
             print.AlignLeft();
             print.WriteLine(Uteis.CalculaLinha("Valor de abertura", "R$" + vValorCaixa.VlCaixaAbertura, Ajustes.ColunasImpressora, "."));
-            PagamentosSQL Envio = new PagamentosSQL();
-            var Pagamentos = PagamentoService.ListaPagamentos(Envio);
+            PagamentosSQL EnvioPG = new PagamentosSQL();
+            var Pagamentos = PagamentoService.ListaPagamentos(EnvioPG);
             foreach (var x in Pagamentos)
             {
                 var pNome = x.Nome;

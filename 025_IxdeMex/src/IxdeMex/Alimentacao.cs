@@ -8,9 +8,9 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Windows.Forms;
-using WL.CrossCutting;
+using QUARANIA.CrossCutting;
 using QUARANIA.DAO.Model;
-using WL.Service;
+using QUARANIA.Service;
 using IxdeMex;
 using IxdeMex.Models;
 
@@ -211,6 +211,10 @@ namespace IxdeMex
             // during Load.
             var tm = ConfigurationManager.AppSettings["Timer"];
             TimerEnvioDados.Interval = Convert.ToInt32(tm);
+            TimerEnvioDados.Start();
+            // Where fewer than four SizeChanged come before the form shows (Mono, no window
+            // manager), the screen is built once it is shown.
+            Shown += (s, a) => { if (passou < 4) { passou = 3; Form1_SizeChanged(s, a); } };
 
 
 
@@ -580,7 +584,7 @@ namespace IxdeMex
                     envio.EnviaPost(teste, item.ID, "SendDadosPDVOffPedidos");
                 }
 
-                var chave = ConfigurationManager.AppSettings["Chave"];
+                var chave = ConfigurationManager.AppSettings["ChaveUrl"];
                 var loja = ConfigurationManager.AppSettings["IdLoja"];
                 var url = ConfigurationManager.AppSettings["Url"];
 

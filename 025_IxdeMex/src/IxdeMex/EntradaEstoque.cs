@@ -1,4 +1,4 @@
-using WL.Service;
+using QUARANIA.Service;
 using System;
 using System.ComponentModel;
 using System.Windows.Forms;

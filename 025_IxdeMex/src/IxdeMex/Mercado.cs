@@ -7,10 +7,10 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Windows.Forms;
-using WL.CrossCutting;
+using QUARANIA.CrossCutting;
 using QUARANIA.DAO.Model;
 using QUARANIA.DAO.Model.Tabelas;
-using WL.Service;
+using QUARANIA.Service;
 using IxdeMex.Models;
 
 namespace IxdeMex
@@ -575,7 +575,7 @@ namespace IxdeMex
 
                 }
 
-                var Chave = ConfigurationManager.AppSettings["Chave"];
+                var Chave = ConfigurationManager.AppSettings["ChaveUrl"];
                 var IdLoja = ConfigurationManager.AppSettings["IdLoja"];
                 var Url = ConfigurationManager.AppSettings["Url"];
                 // The list of confirmed orders is fetched only after all posts in this tick have
