@@ -342,6 +342,8 @@ namespace IxdeMex
                     DialogResult result = form.ShowDialog();
                 }
                 Logoff = false;
+                // Mono ignores a Close made while the form is closing; show the sales screen here.
+                Program.Sistema.Show();
                 Close();
             }
         }

@@ -16,8 +16,8 @@ using IxdeMex.Models;
 namespace IxdeMex
 {
     /// <summary>
-    /// Login of the point of sale. A right login and password set Program.UsuarioLogado; closing
-    /// without logging in ends the program. On a database with no users yet, "Carregar dados"
+    /// Login of the point of sale. A right login and password set Program.UsuarioLogado; "Sair"
+    /// ends the program. On a database with no users yet, "Carregar dados"
     /// brings users, menus and products from the back office, as Ajustes does later.
     /// </summary>
     public class PDVAlimentacao : Form
@@ -32,7 +32,7 @@ namespace IxdeMex
         public PDVAlimentacao()
         {
             Text = "IxdeMex - Login";
-            ClientSize = new Size(320, 190);
+            ClientSize = new Size(320, 195);
             FormBorderStyle = FormBorderStyle.FixedDialog;
             StartPosition = FormStartPosition.CenterScreen;
             MaximizeBox = false;
@@ -57,12 +57,17 @@ namespace IxdeMex
 
             BtnCarregar.Name = "BtnCarregar";
             BtnCarregar.Text = "Carregar dados";
-            BtnCarregar.SetBounds(200, 82, 90, 30);
+            BtnCarregar.SetBounds(100, 150, 190, 30);
             BtnCarregar.Click += BtnCarregar_Click;
             Controls.Add(BtnCarregar);
 
+            var BtnSair = new Button { Name = "BtnSair", Text = "Sair" };
+            BtnSair.SetBounds(200, 82, 90, 30);
+            BtnSair.Click += (s, e) => Environment.Exit(0);
+            Controls.Add(BtnSair);
+
             LblMensagem.Name = "LblMensagem";
-            LblMensagem.SetBounds(20, 125, 280, 50);
+            LblMensagem.SetBounds(20, 118, 280, 30);
             LblMensagem.ForeColor = Color.DarkRed;
             Controls.Add(LblMensagem);
 
@@ -118,11 +123,12 @@ namespace IxdeMex
             }
         }
 
+        /// <summary>The dialog closes only by a login; "Sair" ends the program.</summary>
         private void PDVAlimentacao_FormClosing(object sender, FormClosingEventArgs e)
         {
-            if (!Logado)
+            if (!Logado && e.CloseReason == CloseReason.UserClosing)
             {
-                Environment.Exit(0);
+                e.Cancel = true;
             }
         }
     }
