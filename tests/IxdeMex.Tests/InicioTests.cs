@@ -58,6 +58,8 @@ namespace IxdeMex.Tests
             var produtos = Todos(tela).OfType<Button>().Where(b => (b.Tag ?? "").ToString().StartsWith("Produto_")).ToDictionary(b => b.Text);
             Assert.Equal(new[] { "Agua", "Suco", "X-Burguer" }, produtos.Keys.OrderBy(n => n));
             Assert.Equal("Finalizar Pedido", Acha(tela, "BtnFinalizar").Text);
+            var timer = (Timer)typeof(Alimentacao).GetField("TimerEnvioDados", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(tela);
+            Assert.True(timer.Enabled);
 
             Clica(produtos["Suco"]);
             Clica(produtos["Suco"]);
