@@ -125,6 +125,21 @@ namespace IxdeMex.Tests
         protected static void AbreCaixa() =>
             new CaixaService().InsereAberturaCaixa(new CaixaSQL { VlCaixaAbertura = "100", IdUsuarioAbertura = 7 });
 
+        /// <summary>The sales screen as the program starts it, with the till open and a user logged in.</summary>
+        protected static Alimentacao TelaDeVendas()
+        {
+            AbreCaixa();
+            Loga();
+            var tela = new Alimentacao();
+            Program.Sistema = tela;
+            tela.Show();
+            Espera(() => Todos(tela).Any(c => (c.Tag ?? "").ToString().StartsWith("Produto_")));
+            return tela;
+        }
+
+        protected static Dictionary<string, Button> BotoesDeProduto(Form tela) =>
+            Todos(tela).OfType<Button>().Where(b => (b.Tag ?? "").ToString().StartsWith("Produto_")).ToDictionary(b => b.Text);
+
         protected static void Loga() => Program.UsuarioLogado = new ModelUsuarioLogado { nome = "Caixa 1", IdRemoto = 7 };
 
         protected static string Impresso(string impressora = "Daruma DR800")

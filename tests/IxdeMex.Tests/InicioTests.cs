@@ -48,14 +48,9 @@ namespace IxdeMex.Tests
         public void Tela_de_vendas_mostra_menus_e_soma_o_pedido()
         {
             CarregaLoja();
-            AbreCaixa();
-            Loga();
-            var tela = new Alimentacao();
-            Program.Sistema = tela;
-            tela.Show();
-            Espera(() => Todos(tela).Any(c => (c.Tag ?? "").ToString().StartsWith("Produto_")));
+            var tela = TelaDeVendas();
 
-            var produtos = Todos(tela).OfType<Button>().Where(b => (b.Tag ?? "").ToString().StartsWith("Produto_")).ToDictionary(b => b.Text);
+            var produtos = BotoesDeProduto(tela);
             Assert.Equal(new[] { "Agua", "Suco", "X-Burguer" }, produtos.Keys.OrderBy(n => n));
             Assert.Equal("Finalizar Pedido", Acha(tela, "BtnFinalizar").Text);
             var timer = (Timer)typeof(Alimentacao).GetField("TimerEnvioDados", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(tela);

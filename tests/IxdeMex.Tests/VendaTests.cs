@@ -10,13 +10,8 @@ namespace IxdeMex.Tests
         /// <summary>Two juices and a water on the sales screen, then "Finalizar Pedido".</summary>
         private Caixa Pedido()
         {
-            AbreCaixa();
-            Loga();
-            var tela = new Alimentacao();
-            Program.Sistema = tela;
-            tela.Show();
-            Espera(() => Todos(tela).Any(c => (c.Tag ?? "").ToString().StartsWith("Produto_")));
-            var produtos = Todos(tela).OfType<System.Windows.Forms.Button>().Where(b => (b.Tag ?? "").ToString().StartsWith("Produto_")).ToDictionary(b => b.Text);
+            var tela = TelaDeVendas();
+            var produtos = BotoesDeProduto(tela);
             Clica(produtos["Suco"]);
             Clica(produtos["Suco"]);
             Clica(produtos["Agua"]);
