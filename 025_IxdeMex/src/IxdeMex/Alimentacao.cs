@@ -21,8 +21,8 @@ namespace IxdeMex
         int Pedido;
         /// <summary>
         /// Counts SizeChanged events. The layout and the menu and product controls are built only
-        /// on the fourth event, so they are created once; every other event only queries the
-        /// register and fonts and bumps this counter.
+        /// on the fourth event (or when the form is shown before it), so they are created once;
+        /// every other event only queries the register and fonts and bumps this counter.
         /// </summary>
         private int passou = 0;
         private readonly TelaService Tela = new TelaService();
