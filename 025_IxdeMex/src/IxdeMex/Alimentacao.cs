@@ -8,9 +8,9 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Windows.Forms;
-using WL.CrossCutting;
+using QUARANIA.CrossCutting;
 using QUARANIA.DAO.Model;
-using WL.Service;
+using QUARANIA.Service;
 using IxdeMex;
 using IxdeMex.Models;
 
@@ -21,8 +21,8 @@ namespace IxdeMex
         int Pedido;
         /// <summary>
         /// Counts SizeChanged events. The layout and the menu and product controls are built only
-        /// on the fourth event, so they are created once; every other event only queries the
-        /// register and fonts and bumps this counter.
+        /// on the fourth event (or when the form is shown before it), so they are created once;
+        /// every other event only queries the register and fonts and bumps this counter.
         /// </summary>
         private int passou = 0;
         private readonly TelaService Tela = new TelaService();
@@ -211,6 +211,10 @@ namespace IxdeMex
             // during Load.
             var tm = ConfigurationManager.AppSettings["Timer"];
             TimerEnvioDados.Interval = Convert.ToInt32(tm);
+            TimerEnvioDados.Start();
+            // Where fewer than four SizeChanged come before the form shows (Mono, no window
+            // manager), the screen is built once it is shown.
+            Shown += (s, a) => { if (passou < 4) { passou = 3; Form1_SizeChanged(s, a); } };
 
 
 
@@ -580,7 +584,7 @@ namespace IxdeMex
                     envio.EnviaPost(teste, item.ID, "SendDadosPDVOffPedidos");
                 }
 
-                var chave = ConfigurationManager.AppSettings["Chave"];
+                var chave = ConfigurationManager.AppSettings["ChaveUrl"];
                 var loja = ConfigurationManager.AppSettings["IdLoja"];
                 var url = ConfigurationManager.AppSettings["Url"];
 
