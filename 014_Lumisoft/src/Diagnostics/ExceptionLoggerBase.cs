@@ -51,7 +51,7 @@ public abstract class ExceptionLoggerBase : IExceptionLogger
 
     public void TraceException(Exception exception, bool isCritical = false)
     {
-        _ = TraceExceptionLogger.Trace(exception, isCritical);
+        TraceExceptionLogger.Trace(exception, isCritical);
     }
 
     /// <summary>

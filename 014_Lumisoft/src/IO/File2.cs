@@ -7,7 +7,7 @@ using Microsoft.VisualBasic.FileIO;
 
 using FileSystem = System.IO.File;
 
-namespace Lumisoft;
+namespace Lumisoft.IO;
 
 /// <summary>
 /// A static class that provides additional methods for working with files.
