@@ -6,7 +6,7 @@ using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using System.Diagnostics.CodeAnalysis;
 
-namespace Lumisoft {
+namespace Lumisoft.Diagnostics {
     public class WpfExceptionLogger(Uri bugReportUriDestination, string softwareName) : ExceptionLoggerBase(bugReportUriDestination, softwareName) {
         protected override byte[] TakeScreenshot() {
             if (Application.Current is null)

@@ -25,5 +25,5 @@ internal sealed class ExceptionLogger : WpfExceptionLogger
         return true;
     }
 
-    public static ExceptionLogger Instance { get; } = new ExceptionLogger(new("https://api.softwareservices.example/post_events.php?software=metatogger"), Tools.SoftwareName);
+    public static ExceptionLogger Instance { get; } = new ExceptionLogger(new("https://api.softwareservices.example/post_events.php?software=metatogger"), AppConstant.SoftwareName);
 }

@@ -44,7 +44,7 @@ namespace Metatogger.Business
 			string artistEncoded = Uri.EscapeDataString(artist.ToLowerInvariant().Replace('\u2019', '\''));
 			string titleEncoded = Uri.EscapeDataString(title.ToLowerInvariant().Replace('\u2019', '\''));
 			Uri url = new Uri($@"https://lyrics.fandom.com/api.php?action=lyrics&artist={artistEncoded}&song={titleEncoded}&fmt=xml&func=getSong");
-			string xml = await Lumisoft.HttpClientService.Instance.GetStringAsync(url).ConfigureAwait(false);
+			string xml = await Lumisoft.IO.HttpClientService.Instance.GetStringAsync(url).ConfigureAwait(false);
 			Interlocked.Increment(ref counter);
 			// These substring checks run before parsing, so a not-found reply or one lacking url
 			// or lyrics elements returns null without a parse attempt.
@@ -68,7 +68,7 @@ namespace Metatogger.Business
 			// the first 7 characters (past the scheme) is treated as a non-song page, so both
 			// return null.
 			if (urlLyrics.Contains("action=edit") || !urlLyrics.Remove(0, 7).Contains(":")) return null; // no lyrics or "url = https://lyrics.fandom.com/wiki/Special:SpecialPages?special_catout"
-			string res = await Lumisoft.HttpClientService.Instance.GetStringAsync(new Uri(urlLyrics)).ConfigureAwait(false);
+			string res = await Lumisoft.IO.HttpClientService.Instance.GetStringAsync(new Uri(urlLyrics)).ConfigureAwait(false);
 			Interlocked.Increment(ref counter);
 			string lyrics = ExtractLyrics(res);
 			if ((lyrics != null) && lyrics.Contains("Unfortunately, we are not licensed to display the full lyrics for this song at the moment.")) return null;

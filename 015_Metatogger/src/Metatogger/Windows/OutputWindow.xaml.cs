@@ -93,7 +93,7 @@ namespace Metatogger.Windows
 
             gridControl.Columns.BeginUpdate();
 
-            foreach (string tag in TagName.AllSupportedTags)
+            foreach (string tag in TagCatalog.AllSupportedTags)
                 AudioFile.RegisterTag(tag);
 
             gridControl.Columns.EndUpdate();
@@ -501,7 +501,7 @@ namespace Metatogger.Windows
             string name = DialogService.Default.ShowComboBoxWindow(
                 ResourceStrings.RemoveWorkspace,
                 ResourceStrings.WorkspaceName,
-                userWorkspaces.Items.Select(gi => gi.Caption));
+                userWorkspaces.Items.Select(gi => gi.Caption), false, null);
 
             if (name != null)
             {
@@ -529,7 +529,7 @@ namespace Metatogger.Windows
             gridControl.Columns.BeginUpdate();
 
             List<string> tags = (from tag in AudioFile.DependencyPropertiesTags
-                                 where !TagName.AllSupportedTags.Contains(tag.Key)
+                                 where !TagCatalog.AllSupportedTags.Contains(tag.Key)
                                        && AudioFileCollection.Instance.All(af => af.GetValue(tag.Value.Property) == null && !af.HasChange(tag.Key))
                                  select tag.Key).ToList();
 
@@ -540,7 +540,7 @@ namespace Metatogger.Windows
                 var column = gridControl.Columns.GetColumnByFieldName(tag);
                 gridControl.UngroupBy(column);
                 gridControl.ClearColumnFilter(column);
-                gridControl.Columns.RemoveSafe(column);
+                gridControl.Columns.Remove(column);
             }
 
             gridControl.Columns.EndUpdate();
@@ -736,7 +736,7 @@ namespace Metatogger.Windows
             if (isTagRightAligned)
                 align = "HorizontalAlignment=\"Right\"";
 
-            var xtag = TagNormalizer.ToXaml(tag);
+            var xtag = TagNormalizer.ToXaml(tag, false);
 
             var template =
                 $@"<ControlTemplate>
@@ -816,13 +816,13 @@ namespace Metatogger.Windows
             {
                 FieldName = tag,
                 Binding = new Binding(tag) {Mode = BindingMode.TwoWay},
-                Header = TagName.GetFriendlyName(tag),
+                Header = TagCatalog.GetFriendlyName(tag),
                 FilterPopupMode = FilterPopupMode.CheckedList,
                 SortMode = DevExpress.XtraGrid.ColumnSortMode.Custom,
                 AutoFilterCondition = AutoFilterCondition.Equals,
                 MinWidth = 50,
                 Width = 100,
-                Visible = TagName.CommonTags.Contains(tag),
+                Visible = TagCatalog.CommonTags.Contains(tag),
                 VisibleIndex = gridControl.Columns.Count - 3,
                 DisplayTemplate = GetDisplayCellTemplate(tag, isTagRightAligned),
                 HeaderTemplate = (DataTemplate)Application.Current.Resources["colHeaderTemplate"],

@@ -267,7 +267,7 @@ namespace Metatogger.Windows
 
             try
             {
-                if(coverArtStorage == CoverArtStorageMode.Tag)
+                if(coverArtStorage == CoverArtStorageMode.EmbeddedTag)
                 {
                     // The overwrite prompt appears only if some file would lose an embedded cover;
                     // null from the dialog means cancelled and nothing is copied.
@@ -482,7 +482,7 @@ namespace Metatogger.Windows
                     }
 
                     files = AudioFileCollection.Instance.SelectedFiles.Where(af => af.HasChange(tag));
-                    question = string.Format(ResourceStrings.DiscardTagSelectedChanges, TagName.GetFriendlyName(tag));
+                    question = string.Format(ResourceStrings.DiscardTagSelectedChanges, TagCatalog.GetFriendlyName(tag));
 
                     break;
             }
@@ -634,7 +634,7 @@ namespace Metatogger.Windows
                     {
                         try
                         {
-                            var tags = await TagProcessor.TagFromAcousticFingerprintAsync(file);
+                            var tags = await TagProcessor.TagFromAcousticFingerprintAsync(file.FullPath, file.Duration);
                             // The counter is incremented only after the call returns, so failed
                             // calls are not counted.
                             Interlocked.Increment(ref nbCall);
@@ -822,8 +822,8 @@ namespace Metatogger.Windows
                     break;
                 case OpenItemsProcess.Folders:
                     SearchOption so = SearchOption.TopDirectoryOnly;
-                    string folder = DialogService.Default.ShowOpenFolderDialogForItems(ref so);
-                    await this.OpenItemsAsync(new[] { folder }, process, so);            // Only one directory is selectable
+                    string[] folders = DialogService.Default.ShowOpenFolderDialogForItems(ref so);
+                    await this.OpenItemsAsync(folders, process, so);            // Only one directory is selectable
                     break;
                 case OpenItemsProcess.ApplicationStates:
                     await this.OpenItemsAsync(DialogService.Default.ShowOpenFileDialogForApplicationState(), process);
@@ -1004,7 +1004,7 @@ namespace Metatogger.Windows
                         {
                             try
                             {
-                                var lyrics = await LyricWikiServices.GetSongAsync(artist, track);
+                                var lyrics = await LyricsFandomServices.GetSongAsync(artist, track);
                                 Interlocked.Increment(ref callNb);
 
                                 if(lyrics != null)
