@@ -222,6 +222,73 @@ public sealed partial class Licencjonowanie : IDisposable
     }
 
     /// <summary>
+    /// Składa okno panelu z nawigatorem i usługami nad jednym klientem HTTP i sesją: źródło licencji
+    /// (stanowisko i konto), płatności w przeglądarce, katalog, konto, demo, konta firmy i dokup modułów.
+    /// </summary>
+    private OknoPanelu Zloz(System.Windows.Window? wlasciciel, string? kodFunkcji)
+    {
+        // The NIP is resolved on every build, so a NIP that reaches the facade later is used by
+        // the next window.
+        var nip = NipPodmiotu();
+        var fasada = _konfiguracja.Fasada;
+        Func<CancellationToken, Task>? poZmianieLicencji = fasada is null ? null : anulowanie => fasada.OdswiezAsync(anulowanie);
+
+        var licencjeKonta = new LicencjeKontaZApi(new CustomerApiService(_http), _sesja, _klient, nip);
+        var zrodlo = new ZrodloZKontem(
+            new ZrodloZKlienta(_klient, nip, _konfiguracja.NazwaProgramu, () => _sesja.CustomerId),
+            licencjeKonta,
+            () => _sesja.IsSignedIn,
+            _konfiguracja.NazwaProgramu);
+
+        var okno = new OknoPanelu(_wariant);
+        var nawigator = new Nawigator(
+            okno,
+            _klient,
+            zrodlo,
+            _konfiguracja.NazwaProgramu,
+            nip,
+            _konfiguracja.NazwaBazySkuteczna,
+            _konfiguracja.ProgramInsert,
+            Stanowisko,
+            _konfiguracja.PlatnosciWlaczone ? new ObslugaPlatnosciPrzegladarka(new RenewalApiService(_http), _sesja, () => _okno, _wariant) : null,
+            _sesja,
+            _konfiguracja.OfertaWlaczona ? new KatalogZApi(new ProductApiService(_http)) : null,
+            _konfiguracja.OfertaWlaczona && _konfiguracja.PlatnosciWlaczone
+                ? new ObslugaZakupuPrzegladarka(new StripeCheckoutService(_http), new CustomerApiService(_http), _sesja,
+                    () => _okno!, _wariant, _klient, nip)
+                : null,
+            new AuthApiService(_http),
+            new RejestracjaDemoZApi(new ProductApiService(_http), _konfiguracja.NazwaProgramu,
+                () => _klient.OdciskStanowiska(), new CustomerApiService(_http), _sesja),
+            _konfiguracja.Funkcje,
+            _wariant,
+            licencjeKonta,
+            poZmianieLicencji)
+        {
+            ZakupPakietu = _konfiguracja.PlatnosciWlaczone
+                ? new ObslugaZakupuPakietuPrzegladarka(new TopupApiService(_http), _sesja, () => _okno, _wariant) : null,
+            ZakupFunkcji = _konfiguracja.PlatnosciWlaczone
+                ? new ObslugaZakupuFunkcjiPrzegladarka(new FeaturePurchaseApiService(_http), _sesja, () => _okno, _wariant) : null,
+            // Konta firmy z fasady mają też aktywację z konta; bez fasady - nad klientem HTTP panelu.
+            KontoFirmy = (fasada is null ? null : UslugiKontaFirmy.ZFasady(fasada))
+                ?? UslugiKontaFirmy.ZKlientaHttp(_http, _sesja, _klient, nip),
+            KodFunkcjiNaStart = kodFunkcji,
+        };
+        okno.Loaded += (_, _) => Nawigator.BezPrzewracaniaHosta(nawigator.OtworzAsync);
+        okno.Closed += (_, _) => nawigator.Dispose();
+
+        // The payment services get the window through () => _okno, so after a rebuild they use the
+        // newest window, even from handlers of an older one.
+        _okno = okno;
+        // A null owner gives a free window centred on the screen.
+        okno.Owner = wlasciciel;
+        okno.WindowStartupLocation = wlasciciel is null
+            ? System.Windows.WindowStartupLocation.CenterScreen
+            : System.Windows.WindowStartupLocation.CenterOwner;
+        return okno;
+    }
+
+    /// <summary>
     /// Precedence: configured NIP, then the facade's, then a read from the database.
     /// </summary>
     private string? NipPodmiotu()

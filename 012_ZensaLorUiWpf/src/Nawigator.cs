@@ -250,23 +250,23 @@ public sealed partial class Nawigator : IDisposable
         await stan.WczytajPoczatkowoAsync().ConfigureAwait(true);
 
         var wybor = WyborEkranuStartowego.Wybierz(
-            Migawka(stan), _nazwaWlasnegoProgramu, sesja: _sesja is not { IsSignedIn: false });
+            Migawka(stan), _nazwaWlasnegoProgramu, jestCzynnaSesjaKonta: _sesja is not { IsSignedIn: false });
 
         // Bez własnej licencji na stanowisku próbujemy wciągnąć ją z konta, patrz ILicencjeKonta.
         // Bez sesji nie podnosimy go z imienia.
-        if (wybor.Ekran != EkranStartowy.NaKarte
+        if (wybor.Ekran != EkranStartowy.WlasnaLicencja
             && await WciagnijLicencjeKontaAsync().ConfigureAwait(true))
         {
             await stan.WczytajPoczatkowoAsync().ConfigureAwait(true);
             ZglosZmianeLicencji();
 
             wybor = WyborEkranuStartowego.Wybierz(
-                Migawka(stan), _nazwaWlasnegoProgramu, sesja: _sesja is not { IsSignedIn: false });
+                Migawka(stan), _nazwaWlasnegoProgramu, jestCzynnaSesjaKonta: _sesja is not { IsSignedIn: false });
         }
 
         switch (wybor.Ekran)
         {
-            case EkranStartowy.NaKarte:
+            case EkranStartowy.WlasnaLicencja:
                 // Read and cleared before entering details, so only the first start opens on that
                 // function.
                 var funkcja = KodFunkcjiNaStart;
@@ -349,7 +349,7 @@ public sealed partial class Nawigator : IDisposable
         }
 
         var okno = new Ekrany.EkranMojegoKonta(stan, operacje, _okno,
-            startNaKontachPracownikow: kontaPracownicze && operacje is not null);
+            naKontachPracowniczych: kontaPracownicze && operacje is not null);
 
         if (operacje is not null)
             okno.PoproszonoOPracownika += (_, id) => WejdzWPracownika(operacje, id);
@@ -392,7 +392,7 @@ public sealed partial class Nawigator : IDisposable
         {
             _okno.PokazUwage(
                 "Ten komputer jest aktywowany na licencji " + nazwa + ".",
-                aktywne: true);
+                udalo: true);
             ZglosZmianeLicencji();
         };
 
@@ -501,7 +501,7 @@ public sealed partial class Nawigator : IDisposable
             if (!ok)
                 _okno.PokazUwage(
                     "Klucz licencji unieważniony. Tego komputera nie udało się aktywować ponownie, "
-                    + "kliknij „Aktywuj ten komputer”.", aktywne: false);
+                    + "kliknij „Aktywuj ten komputer”.", udalo: false);
         }
 
         // Runs whether or not reactivation was tried or succeeded.
@@ -637,7 +637,7 @@ public sealed partial class Nawigator : IDisposable
     {
         if (_demo is null)
         {
-            pokaz(DostepnoscDemo.Niedostepne);
+            pokaz(DostepnoscDemo.Brak);
             return;
         }
 
@@ -713,10 +713,10 @@ public sealed partial class Nawigator : IDisposable
 
         switch (zapis.Sposob)
         {
-            case SposobZapisuDemo.ZeStanowiskiem:
+            case SposobZapisuDemo.Aktywowane:
                 _okno.PokazUwage("Demo uruchomione na " + wynik.Dni + " dni. Licencja zapisana na tym komputerze.", true);
                 break;
-            case SposobZapisuDemo.BezStanowiska:
+            case SposobZapisuDemo.ZapisaneBezAktywacji:
                 _okno.PokazUwage("Demo uruchomione na " + wynik.Dni + " dni i zapisane na tym komputerze. "
                     + "Nie udało się zająć stanowiska: " + zapis.Odmowa
                     + " Możesz spróbować przyciskiem „Aktywuj ten komputer”.", true);
@@ -745,6 +745,8 @@ public sealed partial class Nawigator : IDisposable
         _okno.Wejdz("Dokup licencję", ekran);
         BezPrzewracaniaHosta(() => stan.Wczytaj.WykonajAsync());
     }
+
+    private bool CzyZalogowany() => _sesja is { IsSignedIn: true };
 
     private void WejdzWPoziomy(PozycjaOferty pozycja, PozycjaLicencji? posiadana = null)
     {
@@ -920,7 +922,7 @@ public sealed partial class Nawigator : IDisposable
         if (_stanPulpitu is null) return;
 
         var wybor = WyborEkranuStartowego.Wybierz(Migawka(_stanPulpitu), _nazwaWlasnegoProgramu, true);
-        if (wybor.Ekran == EkranStartowy.NaKarte)
+        if (wybor.Ekran == EkranStartowy.WlasnaLicencja)
             WejdzWSzczegoly(wybor.Wlasna!, wGlab: true);
     }
 
@@ -1028,7 +1030,7 @@ public sealed partial class Nawigator : IDisposable
         // A program licence opens details straight above the dashboard. Otherwise the path
         // collapses back to the dashboard.
         var wybor = WyborEkranuStartowego.Wybierz(Migawka(_stanPulpitu), _nazwaWlasnegoProgramu, true);
-        if (wybor.Ekran == EkranStartowy.NaKarte)
+        if (wybor.Ekran == EkranStartowy.WlasnaLicencja)
         {
             _okno.WejdzZPulpitu(wybor.Wlasna!.NazwaDoPokazania, ZbudujSzczegoly(wybor.Wlasna));
             return;

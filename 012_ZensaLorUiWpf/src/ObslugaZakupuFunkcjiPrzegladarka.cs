@@ -130,10 +130,10 @@ public sealed class ObslugaZakupuFunkcjiPrzegladarka : IObslugaZakupuFunkcji
             return null;
 
         return new WyborOkresuPlatnosci(
-            OpisMiesieczny: miesieczny ? Opis(modul, miesiac, sesja) : OpisPlatnosci.ZaModul(modul.Nazwa, miesiac.KwotaWGroszach, miesiac.Waluta, miesiac.RodzajCeny, miesiac.WaznyDoPoZakupie),
-            OpisRoczny: roczny ? Opis(modul, rok, sesja) : OpisPlatnosci.ZaModul(modul.Nazwa, rok.KwotaWGroszach, rok.Waluta, rok.RodzajCeny, rok.WaznyDoPoZakupie),
-            RocznyWybrany: roczny,
-            ZmienOkres: async (rodzaj, anulowanie) =>
+            zdanieMiesiac: miesieczny ? Opis(modul, miesiac, sesja) : OpisPlatnosci.ZaModul(modul.Nazwa, miesiac.KwotaWGroszach, miesiac.Waluta, miesiac.RodzajCeny, miesiac.WaznyDoPoZakupie),
+            zdanieRok: roczny ? Opis(modul, rok, sesja) : OpisPlatnosci.ZaModul(modul.Nazwa, rok.KwotaWGroszach, rok.Waluta, rok.RodzajCeny, rok.WaznyDoPoZakupie),
+            rocznyNaStart: roczny,
+            zalozSesje: async (rodzaj, anulowanie) =>
             {
                 // Anything not yearly maps to the monthly period's RodzajCeny.
                 var rodzajSerwera = OpisPlatnosci.TenSamOkres(rodzaj, "yearly") ? rok.RodzajCeny : miesiac.RodzajCeny;

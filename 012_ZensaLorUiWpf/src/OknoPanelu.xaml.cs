@@ -534,7 +534,7 @@ public partial class OknoPanelu : Window, IOknoDialogow
     private void UstawPrzyciskPowrotu(TrybPrzyciskuPowrotu tryb)
     {
         _trybPowrotu = tryb;
-        var krzyzyk = tryb == TrybPrzyciskuPowrotu.ZamkniecieOkna;
+        var krzyzyk = tryb == TrybPrzyciskuPowrotu.Zamknij;
         var podpis = TrybPowrotu.Opis(tryb);
         // The button is re-enabled on every mode change.
         PrzyciskPowrotu.IsEnabled = true;
@@ -560,7 +560,7 @@ public partial class OknoPanelu : Window, IOknoDialogow
     private void PrzyciskPowrotu_Klik(object sender, RoutedEventArgs e)
     {
         // Only the close mode closes the window; otherwise it goes back one page.
-        if (_trybPowrotu == TrybPrzyciskuPowrotu.ZamkniecieOkna)
+        if (_trybPowrotu == TrybPrzyciskuPowrotu.Zamknij)
         {
             Close();
             return;

@@ -34,7 +34,7 @@ internal static class BudowaDialogow
         if (pytanie.Uwaga is not null)
         {
             Budulec.Dodaj(panel, 12, Budulec.Uwaga(pytanie.Uwaga,
-                pytanie.RodzajUwagi, pytanie.RodzajUwagi == RodzajUwagi.Ostrzegawcza));
+                pytanie.RodzajUwagi, pytanie.RodzajUwagi == RodzajUwagi.Ostrzezenie));
         }
 
         return panel;
@@ -166,7 +166,7 @@ internal static class BudowaDialogow
             }
             else
             {
-                var blad = Budulec.Uwaga(stan.BladOgolny, RodzajUwagi.Ostrzegawcza, true);
+                var blad = Budulec.Uwaga(stan.BladOgolny, RodzajUwagi.Ostrzezenie, true);
                 blad.Margin = new Thickness(0, 12, 0, 0);
                 ramkaBledu.Content = blad;
                 // Only with a general error and a blocked state is the regular information note

@@ -104,7 +104,7 @@ internal sealed class EkranProgramuPracownika : UserControl
         // action offered is to retry the load.
         if (_stan.BladWczytania is { } blad)
         {
-            Budulec.Dodaj(_tresc, 14, Budulec.Wstazka(StanPanelu.Blad, "Nie udało się pobrać licencji", blad,
+            Budulec.Dodaj(_tresc, 14, Budulec.Wstazka(StanPanelu.Zablokowana, "Nie udało się pobrać licencji", blad,
                 Budulec.Przycisk("Spróbuj ponownie", "Pridefen.Styl.Przycisk",
                     () => _stan.Wczytaj.Execute(null), akcentowy: true)));
             return;
@@ -119,10 +119,10 @@ internal sealed class EkranProgramuPracownika : UserControl
         {
             // The active view needs an active card. If Aktywna is null, the default list is shown
             // instead.
-            case WidokProgramuPracownika.Aktywny when _stan.Aktywna is { } aktywna:
+            case WidokProgramuPracownika.Wlasciwia when _stan.Aktywna is { } aktywna:
                 Aktywny(aktywna);
                 break;
-            case WidokProgramuPracownika.BrakLicencji:
+            case WidokProgramuPracownika.Instrukcja:
                 BrakLicencji();
                 break;
             default:
@@ -155,7 +155,7 @@ internal sealed class EkranProgramuPracownika : UserControl
             Children =
             {
                 pastylkaStanu,
-                Budulec.Pastylka(StanPanelu.Zaktualizowano, "Dostęp pracownika"),
+                Budulec.Pastylka(StanPanelu.Aktywna, "Dostęp pracownika"),
             },
         };
         var lewa = new StackPanel { Margin = new Thickness(0, 0, 24, 0), Children = { pastylki } };
@@ -185,7 +185,7 @@ internal sealed class EkranProgramuPracownika : UserControl
     /// <summary>Widok po aktywacji: wstążka, stan licencji i co program tu pokazuje.</summary>
     private void Aktywny(KartaLicencjiPracownika karta)
     {
-        Budulec.Dodaj(_tresc, 14, Budulec.Wstazka(StanPanelu.Ok, "Ten komputer pracuje na Twoim stanowisku", _stan.TrescAktywnego));
+        Budulec.Dodaj(_tresc, 14, Budulec.Wstazka(StanPanelu.Aktywna, "Ten komputer pracuje na Twoim stanowisku", _stan.TrescAktywnego));
         var pastylkaStanu = Budulec.Pastylka(karta.Stan, karta.EtykietaStanu);
         pastylkaStanu.Margin = new Thickness(0, 0, 6, 0);
         var pastylki = new WrapPanel
@@ -193,7 +193,7 @@ internal sealed class EkranProgramuPracownika : UserControl
             Children =
             {
                 pastylkaStanu,
-                Budulec.Pastylka(StanPanelu.Zaktualizowano, "Dostęp pracownika"),
+                Budulec.Pastylka(StanPanelu.Aktywna, "Dostęp pracownika"),
             },
         };
         var blok = new StackPanel();
@@ -223,7 +223,7 @@ internal sealed class EkranProgramuPracownika : UserControl
         pomoc.Children.Add(Budulec.Tekst("Przedłużenie, dokupienie funkcji i zwalnianie stanowisk robi "
             + "właściciel konta firmy.", "Pridefen.Styl.TekstTrzeci", margines: new Thickness(0, 12, 0, 0)));
         Budulec.Dodaj(_tresc, 14, Budulec.Uklad(
-            Budulec.Panel("Ten komputer", dlaPracownika, null, Budulec.Pastylka(StanPanelu.Ok, "Twoje stanowisko")),
+            Budulec.Panel("Ten komputer", dlaPracownika, null, Budulec.Pastylka(StanPanelu.Aktywna, "Twoje stanowisko")),
             Budulec.Panel("Co możesz zrobić", pomoc), 1.35));
     }
 
@@ -260,7 +260,7 @@ internal sealed class EkranProgramuPracownika : UserControl
         await _stan.Wczytaj.WykonajAsync().ConfigureAwait(true);
         // Success is reported only if the reload ended without an error and still in the active
         // view. Any other outcome is shown by the rebuild alone.
-        if (_stan.BladWczytania is null && _stan.Widok is WidokProgramuPracownika.Aktywny)
+        if (_stan.BladWczytania is null && _stan.Widok is WidokProgramuPracownika.Wlasciwia)
         {
             _okno.PokazUwage("Licencja zsynchronizowana.");
         }
@@ -272,9 +272,9 @@ internal sealed class EkranProgramuPracownika : UserControl
         await _stan.Wczytaj.WykonajAsync().ConfigureAwait(true);
         // If the reload found a license, the rebuild shows the new view with no message. The note
         // appears only when the result is unchanged.
-        if (_stan.Widok is WidokProgramuPracownika.BrakLicencji)
+        if (_stan.Widok is WidokProgramuPracownika.Instrukcja)
         {
-            _okno.PokazUwage("Sprawdzono. Nadal brak licencji na Twoim koncie.", bezpieczna: false);
+            _okno.PokazUwage("Sprawdzono. Nadal brak licencji na Twoim koncie.", udalo: false);
         }
     }
 
@@ -298,7 +298,7 @@ internal sealed class EkranProgramuPracownika : UserControl
         if (!_otwieracz.Otworz(adres))
         {
             _okno.PokazUwage("Nie udało się otworzyć programu pocztowego. Napisz na pomoc@wsparcie.example.",
-                bezpieczna: false);
+                udalo: false);
         }
     }
 }

@@ -142,7 +142,7 @@ public partial class EkranPulpitu : UserControl
     {
         // Every value other than UzytaZWszystkichStanowisk shows the button. It is still only seen
         // while StanPusty is visible.
-        PrzyciskDemoPusty.Visibility = dostepnosc == DostepnoscDemo.UzytaZWszystkichStanowisk
+        PrzyciskDemoPusty.Visibility = dostepnosc == DostepnoscDemo.Brak
             ? Visibility.Collapsed
             : Visibility.Visible;
     }

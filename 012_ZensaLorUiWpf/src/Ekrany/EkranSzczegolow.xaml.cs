@@ -28,7 +28,7 @@ namespace ZensaLor.Ui.Wpf.Ekrany
         /// <summary>
         /// Starts unavailable, so the demo button stays hidden until PokazWejscieDemo is called.
         /// </summary>
-        private DostepnoscDemo _demoDostepne = DostepnoscDemo.Niedostepne;
+        private DostepnoscDemo _demoDostepne = DostepnoscDemo.Brak;
 
         /// <summary>
         /// Ignores case, so a function code passed to PokazFunkcje matches regardless of letter
@@ -100,7 +100,7 @@ namespace ZensaLor.Ui.Wpf.Ekrany
         {
             // Shown only when the licence has no key and demo availability is not Niedostepne.
             // Nieznana still shows the button, with a tooltip about the unreachable server.
-            AkcjaWstazkiDemo.Visibility = _demoDostepne != DostepnoscDemo.Niedostepne && _brakKlucza
+            AkcjaWstazkiDemo.Visibility = _demoDostepne != DostepnoscDemo.Brak && _brakKlucza
                 ? Visibility.Visible
                 : Visibility.Collapsed;
             AkcjaWstazkiDemo.ToolTip = _demoDostepne == DostepnoscDemo.Nieznana
@@ -181,10 +181,10 @@ namespace ZensaLor.Ui.Wpf.Ekrany
             // The seats pill warns once used seats reach the maximum, and stays neutral when there
             // is no licence.
             PastylkaStanowisk.Stan = !_stan.MaLicencje
-                ? StanPanelu.Neutralny
+                ? StanPanelu.Spokoj
                 : pozycja.UrzadzeniaUzyte >= pozycja.UrzadzeniaMax
                     ? StanPanelu.Ostrzezenie
-                    : StanPanelu.Neutralny;
+                    : StanPanelu.Spokoj;
             PastylkaStanowisk.Tekst = !_stan.MaLicencje
                 ? "brak licencji"
                 : pozycja.UrzadzeniaTekst + " " + OdmianaPolska.Forma(pozycja.UrzadzeniaMax, "stanowisko", "stanowiska", "stanowisk");
@@ -208,7 +208,7 @@ namespace ZensaLor.Ui.Wpf.Ekrany
 
             // When the status is Ok, the ribbon appears only to ask for activation of this
             // computer. Otherwise it stays hidden.
-            if (pozycja.Stan == StanPanelu.Ok)
+            if (pozycja.Stan == StanPanelu.Aktywna)
             {
                 if (_stan.WymagaAktywacjiTegoKomputera)
                 {
@@ -231,7 +231,7 @@ namespace ZensaLor.Ui.Wpf.Ekrany
             var (tlo, obwod, barwa, ikona) = pozycja.Stan switch
             {
                 StanPanelu.Ostrzezenie => ("Pridefen.OstrzezenieTlo", "Pridefen.OstrzezenieObwod", "Pridefen.Ostrzezenie", "Pridefen.Ikona.Zegar"),
-                StanPanelu.Alarm => ("Pridefen.AlarmTlo", "Pridefen.AlarmObwod", "Pridefen.Alarm", "Pridefen.Ikona.Alarm"),
+                StanPanelu.Zablokowana => ("Pridefen.AlarmTlo", "Pridefen.AlarmObwod", "Pridefen.Alarm", "Pridefen.Ikona.Alarm"),
                 _ => ("Pridefen.AkcentTlo", "Pridefen.AkcentObwod", "Pridefen.Akcent", "Pridefen.Ikona.Proba"),
             };
 
@@ -243,7 +243,7 @@ namespace ZensaLor.Ui.Wpf.Ekrany
             TytulWstazki.Text = pozycja.Stan switch
             {
                 StanPanelu.Ostrzezenie => "Licencja wymaga uwagi",
-                StanPanelu.Alarm => "Program jest zablokowany",
+                StanPanelu.Zablokowana => "Program jest zablokowany",
                 _ => "Pracujesz na wersji demonstracyjnej",
             };
             TrescWstazki.Text = pozycja.Zdanie;
@@ -259,7 +259,7 @@ namespace ZensaLor.Ui.Wpf.Ekrany
 
             // The order decides which action is shown. Sync is offered for a blocked licence that
             // cannot be extended, then payment, then only the text path to the full version.
-            if (pozycja.Stan == StanPanelu.Alarm && !pozycja.MoznaPrzedluzyc)
+            if (pozycja.Stan == StanPanelu.Zablokowana && !pozycja.MoznaPrzedluzyc)
             {
                 AkcjaWstazki.Content = "Synchronizuj teraz";
                 AkcjaWstazki.Command = _stan.Synchronizuj;

@@ -129,7 +129,7 @@ internal sealed class SekcjaKontLicencji : UserControl
         // gives 0.75, a warning. 4 of 4 gives an error, and so does an overfilled 5 of 4.
         var zajetosc = licencja.Stanowiska <= 0 ? 0 : (double)licencja.Zajete / licencja.Stanowiska;
         var pastylka = Budulec.Pastylka(
-            zajetosc >= 1.0 ? StanPanelu.Blad : zajetosc >= 0.75 ? StanPanelu.Ostrzezenie : StanPanelu.Ok,
+            zajetosc >= 1.0 ? StanPanelu.Zablokowana : zajetosc >= 0.75 ? StanPanelu.Ostrzezenie : StanPanelu.Aktywna,
             licencja.Stanowiska > 0
                 ? licencja.Zajete + " z " + licencja.Stanowiska + " zajęte"
                 : licencja.Zajete + " zajęte");
@@ -159,7 +159,7 @@ internal sealed class SekcjaKontLicencji : UserControl
         nazwa.Children.Add(etykieta);
         if (komputer.TenKomputer)
         {
-            var poznaje = Budulec.Pastylka(StanPanelu.Obojetny, "Ten komputer");
+            var poznaje = Budulec.Pastylka(StanPanelu.Spokoj, "Ten komputer");
             poznaje.Margin = new Thickness(0, 0, 10, 0);
             nazwa.Children.Add(poznaje);
         }

@@ -69,7 +69,7 @@ internal sealed class WidokKontPracowniczych : UserControl
         // an earlier success, the previous list stays shown without the error.
         if (Stan.BladWczytania is not null && !Stan.CzyWczytano)
         {
-            _tresc.Children.Add(Budulec.Wstazka(StanPanelu.Problem, "Nie udało się wczytać kont pracowniczych",
+            _tresc.Children.Add(Budulec.Wstazka(StanPanelu.Zablokowana, "Nie udało się wczytać kont pracowniczych",
                 Stan.BladWczytania,
                 Budulec.Przycisk("Spróbuj ponownie", "Pridefen.Styl.Przycisk", () => Stan.Wczytaj.Execute(null))));
             return;
@@ -92,7 +92,7 @@ internal sealed class WidokKontPracowniczych : UserControl
 
         if (Stan.LimitWykorzystany)
         {
-            Budulec.Dodaj(_tresc, 14, Budulec.Wstazka(StanPanelu.Przestroga, "Wykorzystany limit kont pracowniczych",
+            Budulec.Dodaj(_tresc, 14, Budulec.Wstazka(StanPanelu.Ostrzezenie, "Wykorzystany limit kont pracowniczych",
                 ZdaniaKontPracowniczych.TrescWstazkiLimitu(Stan.Limit)));
         }
 

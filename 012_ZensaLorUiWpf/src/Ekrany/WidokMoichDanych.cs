@@ -114,7 +114,7 @@ internal sealed class WidokMoichDanych : UserControl
         if (blad is not null && _stan.Dane is null)
         {
             var ponow = Klee.Przycisk("Spróbuj ponownie", "Pridefen.Styl.Przycisk", () => _stan.Wczytaj.Execute(null));
-            Klee.Dodaj(srodek, 14, Klee.Wstazka(StanPanelu.Błąd, "Nie udało się wczytać danych konta", blad, ponow));
+            Klee.Dodaj(srodek, 14, Klee.Wstazka(StanPanelu.Zablokowana, "Nie udało się wczytać danych konta", blad, ponow));
             _dane.Content = Klee.Panel("Dane konta", srodek);
             return;
         }
@@ -131,7 +131,7 @@ internal sealed class WidokMoichDanych : UserControl
         OdswiezWstazkeDanych();
 
         // Dane profilu: e-mail jest loginem i nie jest edytowalny.
-        var email = Klee.PoleTekstu(_stan.Email, jestTekstem: true, nazwa: "Adres e-mail (login)");
+        var email = Klee.PoleTekstu(_stan.Email, tylkoOdczyt: true, nazwaDostepnosci: "Adres e-mail (login)");
         var imie = Pole(_stan.Imie, v => _stan.Imie = v, "Imię");
         var nazwisko = Pole(_stan.Nazwisko, v => _stan.Nazwisko = v, "Nazwisko");
         var telefon = Pole(_stan.Telefon, v => _stan.Telefon = v, "Telefon");
@@ -139,7 +139,7 @@ internal sealed class WidokMoichDanych : UserControl
 
         Klee.Dodaj(srodek, 14,
             Klee.Formularz((Klee.Pole("Adres e-mail (login)", email,
-                    podpowiedz: "Zmienia obsługa Pridefen, po potwierdzeniu nowego adresu: pomoc@pridefen.example."), true),
+                    pod: "Zmienia obsługa Pridefen, po potwierdzeniu nowego adresu: pomoc@pridefen.example."), true),
                 (Klee.Pole("Imię", imie), false),
                 (Klee.Pole("Nazwisko", nazwisko), false),
                 (Klee.Pole("Telefon", telefon), true)));
@@ -149,8 +149,8 @@ internal sealed class WidokMoichDanych : UserControl
             Klee.Dodaj(srodek, 14, Klee.Etykieta("Firma", new Thickness(0, 4, 0, 0)));
             Klee.Dodaj(srodek, 14,
                 Klee.Formularz((Klee.Pole("Nazwa firmy", Pole(_stan.NazwaFirmy, v => _stan.NazwaFirmy = v, "Nazwa firmy")), true),
-                    (Klee.Pole("NIP", Klee.PoleTekstu(_stan.Nip, jestTekstem: true, nazwa: "NIP"),
-                        podpowiedz: "Wyznacza firmę licencji i faktur. Zmienia obsługa."), false),
+                    (Klee.Pole("NIP", Klee.PoleTekstu(_stan.Nip, tylkoOdczyt: true, nazwaDostepnosci: "NIP"),
+                        pod: "Wyznacza firmę licencji i faktur. Zmienia obsługa."), false),
                     (Klee.Pole("Kraj", Pole(_stan.Kraj, v => _stan.Kraj = v, "Kraj")), false),
                     (Klee.Pole("Adres", Pole(_stan.Adres, v => _stan.Adres = v, "Adres")), true),
                     (Klee.Pole("Kod pocztowy", Pole(_stan.KodPocztowy, v => _stan.KodPocztowy = v, "Kod pocztowy")), false),
@@ -196,7 +196,7 @@ internal sealed class WidokMoichDanych : UserControl
 
         // Zapisano picks only the colour and title. A null KomunikatDanych hides the ribbon
         // whatever Zapisano is.
-        var kolor = _stan.Zapisano ? StanPanelu.Informacja : StanPanelu.Błąd;
+        var kolor = _stan.Zapisano ? StanPanelu.Aktywna : StanPanelu.Zablokowana;
         var nazwa = _stan.Zapisano ? "Zapisano zmiany" : "Nie zapisano zmian";
         var wstazka = Klee.Wstazka(kolor, nazwa, komunikat);
         wstazka.Margin = new Thickness(0, 0, 0, 14);
@@ -246,7 +246,7 @@ internal sealed class WidokMoichDanych : UserControl
         _blokadaHasla.Content = _stan.BlokadaHasla is { } b ? Klee.Wstazka(b) : null;
         _blokadaHasla.Visibility = _stan.BlokadaHasla is null ? Visibility.Collapsed : Visibility.Visible;
 
-        _komunikatHasla.Content = _stan.KomunikatHasla is { } k ? Klee.Uwaga(k, RodzajUwagi.Błąd) : null;
+        _komunikatHasla.Content = _stan.KomunikatHasla is { } k ? Klee.Uwaga(k, RodzajUwagi.Alarm) : null;
         _komunikatHasla.Visibility = _stan.KomunikatHasla is null ? Visibility.Collapsed : Visibility.Visible;
     }
 
@@ -280,7 +280,7 @@ internal sealed class WidokMoichDanych : UserControl
 
     private static TextBox Pole(string? wartosc, Action<string> zmiana, string nazwa)
     {
-        var pole = Klee.PoleTekstu(wartosc, jestTekstem: false, nazwa: nazwa);
+        var pole = Klee.PoleTekstu(wartosc, tylkoOdczyt: false, nazwaDostepnosci: nazwa);
         // The initial value goes to PoleTekstu before this handler is attached, so filling the
         // field does not write back to the state. After that, every keystroke does.
         pole.TextChanged += (_, _) => zmiana(pole.Text);

@@ -46,12 +46,14 @@ internal static class Budulec
         new() { Stan = stan, Tekst = tekst, HorizontalAlignment = HorizontalAlignment.Left,
                 VerticalAlignment = VerticalAlignment.Center };
 
-    public static Button Przycisk(string napis, string styl, Action? klik, string? podpowiedz = null,
-                                  bool czynny = true)
+    public static Button Przycisk(string napis, string styl, Action? klik = null, string? podpowiedz = null,
+                                  bool czynny = true, bool akcentowy = false)
     {
         var przycisk = new Button { Content = napis, IsEnabled = czynny, VerticalAlignment = VerticalAlignment.Center,
                                     HorizontalAlignment = HorizontalAlignment.Left };
         przycisk.SetResourceReference(FrameworkElement.StyleProperty, styl);
+        // An accented button keeps its style and takes the accent ink.
+        if (akcentowy) przycisk.SetResourceReference(Control.ForegroundProperty, "Pridefen.Akcent");
         if (!string.IsNullOrWhiteSpace(podpowiedz))
         {
             przycisk.ToolTip = podpowiedz;
@@ -174,9 +176,9 @@ internal static class Budulec
     /// <summary>Klucze zasobów wstążki według stanu: tło, obwódka, atrament i ikona.</summary>
     public static (string Tlo, string Obwod, string Atrament, string Ikona) BarwyStanu(StanPanelu stan) => stan switch
     {
-        StanPanelu.Alarm => ("Pridefen.AlarmTlo", "Pridefen.AlarmObwod", "Pridefen.Alarm", "Pridefen.Ikona.Alarm"),
-        StanPanelu.Ostrzeżenie => ("Pridefen.OstrzezenieTlo", "Pridefen.OstrzezenieObwod", "Pridefen.Ostrzezenie", "Pridefen.Ikona.Zegar"),
-        StanPanelu.Ok => ("Pridefen.OkTlo", "Pridefen.OkObwod", "Pridefen.Ok", "Pridefen.Ikona.Ptaszek"),
+        StanPanelu.Zablokowana => ("Pridefen.AlarmTlo", "Pridefen.AlarmObwod", "Pridefen.Alarm", "Pridefen.Ikona.Alarm"),
+        StanPanelu.Ostrzezenie => ("Pridefen.OstrzezenieTlo", "Pridefen.OstrzezenieObwod", "Pridefen.Ostrzezenie", "Pridefen.Ikona.Zegar"),
+        StanPanelu.Aktywna => ("Pridefen.OkTlo", "Pridefen.OkObwod", "Pridefen.Ok", "Pridefen.Ikona.Ptaszek"),
         _ => ("Pridefen.SpokojTlo", "Pridefen.SpokojObwod", "Pridefen.Spokoj", "Pridefen.Ikona.Proba"),
     };
 
@@ -233,7 +235,7 @@ internal static class Budulec
     public static Border Wstazka(WstazkaKontaPracownika model, params UIElement[] akcje) =>
         Wstazka(model.Stan, model.Tytul, model.Tresc, akcje);
 
-    public static Border Uwaga(string tresc, RodzajUwagi rodzaj, bool pogrubPoczatek = false)
+    public static Border Uwaga(string tresc, RodzajUwagi rodzaj = RodzajUwagi.Zwykla, bool pogrubPoczatek = false)
     {
         TextBlock tekst;
         if (pogrubPoczatek)
