@@ -137,6 +137,7 @@ namespace Metatogger.Data
 				{
 					Directory.CreateDirectory(Path.GetDirectoryName(newPath));
 					File.Move(oldPath, newPath);
+					format.ReadTags(newPath);
 				}
 			});
 

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Windows;
+using DevExpress.Mvvm;
 using Metatogger.Business;
 
 namespace Metatogger.Data
@@ -181,15 +182,29 @@ namespace Metatogger.Data
 			originalTags.Clear();
 			tags.Clear();
 
+			var invalidNames = new List<string>();
+			var invalidChars = new HashSet<char>();
+
 			foreach (KeyValuePair<string, List<string>> tag in fileTags)
 			{
 				string name = tag.Key.ToUpperInvariant();
 				originalTags[name] = [.. tag.Value];
 				tags[name] = [.. tag.Value];
 
-				if (!registeredTags.ContainsKey(name) && TagNormalizer.IsCorrect(name))
+				// A tag whose name cannot be a column is kept in the file but not shown; the open job reports it.
+				if (TagNormalizer.ContainsInvalidChar(name, out char[] chars))
+				{
+					invalidNames.Add(name);
+					invalidChars.UnionWith(chars);
+				}
+				else if (!registeredTags.ContainsKey(name))
+				{
 					RegisterTag(name);
+				}
 			}
+
+			if (invalidNames.Count != 0)
+				Messenger.Default.Send(new InvalidCharInTagException(this, invalidNames, [.. invalidChars]));
 
 			foreach (KeyValuePair<string, DependencyPropertiesRepository> tag in registeredTags)
 				SetTagProperty(tag.Value, GetFirstValue(tag.Key));

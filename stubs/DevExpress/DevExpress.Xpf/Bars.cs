@@ -1,8 +1,11 @@
 // Stand-in for DevExpress.Xpf.Bars: bar items as FrameworkContentElements with the bound properties as dependency
-// properties, a PopupMenu that is a WPF ContextMenu showing them, and the gallery. Only the members the projects call.
+// properties, each shown by a plain WPF view (button, text, separator) that its bar builds; a PopupMenu that is a WPF
+// ContextMenu showing them; the gallery as a list of buttons. Only the members the projects call.
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Markup;
 
@@ -42,10 +45,36 @@ namespace DevExpress.Xpf.Bars
             get => (bool)GetValue(IsVisibleProperty);
             set => SetValue(IsVisibleProperty, value);
         }
+
+        /// <summary>The view of the item in a bar; the item takes the bar's DataContext for its own bindings.</summary>
+        internal FrameworkElement CreateView(FrameworkElement bar)
+        {
+            if (BindingOperations.GetBinding(this, DataContextProperty) == null)
+                SetBinding(DataContextProperty, new Binding(nameof(DataContext)) { Source = bar });
+            var view = CreateView();
+            view.SetBinding(UIElement.VisibilityProperty, new Binding(nameof(IsVisible)) { Source = this, Converter = new BooleanToVisibilityConverter() });
+            view.SetBinding(FrameworkElement.ToolTipProperty, new Binding(nameof(ToolTip)) { Source = this });
+            return view;
+        }
+
+        protected virtual FrameworkElement CreateView()
+        {
+            var text = new ContentControl { VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(4, 0, 4, 0) };
+            text.SetBinding(ContentControl.ContentProperty, new Binding(nameof(Content)) { Source = this });
+            return text;
+        }
     }
 
     public class BarButtonItem : BarItem
     {
+        protected override FrameworkElement CreateView()
+        {
+            var button = new Button { Margin = new Thickness(2, 0, 2, 0) };
+            button.SetBinding(ContentControl.ContentProperty, new Binding(nameof(Content)) { Source = this });
+            button.SetBinding(ButtonBase.CommandProperty, new Binding(nameof(Command)) { Source = this });
+            button.SetBinding(ButtonBase.CommandParameterProperty, new Binding(nameof(CommandParameter)) { Source = this });
+            return button;
+        }
     }
 
     public class BarSplitButtonItem : BarButtonItem
@@ -58,6 +87,7 @@ namespace DevExpress.Xpf.Bars
 
     public class BarItemSeparator : BarItem
     {
+        protected override FrameworkElement CreateView() => new Separator();
     }
 
     /// <summary>A context menu whose items are bar items; each shows as a MenuItem (a separator as a Separator).</summary>
@@ -126,7 +156,24 @@ namespace DevExpress.Xpf.Bars
 
         public event GalleryItemEventHandler ItemClick;
 
-        /// <summary>Raised by the view when an item is clicked.</summary>
-        public void RaiseItemClick(GalleryItem item) => ItemClick?.Invoke(this, new GalleryItemEventArgs(item));
+        internal FrameworkElement CreateView()
+        {
+            var panel = new StackPanel { Orientation = Orientation.Horizontal };
+            foreach (var group in Groups)
+                group.Items.CollectionChanged += (_, _) => Refresh(panel);
+            Refresh(panel);
+            return panel;
+        }
+
+        private void Refresh(StackPanel panel)
+        {
+            panel.Children.Clear();
+            foreach (var item in Groups.SelectMany(g => g.Items))
+            {
+                var button = new Button { Content = item.Caption, ToolTip = item.Hint, Margin = new Thickness(2, 0, 2, 0) };
+                button.Click += (_, _) => ItemClick?.Invoke(this, new GalleryItemEventArgs(item));
+                panel.Children.Add(button);
+            }
+        }
     }
 }
