@@ -17,10 +17,10 @@ namespace Priretia.MigrationAssistant.Sfera.Repositories
         public Task<bool> DezaktywujAsync(ISferaSession sesja, int twId, TrybDezaktywacji tryb, string nazwaFlagi,
             CancellationToken ct)
         {
-            // Every mode except Aktywnosc writes the flag, so the flag name is checked here,
+            // Every mode except Dezaktywuj writes the flag, so the flag name is checked here,
             // before any thread switch or record load, and a blank name fails without touching the
             // record.
-            if (tryb != TrybDezaktywacji.Aktywnosc && string.IsNullOrWhiteSpace(nazwaFlagi))
+            if (tryb != TrybDezaktywacji.Dezaktywuj && string.IsNullOrWhiteSpace(nazwaFlagi))
                 throw new ArgumentException("Tryb " + tryb + " wymaga nazwy flagi ze słownika GT.", nameof(nazwaFlagi));
 
             // The application and line are resolved on the caller's thread; only the lambda below
@@ -49,10 +49,10 @@ namespace Priretia.MigrationAssistant.Sfera.Repositories
                         return SferaDostep.Prawda(towar.Aktywny);
                     });
 
-                    // FlagaBezAktywnosci leaves Aktywny untouched; the other two modes clear it.
-                    if (tryb != TrybDezaktywacji.FlagaBezAktywnosci)
+                    // TylkoNadajFlage leaves Aktywny untouched; the other two modes clear it.
+                    if (tryb != TrybDezaktywacji.TylkoNadajFlage)
                         KrokSfery.Zrob("wyłączenie aktywności towaru", delegate { towar.Aktywny = false; });
-                    if (tryb != TrybDezaktywacji.Aktywnosc)
+                    if (tryb != TrybDezaktywacji.Dezaktywuj)
                         KrokSfery.Zrob("nadanie flagi", delegate { towar.FlagaNazwa = nazwaFlagi.Trim(); });
 
                     // Changes stay in memory until this save; if any earlier step throws, nothing
