@@ -58,7 +58,7 @@ public interface ILicencjaPridefen : IDisposable
     /// <summary>
     /// Zużycie wykonanych jednostek pracy.
     /// </summary>
-    Task<WynikZuzycia> ZuzyjAsync(string idZadania, int ilosc, CancellationToken ct);
+    Task<Priretia.MigrationAssistant.Core.Licencje.WynikZuzycia> ZuzyjAsync(string idZadania, int ilosc, CancellationToken ct);
 
     /// <summary>
     /// Rozliczenie zaległych jednostek.

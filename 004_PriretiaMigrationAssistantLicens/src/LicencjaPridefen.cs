@@ -220,11 +220,11 @@ public sealed class LicencjaPridefen : ILicencjaPridefen, IDisposable
 
         switch (wynik.Stan)
         {
-            case ZensaLor.SDK.Client.Core.Models.StanZuzycia.Zgloszono:
+            case ZensaLor.SDK.Client.Core.Models.StanZuzycia.Zgloszone:
                 return Priretia.MigrationAssistant.Core.Licencje.WynikZuzycia.Zgloszone(kod, ilosc, wynik.Opis);
-            case ZensaLor.SDK.Client.Core.Models.StanZuzycia.Zbuforowano:
+            case ZensaLor.SDK.Client.Core.Models.StanZuzycia.Zbuforowane:
                 return Priretia.MigrationAssistant.Core.Licencje.WynikZuzycia.Zbuforowane(kod, ilosc, wynik.Opis);
-            case ZensaLor.SDK.Client.Core.Models.StanZuzycia.Utracono:
+            case ZensaLor.SDK.Client.Core.Models.StanZuzycia.Utracone:
                 return Priretia.MigrationAssistant.Core.Licencje.WynikZuzycia.Utracone(kod, ilosc, wynik.Opis);
             case ZensaLor.SDK.Client.Core.Models.StanZuzycia.Odmowa:
                 // Powód odmowy mówimy wprost, bo utrata licencji i wyczerpanie budżetu
@@ -240,13 +240,13 @@ public sealed class LicencjaPridefen : ILicencjaPridefen, IDisposable
     {
         switch (wynik.Powod)
         {
-            case ZensaLor.SDK.Client.Core.Models.PowodOdmowyZuzycia.BudzetWyczerpany:
+            case ZensaLor.SDK.Client.Core.Models.PowodOdmowyZuzycia.LimitWyczerpany:
                 return "budżet zadania jest wyczerpany" +
                     (wynik.Pozostalo.HasValue ? " (zostało " + wynik.Pozostalo.Value + ")" : string.Empty) +
                     ". " + wynik.Opis;
-            case ZensaLor.SDK.Client.Core.Models.PowodOdmowyZuzycia.LicencjaWygasla:
+            case ZensaLor.SDK.Client.Core.Models.PowodOdmowyZuzycia.LicencjaNiewazna:
                 return "licencja jest poza okresem ważności - limit może być nietknięty, ale zapis wymaga ważnej licencji. " + wynik.Opis;
-            case ZensaLor.SDK.Client.Core.Models.PowodOdmowyZuzycia.BrakAktywacji:
+            case ZensaLor.SDK.Client.Core.Models.PowodOdmowyZuzycia.NipNieprzypisany:
                 return "NIP tej bazy nie jest przypisany do licencji - zrobi to pierwsza aktywacja stanowiska albo serwisant. " + wynik.Opis;
             default:
                 return wynik.Opis;

@@ -70,7 +70,7 @@ namespace Priretia.MigrationAssistant.App.Bootstrap
                 sfera: null,
                 symulacjaTylko: true,
                 maksRekordow: MaksRekordow,
-                sferaLeniwie: sfera));
+                fabrykaSfery: sfera));
         }
 
         public Task<ITaskContext> DlaWykonaniaAsync(
@@ -138,7 +138,7 @@ namespace Priretia.MigrationAssistant.App.Bootstrap
                 sfera: null,
                 symulacjaTylko,
                 maksRekordow: MaksRekordow,
-                sferaLeniwie: sfera));
+                fabrykaSfery: sfera));
         }
     }
 }

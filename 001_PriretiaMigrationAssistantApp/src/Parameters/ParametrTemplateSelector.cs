@@ -71,23 +71,23 @@ namespace Priretia.MigrationAssistant.App.Parameters
             }
             switch (parametr.Rodzaj)
             {
-                case ParamKind.Integer:
+                case ParamKind.Liczba:
                     return Liczba ?? Tekst;
-                case ParamKind.Decimal:
+                case ParamKind.Kwota:
                     // Each kind falls back to the nearest related template. Example: for a Decimal
                     // with only Liczba set, the integer editor is used.
                     return Kwota ?? Liczba ?? Tekst;
-                case ParamKind.Date:
+                case ParamKind.Data:
                     return Data ?? Tekst;
-                case ParamKind.Boolean:
+                case ParamKind.Przelacznik:
                     return Przelacznik ?? Tekst;
-                case ParamKind.Choice:
+                case ParamKind.Wybor:
                     // Choice and Lookup fall back to each other, so setting either template alone
                     // is enough for both kinds.
                     return Wybor ?? Slownik ?? Tekst;
-                case ParamKind.Lookup:
+                case ParamKind.Slownik:
                     return Slownik ?? Wybor ?? Tekst;
-                case ParamKind.MultiLookup:
+                case ParamKind.SlownikWielokrotny:
                     // A multi-select list falls back to the single-select dictionary editor before
                     // plain text.
                     return SlownikWielokrotny ?? Slownik ?? Tekst;

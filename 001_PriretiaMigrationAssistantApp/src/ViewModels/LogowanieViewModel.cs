@@ -555,7 +555,7 @@ namespace Priretia.MigrationAssistant.App.ViewModels
             UstawStatus(
                 "Podmiot " + Baza + " — połączono."
                     + (operatorzy.Count == 0 ? " Uwaga: brak aktywnych operatorów w bazie." : string.Empty),
-                operatorzy.Count == 0 ? StanLogowania.Ostrzezenie : StanLogowania.Sukces);
+                operatorzy.Count == 0 ? StanLogowania.Ostrzezenie : StanLogowania.Dobry);
         }
 
         /// <summary>Przenosi wybór z okna do ustawień.</summary>

@@ -19,6 +19,7 @@ using Priretia.MigrationAssistant.Licensing;
 using Priretia.MigrationAssistant.Reporting;
 using Priretia.MigrationAssistant.Sfera;
 using ZensaLor.SDK.Client.Core.Models;
+using ValidationResult = Priretia.MigrationAssistant.Core.Parameters.ValidationResult;
 
 namespace Priretia.MigrationAssistant.App.ViewModels;
 
@@ -61,7 +62,7 @@ public sealed class MainViewModel : ObservableObject
     private string _postepTekst = string.Empty;
     private long _idWpisuDziennika;
     private bool _symulacja;
-    private TrybUi _ui;
+    private TrybUi _ui = TrybUi.Dla(TrybPracy.Klient);
     private bool _panelPlanuRozwiniety;
     private int _numerPrzebieguWDniu;
     private StanLicencji _stanLicencji = StanLicencji.NieSprawdzona();
@@ -605,7 +606,7 @@ public sealed class MainViewModel : ObservableObject
         {
             // ConfigureAwait(true) brings the code back to the UI thread, which the following
             // Powiadom calls need.
-            var zaleglosci = await _licencja.ZaleglosciZadaniaAsync(idZadania).ConfigureAwait(true);
+            var zaleglosci = await _licencja.ZaleglosciZadaniaAsync(idZadania, CancellationToken.None).ConfigureAwait(true);
             // Nothing is notified or logged when the backlog is unchanged, so the same warning is
             // not repeated after every execution.
             if (zaleglosci == _zaleglosciZuzycia)
@@ -1219,7 +1220,7 @@ public sealed class MainViewModel : ObservableObject
         var pozycjaPlanu = PozycjaPlanu(deskryptor);
         if (pozycjaPlanu is not null)
         {
-            pozycjaPlanu.Model.Stan = PlanItemState.Wykonuje;
+            pozycjaPlanu.Model.Stan = PlanItemState.Biezace;
             pozycjaPlanu.Odswiez();
             OdswiezPlan();
         }
@@ -1239,7 +1240,7 @@ public sealed class MainViewModel : ObservableObject
             {
                 // Any failed record marks the whole plan item Niepowodzenie, even when other
                 // records were changed.
-                pozycjaPlanu.Model.Stan = wynik.Blednych > 0 ? PlanItemState.Niepowodzenie : PlanItemState.Wykonano;
+                pozycjaPlanu.Model.Stan = wynik.Blednych > 0 ? PlanItemState.Blad : PlanItemState.Gotowe;
                 pozycjaPlanu.Model.Podsumowanie = wynik.Podsumowanie;
                 pozycjaPlanu.Odswiez();
                 OdswiezPlan();
@@ -1575,7 +1576,7 @@ public sealed class MainViewModel : ObservableObject
     private PlanPozycjaViewModel? PozycjaPlanu(TaskDescriptor deskryptor) =>
         PlanWidok.FirstOrDefault(p =>
             string.Equals(p.Model.Deskryptor.Id, deskryptor.Id, StringComparison.Ordinal)
-            && p.Model.Stan != PlanItemState.Wykonano);
+            && p.Model.Stan != PlanItemState.Gotowe);
 
     private void PrzepiszParametryZPlanu(PlanItem pozycja)
     {
@@ -1624,7 +1625,7 @@ public sealed class MainViewModel : ObservableObject
         // Plan items go back to Oczekuje, so a new run can execute the whole plan again.
         foreach (var pozycja in PlanWidok)
         {
-            pozycja.Model.Stan = PlanItemState.Oczekuje;
+            pozycja.Model.Stan = PlanItemState.WKolejce;
             pozycja.Model.Podsumowanie = null;
             pozycja.Odswiez();
         }

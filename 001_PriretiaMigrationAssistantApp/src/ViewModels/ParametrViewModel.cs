@@ -83,7 +83,7 @@ namespace Priretia.MigrationAssistant.App.ViewModels
         /// An array-of-text parameter counts as multi-select even when the descriptor flag is
         /// false.
         /// </summary>
-        public bool Wielokrotny => _opis.Rodzaj == ParamKind.TablicaTekstów || _opis.Wielokrotny;
+        public bool Wielokrotny => _opis.Rodzaj == ParamKind.SlownikWielokrotny || _opis.Wielokrotny;
 
         public object? Wartosc
         {

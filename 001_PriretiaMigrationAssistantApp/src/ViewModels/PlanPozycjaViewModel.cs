@@ -18,7 +18,7 @@ namespace Priretia.MigrationAssistant.App.ViewModels
         public string Nazwa => Model.Deskryptor.Nazwa;
         public string Stan => Model.StanTekst;
         public PlanItemState StanModelu => Model.Stan;
-        public bool Wykonane => Model.Stan == PlanItemState.Wykonane;
+        public bool Wykonane => Model.Stan == PlanItemState.Gotowe;
 
         /// <summary>Podsumowanie pozycji, a gdy go brak — opis parametrów.</summary>
         public string Podtytul => string.IsNullOrWhiteSpace(Model.Podsumowanie)

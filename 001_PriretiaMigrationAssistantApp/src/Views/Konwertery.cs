@@ -23,11 +23,11 @@ public sealed class WagaNaKolorConverter : IValueConverter
     public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
     {
         // A null or non-Severity value is coloured as Ok rather than failing the binding.
-        var waga = value is Severity podana ? podana : Severity.Ok;
+        var waga = value is Severity podana ? podana : Severity.Czysty;
         return waga switch
         {
-            Severity.Warning => Pedzel(Tlo ? "OstrzezenieTlo" : "Ostrzezenie"),
-            Severity.Critical => Pedzel(Tlo ? "KrytycznyTlo" : "Krytyczny"),
+            Severity.Ostrzezenie => Pedzel(Tlo ? "OstrzezenieTlo" : "Ostrzezenie"),
+            Severity.Wykluczony => Pedzel(Tlo ? "KrytycznyTlo" : "Krytyczny"),
             _ => Pedzel(Tlo ? "OkTlo" : "Ok"),
         };
     }
@@ -52,12 +52,12 @@ public sealed class PoziomNaKolorConverter : IValueConverter
     public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
     {
         // Anything that is not a LogPoziom, including null, gets the neutral Sql colour.
-        var poziom = value is LogPoziom podany ? podany : LogPoziom.Sql;
+        var poziom = value is LogPoziom podany ? podany : LogPoziom.Operacja;
         return poziom switch
         {
-            LogPoziom.Info => Pedzel("Ok"),
-            LogPoziom.Warning => Pedzel("Ostrzezenie"),
-            LogPoziom.Error => Pedzel("Krytyczny"),
+            LogPoziom.Inf => Pedzel("Ok"),
+            LogPoziom.Wrn => Pedzel("Ostrzezenie"),
+            LogPoziom.Err => Pedzel("Krytyczny"),
             _ => Pedzel("Sql"),
         };
     }
@@ -75,13 +75,13 @@ public sealed class StanPlanuNaKolorConverter : IValueConverter
     public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
     {
         // Null or a foreign type is treated as Idle, which lands in the dimmed default branch.
-        var stan = value is PlanItemState podany ? podany : PlanItemState.Idle;
+        var stan = value is PlanItemState podany ? podany : PlanItemState.WKolejce;
         return stan switch
         {
-            PlanItemState.Completed => Pedzel("Ok"),
-            PlanItemState.Running => Pedzel("Akcent"),
-            PlanItemState.NeedsReview => Pedzel("Ostrzezenie"),
-            PlanItemState.Failed => Pedzel("Krytyczny"),
+            PlanItemState.Gotowe => Pedzel("Ok"),
+            PlanItemState.Biezace => Pedzel("Akcent"),
+            PlanItemState.DoDecyzji => Pedzel("Ostrzezenie"),
+            PlanItemState.Blad => Pedzel("Krytyczny"),
             _ => Pedzel("Przygaszony"),
         };
     }
@@ -117,7 +117,7 @@ public sealed class StanNaPedzelKonwerter : IValueConverter
     public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
     {
         // Unknown or null state shows as not checked, in the muted colour.
-        var stan = value is StanLogowania ? (StanLogowania)value : StanLogowania.NieSprawdzono;
+        var stan = value is StanLogowania ? (StanLogowania)value : StanLogowania.Neutralny;
         return stan switch
         {
             StanLogowania.Dobry => Pedzel("Brush.Ink"),

@@ -154,11 +154,11 @@ public partial class LogowanieWindow : Window
             // the model decides.
             if (_model.MoznaPominacEnumeracje)
             {
-                await _model.OdswiezOperatorowAsync(pytacOHaslo: false, _zrodloAnulowania.Token).ConfigureAwait(true);
+                await _model.OdswiezOperatorowAsync(cicho: true, _zrodloAnulowania.Token).ConfigureAwait(true);
             }
             else
             {
-                await _model.OdswiezPodmiotyAsync(pytacOHaslo: false, _zrodloAnulowania.Token).ConfigureAwait(true);
+                await _model.OdswiezPodmiotyAsync(cicho: true, _zrodloAnulowania.Token).ConfigureAwait(true);
             }
         }
         catch (OperationCanceledException)
@@ -179,7 +179,7 @@ public partial class LogowanieWindow : Window
         try
         {
             // Replaces _wykrywanie so closing waits on operator loading too.
-            _wykrywanie = _model.OdswiezOperatorowAsync(pytacOHaslo: false, _zrodloAnulowania.Token);
+            _wykrywanie = _model.OdswiezOperatorowAsync(cicho: true, _zrodloAnulowania.Token);
             await _wykrywanie.ConfigureAwait(true);
         }
         catch (OperationCanceledException)

@@ -112,6 +112,7 @@ namespace DevExpress.Xpf.Editors.Settings
 
     public class TextEditSettings : BaseEditSettings
     {
+        public string DisplayFormat { get; set; }
     }
 
     public class ComboBoxEditSettings : BaseEditSettings

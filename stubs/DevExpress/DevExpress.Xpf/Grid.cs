@@ -56,6 +56,7 @@ namespace DevExpress.Xpf.Grid
         public DefaultBoolean AllowBestFit { get; set; } = DefaultBoolean.Default;
         public bool CopyValueAsDisplayText { get; set; } = true;
         public BaseEditSettings EditSettings { get; set; }
+        public bool ReadOnly { get; set; }
 
         internal BindingBase ValueBinding => Binding ?? new Binding(FieldName);
     }
@@ -299,6 +300,8 @@ namespace DevExpress.Xpf.Grid
                 collapsedGroups.Add(group.Name ?? DBNull.Value);
         }
 
+        public void ExpandAllGroups() => collapsedGroups.Clear();
+
         public void CollapseAllGroups()
         {
             foreach (var group in Groups)
@@ -412,6 +415,7 @@ namespace DevExpress.Xpf.Grid
                     Binding = column.ValueBinding,
                     SortMemberPath = column.FieldName,
                     CanUserSort = column.AllowSorting != DefaultBoolean.False,
+                    IsReadOnly = column.ReadOnly,
                     MinWidth = column.MinWidth,
                     Width = double.IsNaN(column.Width) ? DataGridLength.Auto : new DataGridLength(column.Width)
                 });
