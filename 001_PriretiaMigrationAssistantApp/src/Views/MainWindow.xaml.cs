@@ -254,6 +254,29 @@ public partial class MainWindow : ThemedWindow
         WidokWyniku.ShowColumnChooser();
     }
 
+    /// <summary>Lista wielokrotnego wyboru: zaznacza klucze zapisane w parametrze.</summary>
+    private void SlownikWielokrotny_Wczytany(object sender, System.Windows.RoutedEventArgs e)
+    {
+        if (sender is not System.Windows.Controls.ListBox lista || lista.DataContext is not ParametrViewModel parametr)
+        {
+            return;
+        }
+        lista.SelectedItems.Clear();
+        foreach (var pozycja in parametr.Pozycje.Where(p => parametr.Zaznaczone.Contains(p.Klucz)))
+        {
+            lista.SelectedItems.Add(pozycja);
+        }
+    }
+
+    /// <summary>Lista wielokrotnego wyboru: zaznaczenie trafia do parametru jako zbiór kluczy.</summary>
+    private void SlownikWielokrotny_Zmiana(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+    {
+        if (sender is System.Windows.Controls.ListBox { IsLoaded: true } lista && lista.DataContext is ParametrViewModel parametr)
+        {
+            parametr.ZaznaczoneKlucze = lista.SelectedItems.Cast<object>().ToList();
+        }
+    }
+
     /// <summary>Wykonuje akcję na wątku interfejsu — od razu albo przez Dispatcher.</summary>
     private void NaWatkuUi(Action akcja)
     {
