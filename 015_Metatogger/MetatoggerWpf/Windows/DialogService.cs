@@ -127,26 +127,25 @@ public sealed class DialogService : IDialogService
 	}
 
 	/// <summary>
-	/// Asks the name of the workspace; it keeps the whole layout (UserSettings.Default) when no part was chosen.
+	/// Asks the name of a workspace and the parts of the layout it keeps (all when the caller gives none).
 	/// </summary>
 	public string ShowSaveWorkspaceSettingsWindow(ref UserSettings settings)
 	{
-		string name = ShowInputTextBoxWindow("Save the workspace", "Workspace name:", "", null, null);
-		if (name != null && settings == UserSettings.None)
-			settings = UserSettings.Default;
-		return name;
+		var window = new SaveWorkspaceWindow(settings == UserSettings.None ? UserSettings.Default : settings) { Owner = Owner };
+		if (window.ShowDialog() != true)
+			return null;
+
+		settings = window.Settings;
+		return window.WorkspaceName;
 	}
 
 	/// <summary>
-	/// The tags the user agrees to overwrite, asked tag by tag.
+	/// The tags the user agrees to overwrite; null when canceled.
 	/// </summary>
 	public List<string> GetTagsToOverwrite(params ReadOnlySpan<string> tags)
 	{
-		var result = new List<string>();
-		foreach (string tag in tags)
-			if (OverwriteExistingTags(TagCatalog.GetFriendlyName(tag)) == true)
-				result.Add(tag);
-		return result;
+		var window = new TagsToOverwriteWindow(tags.ToArray()) { Owner = Owner };
+		return window.ShowDialog() == true ? window.SelectedTags : null;
 	}
 
 	public bool ShowReduceCoverSizeWindow() => new InputReduceCoverSizeWindow { Owner = Owner }.ShowDialog() == true;
