@@ -19,4 +19,9 @@ public static class AppInfo
 	public static string FingerprintCacheFolder => Path.Combine(AppDataFolder, "FingerprintCache");
 
 	public static string DatabaseCoverFilePath => Path.Combine(AppDataFolder, "Covers.db");
+
+	/// <summary>
+	/// Cache of the fingerprints looked up on AcoustID.
+	/// </summary>
+	public static string ChromaprintDatabaseFilePath => Path.Combine(AppDataFolder, "Chromaprint.db");
 }

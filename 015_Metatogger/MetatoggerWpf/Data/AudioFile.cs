@@ -78,7 +78,7 @@ namespace Metatogger.Data
 			DependencyProperty.Register(nameof(OutputPath), typeof(string), typeof(AudioFile), new PropertyMetadata(null, OnFixedPropertyChanged));
 
 		public static readonly DependencyProperty SimilarityGroupIdProperty =
-			DependencyProperty.Register(nameof(SimilarityGroupId), typeof(int), typeof(AudioFile), new PropertyMetadata(0));
+			DependencyProperty.Register(nameof(SimilarityGroupId), typeof(int), typeof(AudioFile), new PropertyMetadata(-1));
 
 		/// <summary>
 		/// Checked: the operations on "checked files" take it.
@@ -129,7 +129,7 @@ namespace Metatogger.Data
 		}
 
 		/// <summary>
-		/// -1: left out of the duplicate search; 0: no duplicate; n: the group of duplicates it belongs to.
+		/// -1: not searched yet (or no fingerprint); 0: no duplicate; n: the group of duplicates it belongs to.
 		/// </summary>
 		public int SimilarityGroupId
 		{

@@ -96,4 +96,12 @@ namespace Metatogger.Data
 			return file;
 		}
 	}
+
+	/// <summary>
+	/// Sent when the grid's current file changes.
+	/// </summary>
+	public sealed class CurrentAudioFileChanged(AudioFile audioFile)
+	{
+		public AudioFile AudioFile { get; } = audioFile;
+	}
 }

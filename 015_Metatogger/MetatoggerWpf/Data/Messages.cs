@@ -27,9 +27,4 @@ namespace Metatogger.Data
 	{
 		public Dictionary<string, string> Tags { get; } = tags;
 	}
-
-	public sealed class CurrentAudioFileChanged(AudioFile audioFile)
-	{
-		public AudioFile AudioFile { get; } = audioFile;
-	}
 }
