@@ -158,7 +158,6 @@ namespace Metatogger.Data
 		// Values as read from the file, and as edited; a tag absent from a store has no value there.
 		private readonly Dictionary<string, List<string>> originalTags = new(StringComparer.Ordinal);
 		private readonly Dictionary<string, List<string>> tags = new(StringComparer.Ordinal);
-		private string originalX;
 		private bool updatingTagProperty;
 
 		public AudioFile(string fullPath)

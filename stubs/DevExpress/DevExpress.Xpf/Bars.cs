@@ -40,7 +40,7 @@ namespace DevExpress.Xpf.Bars
             set => SetValue(CommandParameterProperty, value);
         }
 
-        public new bool IsVisible
+        public bool IsVisible
         {
             get => (bool)GetValue(IsVisibleProperty);
             set => SetValue(IsVisibleProperty, value);
