@@ -13,6 +13,78 @@ namespace MetatOGGer.StdInput
     {
         UltraID3 id3;
 
+        /// <summary>
+        /// Other-tag name of each frame type SaveTag writes from OtherTags.
+        /// </summary>
+        static readonly Dictionary<FrameTypes, string> frameKeys = new Dictionary<FrameTypes, string> {
+            { FrameTypes.ArtistFrame, "ARTIST" }, { FrameTypes.TitleFrame, "TITLE" }, { FrameTypes.AlbumFrame, "ALBUM" },
+            { FrameTypes.TrackNumFrame, "TRACK" }, { FrameTypes.Recordingyear, "DATE" }, { FrameTypes.CopyrightMessageFrame, "COPYRIGHT" },
+            { FrameTypes.TermsOfUseFrame, "LICENSE" }, { FrameTypes.GenreFrame, "GENRE" }, { FrameTypes.ISRCFrame, "ISRC" },
+            { FrameTypes.CommentsFrame, "COMMENT" }, { FrameTypes.PublisherFrame, "ORGANIZATION" }, { FrameTypes.BandFrame, "BAND" },
+            { FrameTypes.BeatsPerMinuteFrame, "BEATS_PER_MINUTE" }, { FrameTypes.ComposersFrame, "COMPOSERS" },
+            { FrameTypes.ConductorFrame, "CONDUCTOR" }, { FrameTypes.ContentGroupDescriptionFrame, "CONTENT_GROUP_DESCRIPTION" },
+            { FrameTypes.CopyrightInformationWebAddressFrame, "COPYRIGHT_INFORMATION_WEB_ADDRESS" },
+            { FrameTypes.DurationHoursMinutesFrame, "DURATION_HOURS_MINUTES" }, { FrameTypes.DurationMillisecondsFrame, "DURATION_MILLISECONDS" },
+            { FrameTypes.EncodedByFrame, "ENCODED_BY" }, { FrameTypes.EncoderSettingsFrame, "ENCODER_SETTINGS" },
+            { FrameTypes.FileOwnerFrame, "FILE_OWNER" }, { FrameTypes.FileTypeFrame, "FILE_TYPE" }, { FrameTypes.InitialKeyFrame, "INITIAL_KEY" },
+            { FrameTypes.InternetRadioStationNameFrame, "INTERNET_RADIO_STATION_NAME" },
+            { FrameTypes.InternetRadioStationOwnerFrame, "INTERNET_RADIO_STATION_OWNER" }, { FrameTypes.InterpretedBy, "INTERPRETED_BY" },
+            { FrameTypes.InvolvedPeopleListFrame, "INVOLVED_PEOPLE_LIST" }, { FrameTypes.LanguagesFrame, "LANGUAGES" },
+            { FrameTypes.LyricistFrame, "LYRICIST" }, { FrameTypes.MediaTypeFrame, "MEDIA_TYPE" },
+            { FrameTypes.OfficialAudioFileWebAddressFrame, "OFFICIAL_AUDIO_FILE_WEB_ADDRESS" },
+            { FrameTypes.OfficialInternetRadioStationWebAddressFrame, "OFFICIAL_INTERNET_RADIO_STATION_WEB_ADDRESS" },
+            { FrameTypes.OriginalAlbumFrame, "ORIGINAL_ALBUM" }, { FrameTypes.OriginalArtistFrame, "ORIGINAL_ARTIST" },
+            { FrameTypes.OriginalFileNameFrame, "ORIGINAL_FILENAME" }, { FrameTypes.OriginalLyricistFrame, "ORIGINAL_LYRICIST" },
+            { FrameTypes.OriginalYearFrame, "ORIGINAL_YEAR" }, { FrameTypes.PartOfSetFrame, "PART_OF_SET" },
+            { FrameTypes.PaymentWebAddressFrame, "PAYMENT_WEB_ADDRESS" }, { FrameTypes.PlaylistDelayMillisecondsFrame, "PLAYLIST_DELAY_MILLISECONDS" },
+            { FrameTypes.PublisherWebAddressFrame, "PUBLISHER_WEB_ADDRESS" }, { FrameTypes.RecordingDatesFrame, "RECORDING_DATES" },
+            { FrameTypes.SizeBytesFrame, "SIZE_BYTES" }, { FrameTypes.SubtitleFrame, "SUBTITLE" },
+            { FrameTypes.CommercialInformationWebAddressFrame, "COMMERCIAL_INFORMATION_WEB_ADDRESS" },
+            { FrameTypes.OfficialArtistWebAddressFrame, "OFFICIAL_ARTIST_WEB_ADDRESS" }, { FrameTypes.UnsynchedLyricsFrame, "UNSYNCED_LYRICS" },
+            { FrameTypes.UserDefinedWebAddressFrame, "USER_DEFINED_WEB_ADDRESS" }
+        };
+
+        /// <summary>
+        /// Read a MP3 file: the first frame of each standard field fills that field, every other
+        /// frame SaveTag knows goes to OtherTags (TXXX under its description).
+        /// </summary>
+        /// <param name="path">The path of the file to read.</param>
+        public MP3(string path)
+        {
+            id3 = new UltraID3();
+            id3.Read(path);
+            tags = new SortedList<string, List<string>>();
+            foreach (ID3Frame frame in id3.ID3v23Tag.Frames) {
+                ID3UserDefinedTextFrame user = frame as ID3UserDefinedTextFrame;
+                string key;
+                if (user != null)
+                    AddOtherTag(user.Description, user.UserDefinedText);
+                else if (frame.FrameType.HasValue && frameKeys.TryGetValue(frame.FrameType.Value, out key) && !ReadField(key, frame.ToString()))
+                    AddOtherTag(key, frame.ToString());
+            }
+        }
+
+        /// <summary>
+        /// Fills the field of that key if it is still empty; false if there is no such field or it is filled.
+        /// </summary>
+        bool ReadField(string key, string text)
+        {
+            switch (key) {
+                case "ARTIST": if (artist != null) return false; Artist = text; return true;
+                case "TITLE": if (title != null) return false; Title = text; return true;
+                case "ALBUM": if (album != null) return false; Album = text; return true;
+                case "TRACK": if (tracknumber != null) return false; TrackNumber = text; return true;
+                case "DATE": if (date != null) return false; Date = text; return true;
+                case "COPYRIGHT": if (copyright != null) return false; Copyright = text; return true;
+                case "LICENSE": if (license != null) return false; License = text; return true;
+                case "GENRE": if (genre != null) return false; Genre = text; return true;
+                case "ISRC": if (isrc != null) return false; ISRC = text; return true;
+                case "COMMENT": if (comment != null) return false; Comment = text; return true;
+                case "ORGANIZATION": if (organization != null) return false; Organization = text; return true;
+                default: return false;
+            }
+        }
+
         public string OutputFileName
         {
             get { return id3.FileName; }
