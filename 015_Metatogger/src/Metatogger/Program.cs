@@ -24,6 +24,9 @@ namespace MetatOGGer
 			AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
 			Application.ThreadException += new ThreadExceptionEventHandler(Application_ThreadException);
 			Application.EnableVisualStyles();
+			// The language chosen in the menu takes effect here, at the next start.
+			if (Properties.Settings.Default.Language.Length != 0)
+				Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo(Properties.Settings.Default.Language);
 			Application.Run(new MainForm());
 		}
 		static void Application_ThreadException(object sender, ThreadExceptionEventArgs e) {
