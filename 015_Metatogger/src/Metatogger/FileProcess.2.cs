@@ -50,17 +50,17 @@ namespace MetatOGGer
 		public string OutputPath {
 			get { return outputPath; }
 			set {
-				// Only rooted values are accepted: a UNC path starting with two backslashes, or a
-				// drive letter followed by a colon. Any other value is ignored, so the path, the
-				// error and the changed flag stay as they were.
-				if (value.Length >= 2 && (value.StartsWith(@"\\") || value[1] == ':')) {
+				// Only rooted values are accepted: a UNC path starting with two backslashes, a
+				// drive letter followed by a colon, or a path from this system's root folder. Any
+				// other value is ignored, so the path, the error and the changed flag stay as they were.
+				if (value.Length >= 2 && (value.StartsWith(@"\\") || value[1] == ':' || value[0] == Path.DirectorySeparatorChar)) {
 					StringBuilder str = new StringBuilder(value);
 					// Backslashes are kept so that directory separators survive. A colon is
 					// removed only from index 2 onward, which keeps the drive colon of "C:" and
 					// strips any later one.
 					foreach (char c in Path.GetInvalidFileNameChars())
 						// \\ and :1 are valid
-						if (c != '\\')
+						if (c != '\\' && c != Path.DirectorySeparatorChar)
 							if (c == ':')
 								str.Replace(c.ToString(), string.Empty, 2, str.Length - 2);
 							else

@@ -46,14 +46,14 @@ namespace MetatOGGer {
 			Regex tagSearch = new Regex(@"(\|[\s\S]*?\|)", RegexOptions.Compiled);
 			SortedList<String, List<String>> tags = new SortedList<String,List<String>>();
 
-			Char[] splitChar = { '\\' };
+			Char[] splitChar = { '\\', Path.DirectorySeparatorChar };
 			template = template.ToUpperInvariant(); // Not safe to assume client codes in uppercase
 			String[] templateFolders = template.Split(splitChar);
 			String[] audioFolders;
-			// A local path loses its first three characters, the drive part; for example,
-			// "C:\Music\Artist" becomes "Music\Artist".
+			// A local path loses its root, the drive part; for example, "C:\Music\Artist"
+			// becomes "Music\Artist", and "/music/Artist" becomes "music/Artist".
 			if (!file.InputPath.StartsWith(@"\\")) {
-				audioFolders = file.InputPath.Remove(0, 3).Split(splitChar);
+				audioFolders = file.InputPath.Remove(0, Path.GetPathRoot(file.InputPath).Length).Split(splitChar);
 			}
 			else {
 				audioFolders = file.InputPath.Remove(0, file.InputPath.IndexOf(splitChar.ToString(),3) + 2).Split(splitChar);
@@ -329,6 +329,8 @@ namespace MetatOGGer {
 			foreach (Char invalid in Path.GetInvalidFileNameChars()) {
 				result.Replace(invalid.ToString(), String.Empty);
 			}
+			// Group marks are not invalid in names everywhere.
+			result.Replace("<", String.Empty).Replace(">", String.Empty);
 
 			if (result.ToString().Trim().Length == 0) return null;
 
@@ -506,6 +508,9 @@ namespace MetatOGGer {
 					result.Replace(invalid.ToString(), String.Empty);
 				}
 			}
+			// Group marks are not invalid in names everywhere: they go too, and the template's
+			// backslashes become this system's folder separator.
+			result.Replace("<", String.Empty).Replace(">", String.Empty).Replace('\\', Path.DirectorySeparatorChar);
 
 			file.Copy = copy;
 
