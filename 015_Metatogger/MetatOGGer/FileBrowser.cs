@@ -178,13 +178,13 @@ namespace MetatOGGer
 		/// </summary>
 		public void SuspendBinding()
 		{
-			source.RaiseListChangedEvents = false;
+			Singleton.FileProcessList.RaiseListChangedEvents = false;
 		}
 
 		public void ResumeBinding()
 		{
-			source.RaiseListChangedEvents = true;
-			source.ResetBindings(false);
+			Singleton.FileProcessList.RaiseListChangedEvents = true;
+			Singleton.FileProcessList.ResetBindings();
 		}
 
 		/// <summary>
@@ -284,7 +284,9 @@ namespace MetatOGGer
 			foreach (FileProcess fp in doomed) {
 				if (fp.HasChanges && MessageBox.Show(string.Format(ResourceStrings.sRemoveWithoutSaving, fp.InputFilename), ParentForm.Text, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No)
 					continue;
+				SuspendBinding();
 				Singleton.FileProcessList.Remove(fp);
+				ResumeBinding();
 			}
 		}
 
@@ -294,8 +296,11 @@ namespace MetatOGGer
 		public void MoveCurrent(int step)
 		{
 			int from = source.Position;
-			if (from < 0 || !Singleton.FileProcessList.MoveRowFromTo(from, from + step)) return;
-			source.Position = from + step;
+			if (from < 0) return;
+			SuspendBinding();
+			bool moved = Singleton.FileProcessList.MoveRowFromTo(from, from + step);
+			ResumeBinding();
+			if (moved) source.Position = from + step;
 		}
 
 		void SetChecked(Func<FileProcess, bool> value)
