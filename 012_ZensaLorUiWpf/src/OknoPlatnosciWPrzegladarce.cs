@@ -69,7 +69,6 @@ public sealed class OknoPlatnosciWPrzegladarce : Window
             OtworzStrone();
             await CzekajAsync();
         };
-        Closed += (_, _) => _anulowanie.Cancel();
     }
 
     /// <summary>Wynik płatności; dopóki nic nie rozstrzygnięto - porzucenie.</summary>

@@ -51,9 +51,9 @@ internal static class Budulec
     {
         var przycisk = new Button { Content = napis, IsEnabled = czynny, VerticalAlignment = VerticalAlignment.Center,
                                     HorizontalAlignment = HorizontalAlignment.Left };
-        przycisk.SetResourceReference(FrameworkElement.StyleProperty, styl);
-        // An accented button keeps its style and takes the accent ink.
-        if (akcentowy) przycisk.SetResourceReference(Control.ForegroundProperty, "Pridefen.Akcent");
+        // An accented plain button takes the primary look; other styles are already their own.
+        przycisk.SetResourceReference(FrameworkElement.StyleProperty,
+            akcentowy && styl == "Pridefen.Styl.Przycisk" ? "Pridefen.Styl.PrzyciskGlowny" : styl);
         if (!string.IsNullOrWhiteSpace(podpowiedz))
         {
             przycisk.ToolTip = podpowiedz;
