@@ -99,6 +99,11 @@ namespace MetatOGGer
 			grid.DataSource = source;
 
 			StringBuilder filter = new StringBuilder();
+			List<string> all = new List<string>();
+			foreach (string ext in Plugins.Keys)
+				all.Add("*" + ext + ";*" + ext.ToUpperInvariant());
+			if (all.Count > 1)
+				filter.AppendFormat("Audio ({0})|{0}|", string.Join(";", all.ToArray()));
 			foreach (KeyValuePair<string, Type> p in Plugins) {
 				InputFileAttribute a = (InputFileAttribute)Attribute.GetCustomAttribute(p.Value, typeof(InputFileAttribute));
 				filter.AppendFormat("{0}|*{1};*{2}|", a.File, p.Key, p.Key.ToUpperInvariant());

@@ -107,6 +107,9 @@ namespace MetatOGGer.Tests
 					w.Get<FileBrowser>("bf").AddFolder(temp.Path, true);
 					w.Click("tsbTagFromFilename");
 					w.UsePattern("dataGridTagFromFilename", "|TRACK| - |TITLE|");
+					DataGridView g = w.Get<DataGridView>("dataGridTagFromFilename");
+					w.Call("dataGrid_CellValidating", g, Activator.CreateInstance(typeof(DataGridViewCellValidatingEventArgs), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { 0, g.CurrentCell.RowIndex, "|TRACK| - |TITLE|" }, null));
+					w.Call("dataGrid_CellEndEdit", g, new DataGridViewCellEventArgs(0, g.CurrentCell.RowIndex));
 					w.Click("tsbApply");
 					Assert.Equal("03", File("03 - Intro.ogg").Track);
 					Assert.Equal("Intro", File("03 - Intro.ogg").Title);

@@ -844,7 +844,7 @@ namespace MetatOGGer
             }
             #endregion
 
-            dgv[e.ColumnIndex, e.RowIndex].ErrorText = null;
+            dgv[e.ColumnIndex, e.RowIndex].ErrorText = string.Empty;
         }
 
         /// <summary>
