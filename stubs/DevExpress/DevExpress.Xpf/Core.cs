@@ -21,8 +21,6 @@ namespace DevExpress.Xpf.Core
     /// <summary>No splash screen is ever shown by the stand-in, so closing it does nothing.</summary>
     public static class DXSplashScreen
     {
-        public static bool IsActive => false;
-
         public static void Close()
         {
         }

@@ -37,8 +37,6 @@ namespace DevExpress.Xpf.Ribbon
             set => SetValue(ApplicationMenuProperty, value);
         }
 
-        public bool IsApplicationMenuOpen => menu.IsOpen;
-
         public Collection<RibbonDefaultPageCategory> Categories { get; } = new();
 
         public void CloseApplicationMenu() => menu.IsOpen = false;
