@@ -112,7 +112,7 @@ public sealed class DialogService : IDialogService
 	/// <summary>
 	/// True when the user goes on (OK), false when the operation is canceled.
 	/// </summary>
-	public bool ShowCancelableErrorMessage(string message) => Show(message, MessageBoxButton.OKCancel, MessageBoxImage.Error) == MessageBoxResult.OK;
+	public bool ShowCancelableErrorMessage(string message) => Show(message, MessageBoxButton.OKCancel, MessageBoxImage.Error) == MessageBoxResult.Cancel;
 
 	public string ShowInputTextBoxWindow(string title, string label, string defaultValue, Func<string, string> normalizer, Func<string, bool> validator)
 	{
