@@ -25,7 +25,7 @@ namespace Editor
 			}
 		}
 
-		public override bool IsSupported(string Feature)
+		public override bool get_IsSupported(string Feature)
 		{
 			// Feature names are matched as substrings of the pipe-separated list.
 			if (Strings.InStr("SizeSplit|", Feature, 0) > 0)
