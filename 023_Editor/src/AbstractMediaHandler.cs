@@ -362,9 +362,9 @@ namespace Editor
 			try
 			{
 				FileInfo Finfo = new FileInfo(mInFile);
-				// The trailing backslash lets callers append a file name directly; any failure
+				// The trailing separator lets callers append a file name directly; any failure
 				// reading mInFile returns null.
-				return Finfo.DirectoryName + "\\";
+				return Finfo.DirectoryName + Path.DirectorySeparatorChar;
 			}
 			catch (Exception ex)
 			{

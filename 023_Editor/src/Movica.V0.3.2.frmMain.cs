@@ -655,7 +655,7 @@ namespace Editor {
 
         private void mnuLoadTrace_Click(object sender, EventArgs e) {
             string line;
-            StreamReader reader = new StreamReader(this.mPath + "EditLast.Trace.");
+            StreamReader reader = new StreamReader(this.mPath + "EditLast.Trace");
             this.lvPositions.Items.Clear();
             do {
                 line = reader.ReadLine();

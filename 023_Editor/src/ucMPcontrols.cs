@@ -20,7 +20,7 @@ namespace Editor
 		public event VolumeChangedEventHandler VolumeChanged;
 		public event ButtonPressEventHandler ButtonPress;
 
-		private ToolBar tbControls;
+		internal ToolBar tbControls;
 		internal ToolBarButton cBegin, cFRev, cPlay, cStop, cFFwd, cEnd, cSelStrt, cSelEnd, cMute;
 		private ucSlider sldPosition;
 		private ucSlider sldVolume;

@@ -273,7 +273,7 @@ namespace AxWMPLib
 								frameRate = Math.Round(n * 100 / d).ToString(CultureInfo.InvariantCulture);
 							}
 						}
-						else if (f.Length == 1)
+						else if (f.Length == 1 && f[0].Length > 0)
 						{
 							double.TryParse(f[0], NumberStyles.Float, CultureInfo.InvariantCulture, out duration);
 						}

@@ -47,14 +47,15 @@ namespace Editor.Tests
 			}
 		}
 
-		/// <summary>A 4 s MPEG-1 clip (or WMV2 when the name ends .wmv), made once per name.</summary>
+		/// <summary>A 4 s, 25 fps MPEG-1 clip (or WMV2 when the name ends .wmv), made once per name. The MPEG clip
+		/// has only key frames, so mpgtx can cut it near the asked times.</summary>
 		public static string Clip(string Name, int Seconds = 4)
 		{
 			Directory.CreateDirectory(Dir);
 			string path = Path.Combine(Dir, Name);
 			if (!File.Exists(path))
 			{
-				string codecs = Name.EndsWith(".wmv") ? "-c:v wmv2 -c:a wmav2 -f asf" : "-c:v mpeg1video -c:a mp2 -f mpeg";
+				string codecs = Name.EndsWith(".wmv") ? "-c:v wmv2 -c:a wmav2 -f asf" : "-c:v mpeg1video -g 1 -c:a mp2 -f mpeg";
 				Run("ffmpeg", "-v error -y -f lavfi -i testsrc=duration=" + Seconds + ":size=160x120:rate=25 -f lavfi -i sine=duration=" + Seconds +
 					" " + codecs + " \"" + path + "\"");
 			}
@@ -65,6 +66,12 @@ namespace Editor.Tests
 		{
 			string s = Run("ffprobe", "-v error -show_entries format=duration -of csv=p=0 \"" + Path + "\"");
 			return double.Parse(s.Trim(), System.Globalization.CultureInfo.InvariantCulture);
+		}
+
+		public static int Frames(string Path)
+		{
+			string s = Run("ffprobe", "-v error -count_frames -select_streams v -show_entries stream=nb_read_frames -of csv=p=0 \"" + Path + "\"");
+			return int.Parse(s.Trim());
 		}
 
 		public static string Run(string File, string Args)
