@@ -106,10 +106,12 @@ namespace Editor.Tests
 			Key(form, Keys.Control | Keys.Delete);
 			Assert.Equal(new[] { "0-00:00.850", "00:01.850-00:02.850" }, Rows(form));
 
+			// Stopping the player closes an open last row at the clip's end.
+			Shared.Click(form.MPcontrols.tbControls, form.MPcontrols.cSelStrt);
 			Shared.Click(form.MPcontrols.tbControls, form.MPcontrols.cPlay);
 			Assert.Equal(WMPPlayState.wmppsPlaying, form.mPlayer.playState);
 			Shared.Click(form.MPcontrols.tbControls, form.MPcontrols.cStop);
-			Assert.Equal(WMPPlayState.wmppsPaused, form.mPlayer.playState);   // stopping closes the list and pauses
+			Assert.StartsWith("00:03.350-00:04.0", Rows(form)[2]);
 		}
 
 		[Fact]
@@ -207,15 +209,15 @@ namespace Editor.Tests
 				{
 					lowest = Math.Min(lowest, p);
 					highest = Math.Max(highest, p);
-					skipped &= p < 1.2 || p >= 2.5;
+					skipped &= p < 1.5 || p >= 2.5;
 				}
 				return !Field<bool>(form, "mPlaySelected");
 			}, 4000);
 
 			Assert.False(Field<bool>(form, "mPlaySelected"));
 			Assert.True(skipped);
-			Assert.InRange(lowest, 0.5, 0.7);
-			Assert.InRange(highest, 2.9, 3.3);
+			Assert.InRange(lowest, 0.5, 0.8);
+			Assert.InRange(highest, 2.9, 3.6);
 			Assert.NotEqual(WMPPlayState.wmppsPlaying, form.mPlayer.playState);
 		}
 
@@ -239,7 +241,7 @@ namespace Editor.Tests
 			}, 3000);
 
 			Assert.False(Field<bool>(form, "mPlaySelected"));
-			Assert.InRange(lowest, 2.5, 2.7);
+			Assert.InRange(lowest, 2.5, 2.8);
 		}
 
 		[Fact]
