@@ -2,7 +2,7 @@
 // Loopback HTTP only (127.0.0.1, port from the first argument). As a licence server it always
 // refuses: validation, activation and feature consumption answer with the SDK's own refusal
 // codes, and no licence is ever issued. Accounts live in memory: register, verify (code readable
-// through the test-only /_stub/ paths), log in, refresh, log out; unknown or unverified accounts
+// through the test-only /_stub/verification-code path), log in, refresh, log out; unknown or unverified accounts
 // are refused. Payments: checkout sessions are created but stay unpaid; only a test's own call
 // to POST /_stub/checkout/{id}/paid marks one paid, and even then no licence changes.
 using System.Collections.Concurrent;
@@ -125,8 +125,6 @@ public sealed class SerwerLicencji
         // Test-only control paths.
         if (sciezka == "/_stub/verification-code")
             return _konta.TryGetValue(r.QueryString["email"] ?? "", out var kv) ? (200, new { code = kv.KodWeryfikacji }) : (404, Blad("ACCOUNT_NOT_FOUND", "Brak konta."));
-        if (sciezka == "/_stub/reset-token")
-            return _konta.TryGetValue(r.QueryString["email"] ?? "", out var kr) && kr.TokenResetu != null ? (200, new { token = kr.TokenResetu }) : (404, Blad("TOKEN_NOT_FOUND", "Brak tokenu."));
         if (metoda == "POST" && cz.Length == 4 && cz[0] == "_stub" && cz[1] == "checkout" && cz[3] == "paid")
         {
             if (!_sesjePlatnosci.ContainsKey(cz[2])) return (404, Blad("SESSION_NOT_FOUND", "Brak sesji."));
