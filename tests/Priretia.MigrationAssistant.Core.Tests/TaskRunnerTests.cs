@@ -156,7 +156,7 @@ namespace Priretia.MigrationAssistant.Testy
         public async Task Raport_nie_ma_fazy_wykonania_a_kontekst_nie_daje_niezadeklarowanej_Sfery()
         {
             using var przebieg = new Przebieg();
-            var konteksty = new KontekstyTestowe { Sfera = () => throw new InvalidOperationException("Sfera nie powinna być otwierana") };
+            var konteksty = new KontekstyTestowe { Sfera = () => throw new NotSupportedException("Sfera nie powinna być otwierana") };
             var runner = new TaskRunner(konteksty, new ZadaniaTestowe(), new LimitTestowy { Limit = LimitZadania.BezLimitu() });
             var deskryptor = TaskDescriptor.Dla(typeof(RaportTestowy));
 
