@@ -271,7 +271,7 @@ public sealed partial class Nawigator : IDisposable
                 // function.
                 var funkcja = KodFunkcjiNaStart;
                 KodFunkcjiNaStart = null;
-                // NaKarte comes with the program's own licence in Wlasna. The other screens leave
+                // WlasnaLicencja comes with the program's own licence in Wlasna. The other screens leave
                 // the dashboard as it is.
                 WejdzWSzczegoly(wybor.Wlasna!, wGlab: true, kodFunkcji: funkcja);
                 break;

@@ -1215,7 +1215,7 @@ public sealed class MainViewModel : ObservableObject
         _anulowanieWykonania = new CancellationTokenSource();
         PrzerwijCommand.Odswiez();
 
-        // The first plan item for this task that is not yet Wykonano is picked, so a task added to
+        // The first plan item for this task that is not yet Gotowe is picked, so a task added to
         // the plan twice is marked one item per execution.
         var pozycjaPlanu = PozycjaPlanu(deskryptor);
         if (pozycjaPlanu is not null)
@@ -1238,7 +1238,7 @@ public sealed class MainViewModel : ObservableObject
 
             if (pozycjaPlanu is not null)
             {
-                // Any failed record marks the whole plan item Niepowodzenie, even when other
+                // Any failed record marks the whole plan item Blad, even when other
                 // records were changed.
                 pozycjaPlanu.Model.Stan = wynik.Blednych > 0 ? PlanItemState.Blad : PlanItemState.Gotowe;
                 pozycjaPlanu.Model.Podsumowanie = wynik.Podsumowanie;
@@ -1622,7 +1622,7 @@ public sealed class MainViewModel : ObservableObject
         // does nothing.
         Directory.CreateDirectory(katalog);
 
-        // Plan items go back to Oczekuje, so a new run can execute the whole plan again.
+        // Plan items go back to WKolejce, so a new run can execute the whole plan again.
         foreach (var pozycja in PlanWidok)
         {
             pozycja.Model.Stan = PlanItemState.WKolejce;

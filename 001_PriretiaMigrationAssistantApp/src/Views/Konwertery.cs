@@ -74,7 +74,7 @@ public sealed class StanPlanuNaKolorConverter : IValueConverter
 {
     public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
     {
-        // Null or a foreign type is treated as Idle, which lands in the dimmed default branch.
+        // Null or a foreign type is treated as WKolejce, which lands in the dimmed default branch.
         var stan = value is PlanItemState podany ? podany : PlanItemState.WKolejce;
         return stan switch
         {

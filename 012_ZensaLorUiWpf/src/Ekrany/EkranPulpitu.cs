@@ -140,7 +140,7 @@ public partial class EkranPulpitu : UserControl
     /// </summary>
     public void PokazWejscieDemo(DostepnoscDemo dostepnosc)
     {
-        // Every value other than UzytaZWszystkichStanowisk shows the button. It is still only seen
+        // Every value other than Brak shows the button. It is still only seen
         // while StanPusty is visible.
         PrzyciskDemoPusty.Visibility = dostepnosc == DostepnoscDemo.Brak
             ? Visibility.Collapsed
