@@ -74,7 +74,7 @@ namespace Priretia.MigrationAssistant.App.Parameters
                 case ParamKind.Liczba:
                     return Liczba ?? Tekst;
                 case ParamKind.Kwota:
-                    // Each kind falls back to the nearest related template. Example: for a Decimal
+                    // Each kind falls back to the nearest related template. Example: for a Kwota
                     // with only Liczba set, the integer editor is used.
                     return Kwota ?? Liczba ?? Tekst;
                 case ParamKind.Data:
@@ -82,7 +82,7 @@ namespace Priretia.MigrationAssistant.App.Parameters
                 case ParamKind.Przelacznik:
                     return Przelacznik ?? Tekst;
                 case ParamKind.Wybor:
-                    // Choice and Lookup fall back to each other, so setting either template alone
+                    // Wybor and Slownik fall back to each other, so setting either template alone
                     // is enough for both kinds.
                     return Wybor ?? Slownik ?? Tekst;
                 case ParamKind.Slownik:
