@@ -231,7 +231,13 @@ public sealed class SerwerLicencji
         if (sciezka == "/api/v1/customer/demo") return (403, Blad("DEMO_NOT_AVAILABLE", "Wersja demo nie jest dostępna dla tego programu."));
         if (sciezka == "/api/v1/customer/me" && metoda == "GET")
             return (200, new { id = ja.Id, email = ja.Email, firstName = ja.Imie, lastName = ja.Nazwisko });
-        if (sciezka == "/api/v1/customer/me") return (200, new { id = ja.Id, email = ja.Email, firstName = Tekst(d, "firstName"), lastName = Tekst(d, "lastName") });
+        if (sciezka == "/api/v1/customer/me")
+        {
+            // Fields left out of the request keep their stored values.
+            if (d["firstName"] != null) ja.Imie = Tekst(d, "firstName");
+            if (d["lastName"] != null) ja.Nazwisko = Tekst(d, "lastName");
+            return (200, new { id = ja.Id, email = ja.Email, firstName = ja.Imie, lastName = ja.Nazwisko });
+        }
         if (sciezka == "/api/v1/customer/me/password")
         {
             if (ja.Haslo != Tekst(d, "currentPassword")) return (400, Blad("INVALID_PASSWORD", "Obecne hasło jest nieprawidłowe."));
