@@ -95,8 +95,7 @@ namespace DevExpress.Xpf.Grid
 
     public class CurrentItemChangedEventArgs : RoutedEventArgs
     {
-        public CurrentItemChangedEventArgs(object oldItem, object newItem) { OldItem = oldItem; NewItem = newItem; }
-        public object OldItem { get; }
+        public CurrentItemChangedEventArgs(object newItem) { NewItem = newItem; }
         public object NewItem { get; }
     }
 
@@ -189,9 +188,8 @@ namespace DevExpress.Xpf.Grid
                 var item = DataGrid.CurrentItem;
                 if (!ReferenceEquals(item, currentItem))
                 {
-                    var old = currentItem;
                     currentItem = item;
-                    CurrentItemChanged?.Invoke(this, new CurrentItemChangedEventArgs(old, item));
+                    CurrentItemChanged?.Invoke(this, new CurrentItemChangedEventArgs(item));
                 }
             };
             DataGrid.SelectionChanged += (_, _) => SelectionChanged?.Invoke(this, EventArgs.Empty);

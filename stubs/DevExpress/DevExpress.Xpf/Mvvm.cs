@@ -31,8 +31,6 @@ namespace DevExpress.Mvvm
                 execute(parameter);
         }
 
-        public void RaiseCanExecuteChanged() => CommandManager.InvalidateRequerySuggested();
-
         bool ICommand.CanExecute(object parameter) => CanExecute(Convert(parameter));
 
         void ICommand.Execute(object parameter) => Execute(Convert(parameter));
