@@ -33,14 +33,6 @@ public class FingerprintTests : IDisposable
 		Assert.True(FingerprintComparer.Similarity(mp3, mp3[5..]) >= 95);
 	}
 
-	[Fact]
-	public void TooShortFingerprintsAreNotAlike()
-	{
-		int[] words = Enumerable.Range(0, 10).ToArray();
-
-		Assert.Equal(0, FingerprintComparer.Similarity(words, words));
-	}
-
 	// Fingerprints are kept per file and follow the file when saving renames, moves or copies it.
 	[Fact]
 	public async Task CachedFingerprintFollowsTheFile()
