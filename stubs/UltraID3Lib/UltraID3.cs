@@ -10,7 +10,8 @@ using TagLib.Id3v2;
 
 namespace HundredMilesSoftware.UltraID3Lib
 {
-	public enum TextEncodingTypes { ISO88591, UTF16WithBOM, UTF16BE, UTF8 }
+	/// <summary>The one encoding MP3 asks for; frames are written in UTF-16 with a BOM.</summary>
+	public enum TextEncodingTypes { UTF16WithBOM }
 
 	public enum MPEGModeTypes { Stereo, JointStereo, DualChannel, SingleChannel }
 
@@ -315,16 +316,6 @@ namespace HundredMilesSoftware.UltraID3Lib
 
 		internal abstract Frame Render();
 
-		internal static StringType Encoding(TextEncodingTypes encoding)
-		{
-			switch (encoding) {
-				case TextEncodingTypes.ISO88591: return StringType.Latin1;
-				case TextEncodingTypes.UTF16BE: return StringType.UTF16BE;
-				case TextEncodingTypes.UTF8: return StringType.UTF8;
-				default: return StringType.UTF16;
-			}
-		}
-
 		/// <summary>Turns a frame read by TagLib into the frame class of its type.</summary>
 		internal static ID3Frame From(Frame frame)
 		{
@@ -470,14 +461,12 @@ namespace HundredMilesSoftware.UltraID3Lib
 		{
 			Comments = comments;
 			Description = description;
-			TextEncoding = encoding;
 		}
 		public string Comments { get; set; }
 		public string Description { get; set; }
-		public TextEncodingTypes TextEncoding { get; set; }
 		internal override Frame Render()
 		{
-			CommentsFrame frame = new CommentsFrame(Description, "eng", Encoding(TextEncoding));
+			CommentsFrame frame = new CommentsFrame(Description, "eng", StringType.UTF16);
 			frame.Text = Comments;
 			return frame;
 		}
@@ -512,13 +501,12 @@ namespace HundredMilesSoftware.UltraID3Lib
 
 	public class ID3UserDefinedTextFrame : ID3Frame
 	{
-		public ID3UserDefinedTextFrame(TextEncodingTypes encoding) : base(FrameTypes.UserDefinedTextFrame) { TextEncoding = encoding; }
-		public TextEncodingTypes TextEncoding { get; set; }
+		public ID3UserDefinedTextFrame(TextEncodingTypes encoding) : base(FrameTypes.UserDefinedTextFrame) { }
 		public string Description { get; set; }
 		public string UserDefinedText { get; set; }
 		internal override Frame Render()
 		{
-			UserTextInformationFrame frame = new UserTextInformationFrame(Description, Encoding(TextEncoding));
+			UserTextInformationFrame frame = new UserTextInformationFrame(Description, StringType.UTF16);
 			frame.Text = new[] { UserDefinedText };
 			return frame;
 		}
