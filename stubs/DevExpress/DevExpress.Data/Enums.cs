@@ -13,7 +13,7 @@ namespace DevExpress.Data
 
 namespace DevExpress.XtraGrid
 {
-    public enum ColumnSortMode { Default, Value, DisplayText, Custom }
+    public enum ColumnSortMode { Default, Custom }
 }
 
 namespace DevExpress.XtraPrinting
@@ -26,5 +26,5 @@ namespace DevExpress.XtraPrinting
 
 namespace DevExpress.Xpf.Grid
 {
-    public enum FixedStyle { None, Left, Right }
+    public enum FixedStyle { None, Left }
 }

@@ -103,7 +103,7 @@ namespace DevExpress.Xpf.Editors
 
 namespace DevExpress.Xpf.Editors.Settings
 {
-    public enum EditSettingsHorizontalAlignment { Default, Left, Right, Center, Stretch }
+    public enum EditSettingsHorizontalAlignment { Default, Right }
 
     public class BaseEditSettings : DependencyObject
     {

@@ -21,9 +21,9 @@ using DevExpress.XtraPrinting;
 
 namespace DevExpress.Xpf.Grid
 {
-    public enum MultiSelectMode { None, Row, Cell, MultipleRow }
-    public enum FilterPopupMode { Default, List, CheckedList, Custom }
-    public enum AutoFilterCondition { Default, Like, Equals, Contains }
+    public enum MultiSelectMode { None, Row }
+    public enum FilterPopupMode { Default, CheckedList }
+    public enum AutoFilterCondition { Default, Equals }
 
     public class GridColumn : FrameworkContentElement
     {
