@@ -21,9 +21,9 @@ using DevExpress.XtraPrinting;
 
 namespace DevExpress.Xpf.Grid
 {
-    public enum MultiSelectMode { None, Row, Cell, MultipleRow }
-    public enum FilterPopupMode { Default, List, CheckedList, Custom }
-    public enum AutoFilterCondition { Default, Like, Equals, Contains }
+    public enum MultiSelectMode { None, Row }
+    public enum FilterPopupMode { Default, CheckedList }
+    public enum AutoFilterCondition { Default, Equals }
 
     public class GridColumn : FrameworkContentElement
     {
@@ -95,8 +95,7 @@ namespace DevExpress.Xpf.Grid
 
     public class CurrentItemChangedEventArgs : RoutedEventArgs
     {
-        public CurrentItemChangedEventArgs(object oldItem, object newItem) { OldItem = oldItem; NewItem = newItem; }
-        public object OldItem { get; }
+        public CurrentItemChangedEventArgs(object newItem) { NewItem = newItem; }
         public object NewItem { get; }
     }
 
@@ -189,9 +188,8 @@ namespace DevExpress.Xpf.Grid
                 var item = DataGrid.CurrentItem;
                 if (!ReferenceEquals(item, currentItem))
                 {
-                    var old = currentItem;
                     currentItem = item;
-                    CurrentItemChanged?.Invoke(this, new CurrentItemChangedEventArgs(old, item));
+                    CurrentItemChanged?.Invoke(this, new CurrentItemChangedEventArgs(item));
                 }
             };
             DataGrid.SelectionChanged += (_, _) => SelectionChanged?.Invoke(this, EventArgs.Empty);
