@@ -2,7 +2,7 @@
 // It speaks the JSON-lines protocol that Cybevia.Framework.TCP / .TEF implement, on 127.0.0.1 only:
 // System.Register, TEF.Initialize and the TEF operations, with replies built from each request.
 // No card network and no PIN pad: a payment asks the client a menu question (the card type) and is
-// approved locally; an administrative operation asks a field question (supervisor password, 4 to 8
+// declined, unless a test's own call has set Aprovar; an administrative operation asks a field question (supervisor password, 4 to 8
 // characters); what the customer "types" on the PIN pad is the second argument (default 1234).
 // Usage: dotnet run --project stubs/TefBroker -- [port=9820] [pinpad keys=1234]
 using System.Collections.Concurrent;
@@ -39,6 +39,9 @@ public sealed class TefBrokerServer
     private readonly ConcurrentDictionary<string, JsonObject> _transacoes = new();
 
     public TefBrokerServer(string teclasPinPad) => _teclas = teclasPinPad;
+
+    /// <summary>Payments are declined unless a test sets this.</summary>
+    public bool Aprovar { get; set; }
 
     public int Port => ((IPEndPoint)_listener!.LocalEndpoint).Port;
 
@@ -179,8 +182,8 @@ public sealed class TefBrokerServer
             var item = (int?)menu["MenuRetorno"] ?? -1;
 
             JsonObject resp;
-            if (item < 0 || item >= opcoes.Length)
-                resp = new JsonObject { ["Sucesso"] = false, ["TextoEspecialOperador"] = "OPERACAO CANCELADA", ["Finalizacao"] = identificador, ["ValorOriginal"] = valor };
+            if (item < 0 || item >= opcoes.Length || !server.Aprovar)
+                resp = new JsonObject { ["Sucesso"] = false, ["TextoEspecialOperador"] = item < 0 || item >= opcoes.Length ? "OPERACAO CANCELADA" : "TRANSACAO NEGADA", ["Finalizacao"] = identificador, ["ValorOriginal"] = valor };
             else
             {
                 var nsu = Interlocked.Increment(ref server._nsu).ToString("D6");

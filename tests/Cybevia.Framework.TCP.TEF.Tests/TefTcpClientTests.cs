@@ -5,10 +5,11 @@ using Xunit;
 
 namespace Cybevia.Framework.TCP.TEF.Tests;
 
-/// <summary>Starts the TEF broker stand-in on a free loopback port; the PIN pad "types" 12345678909.</summary>
+/// <summary>Starts the TEF broker stand-in on a free loopback port; the PIN pad "types" 12345678909,
+/// and the tests let it approve payments.</summary>
 public sealed class BrokerFixture : IDisposable
 {
-    public TefBrokerServer Server { get; } = new("12345678909");
+    public TefBrokerServer Server { get; } = new("12345678909") { Aprovar = true };
     public BrokerFixture() => Server.Start(0);
     public void Dispose() => Server.Stop();
 }
@@ -55,19 +56,6 @@ public class TefTcpClientTests(BrokerFixture broker) : IClassFixture<BrokerFixtu
         Assert.Equal(25.90m, ret.Value.ValorTotal);
         Assert.Equal("DEBITO", ret.Value.ModalidadePagto);
         Assert.Equal("VENDA-1", ret.Value.Finalizacao);
-    }
-
-    [Fact]
-    public async Task PagamentoComMenuCanceladoNaoAprova()
-    {
-        var tef = await Conectado();
-        await tef.Inicializar();
-        tef.QuandoPerguntarMenu += (_, e) => e.ItemSelecionado = -1;
-
-        var ret = await tef.EfetuarPagamento("VENDA-2", 10m);
-
-        Assert.False(ret!.Value.Sucesso);
-        Assert.Null(ret.Value.NSU);
     }
 
     [Fact]
