@@ -13,12 +13,7 @@ namespace LogicNP.CryptoLicensing
     {
         public CryptoLicense(string licenseCode, string validationKey)
         {
-            LicenseCode = licenseCode;
-            ValidationKey = validationKey;
         }
-
-        public string LicenseCode { get; }
-        public string ValidationKey { get; }
 
         public LicenseStatus Status => LicenseStatus.NotValidated;
 
