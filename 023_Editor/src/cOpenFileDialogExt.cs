@@ -13,11 +13,7 @@ namespace Editor
 	{
 		public enum DialogViewTypes
 		{
-			Icons = 0x7029,
-			List = 0x702B,
-			Details = 0x702C,
-			Thumbnails = 0x702D,
-			Tiles = 0x702E
+			Thumbnails = 0x702D
 		}
 
 		private const int WM_ENTERIDLE = 0x121;

@@ -7,7 +7,6 @@ namespace System.Windows.Forms
         public static string Yes = "&Yes";
         public static string No = "&No";
 
-        public static void Register() { }
         public static void Unregister() { }
     }
 }

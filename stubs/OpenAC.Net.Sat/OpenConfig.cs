@@ -30,12 +30,6 @@ namespace OpenAC.Net.Sat.Demo
             _valores[chave] = valor?.ToString() ?? "";
         }
 
-        public string Get(string chave)
-        {
-            string valor;
-            return _valores.TryGetValue(chave, out valor) ? valor : null;
-        }
-
         public void Save()
         {
             File.WriteAllLines(_arquivo, _valores.Select(v => v.Key + "=" + v.Value));

@@ -30,7 +30,7 @@ namespace OpenAC.Net.Sat
         private static int _numero;
         private static string _ultimaChave;
 
-        public int NumeroSerie { get; set; } = 900000001;
+        private const int NumeroSerie = 900000001;
 
         public VendaSatResposta EnviarDadosVenda(CFe cfe)
         {

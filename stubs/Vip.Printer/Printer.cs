@@ -20,12 +20,10 @@ namespace Vip.Printer
         private bool _centro;
 
         public string PrinterName { get; }
-        public PrinterType Type { get; }
 
         public Printer(string printerName, PrinterType type)
         {
             PrinterName = string.IsNullOrWhiteSpace(printerName) ? "impressora" : printerName;
-            Type = type;
         }
 
         /// <summary>The text file that stands for this printer.</summary>
