@@ -1,10 +1,14 @@
 // Stand-in for the Pridefen licence and account server that ZensaLor.SDK.Client.Core calls.
 // Loopback HTTP only (127.0.0.1, port from the first argument). As a licence server it always
 // refuses: validation, activation and feature consumption answer with the SDK's own refusal
-// codes, and no licence is ever issued. Accounts live in memory: register, verify (code readable
-// through the test-only /_stub/verification-code path), log in, refresh, log out; unknown or unverified accounts
-// are refused. Payments: checkout sessions are created but stay unpaid; only a test's own call
-// to POST /_stub/checkout/{id}/paid marks one paid, and even then no licence changes.
+// codes, and no licence is ever issued. Accounts live in memory: register, verify (8-digit code readable
+// through the test-only /_stub/verification-code path), log in, refresh, log out, reset the password
+// (8-digit code readable through /_stub/reset-code); unknown or unverified accounts are refused.
+// Employee accounts: none exist, so every id is not found and invitations hit the limit.
+// The product catalogue (products, tiers, features) is read from a JSON data file, the second
+// argument (default: katalog.json beside the program). Payments: checkout sessions are created but
+// stay unpaid; only a test's own call to POST /_stub/checkout/{id}/paid marks one paid, and even
+// then no licence changes.
 using System.Collections.Concurrent;
 using System.Net;
 using System.Text;
@@ -12,7 +16,7 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 
 int port = args.Length > 0 && int.TryParse(args[0], out int p) ? p : 5087;
-var serwer = new SerwerLicencji(port);
+var serwer = new SerwerLicencji(port, args.Length > 1 ? args[1] : null);
 serwer.Start();
 Console.WriteLine("LicenceServer stand-in listening on http://127.0.0.1:" + port + "/");
 var koniec = new ManualResetEventSlim();
@@ -41,12 +45,14 @@ public sealed class SerwerLicencji
     private readonly ConcurrentDictionary<string, Konto> _tokenyOdswiezania = new();
     private readonly ConcurrentDictionary<string, bool> _sesjePlatnosci = new();
     private readonly ConcurrentDictionary<string, (int Ile, DateTime Kiedy)> _blokadyZegara = new();
+    private readonly JsonArray _katalog;
     private int _ostatnieId;
 
-    public SerwerLicencji(int port)
+    public SerwerLicencji(int port, string? plikKatalogu = null)
     {
         Port = port;
         _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+        _katalog = JsonNode.Parse(File.ReadAllText(plikKatalogu ?? Path.Combine(AppContext.BaseDirectory, "katalog.json")))!.AsArray();
     }
 
     public int Port { get; }
@@ -125,6 +131,8 @@ public sealed class SerwerLicencji
         // Test-only control paths.
         if (sciezka == "/_stub/verification-code")
             return _konta.TryGetValue(r.QueryString["email"] ?? "", out var kv) ? (200, new { code = kv.KodWeryfikacji }) : (404, Blad("ACCOUNT_NOT_FOUND", "Brak konta."));
+        if (sciezka == "/_stub/reset-code")
+            return _konta.TryGetValue(r.QueryString["email"] ?? "", out var kr) ? (200, new { code = kr.TokenResetu }) : (404, Blad("ACCOUNT_NOT_FOUND", "Brak konta."));
         if (metoda == "POST" && cz.Length == 4 && cz[0] == "_stub" && cz[1] == "checkout" && cz[3] == "paid")
         {
             if (!_sesjePlatnosci.ContainsKey(cz[2])) return (404, Blad("SESSION_NOT_FOUND", "Brak sesji."));
@@ -164,7 +172,7 @@ public sealed class SerwerLicencji
                 Id = Interlocked.Increment(ref _ostatnieId),
                 Email = email,
                 Haslo = Tekst(d, "password"),
-                KodWeryfikacji = Random.Shared.Next(100000, 999999).ToString(),
+                KodWeryfikacji = Random.Shared.Next(10000000, 100000000).ToString(),
                 Imie = Tekst(d, "firstName"),
                 Nazwisko = Tekst(d, "lastName"),
             };
@@ -182,12 +190,12 @@ public sealed class SerwerLicencji
         {
             if (!_konta.TryGetValue(Tekst(d, "email"), out var konto)) return (404, Blad("ACCOUNT_NOT_FOUND", "Nie ma konta z tym adresem."));
             if (konto.Zweryfikowane) return (409, Blad("ALREADY_VERIFIED", "Adres jest już potwierdzony."));
-            konto.KodWeryfikacji = Random.Shared.Next(100000, 999999).ToString();
+            konto.KodWeryfikacji = Random.Shared.Next(10000000, 100000000).ToString();
             return (200, new { sent = true });
         }
         if (metoda == "POST" && sciezka == "/api/v1/auth/forgot-password")
         {
-            if (_konta.TryGetValue(Tekst(d, "email"), out var konto)) konto.TokenResetu = Guid.NewGuid().ToString("N");
+            if (_konta.TryGetValue(Tekst(d, "email"), out var konto)) konto.TokenResetu = Random.Shared.Next(10000000, 100000000).ToString();
             return (200, new { sent = true });
         }
         if (metoda == "POST" && sciezka == "/api/v1/auth/reset-password")
@@ -217,8 +225,12 @@ public sealed class SerwerLicencji
             return (200, new { loggedOut = true });
         }
 
-        // Catalogue: no products are sold by this stand-in.
-        if (sciezka == "/api/v1/products") return (200, Array.Empty<object>());
+        // Catalogue from the data file; demo tiers only when asked for.
+        if (sciezka == "/api/v1/products") return (200, _katalog);
+        if (cz.Length == 5 && cz[2] == "products" && cz[4] == "tiers" && Produkt(cz[3]) is JsonNode zPoziomami)
+            return (200, (zPoziomami["tiers"] as JsonArray ?? new JsonArray()).Where(t => r.QueryString["includeDemo"] == "true" || t?["isDemoTier"]?.GetValue<bool>() != true));
+        if (cz.Length == 5 && cz[2] == "features" && cz[3] == "product" && Produkt(cz[4]) is JsonNode zFunkcjami)
+            return (200, zFunkcjami["features"] ?? new JsonArray());
         if (sciezka.StartsWith("/api/v1/products/", StringComparison.Ordinal) || sciezka.StartsWith("/api/v1/features/product/", StringComparison.Ordinal))
             return (404, Blad("PRODUCT_NOT_FOUND", "Nie ma takiego produktu."));
 
@@ -245,8 +257,10 @@ public sealed class SerwerLicencji
             return (200, WydajTokeny(ja));
         }
         if (sciezka == "/api/v1/customer/subaccounts" && metoda == "GET") return (200, new { subaccounts = Array.Empty<object>(), limit = 0, used = 0 });
-        if (sciezka.StartsWith("/api/v1/customer/subaccounts", StringComparison.Ordinal))
+        if (sciezka == "/api/v1/customer/subaccounts")
             return (403, Blad("SUBACCOUNT_LIMIT_REACHED", "Licencja nie obejmuje kont pracowniczych.", null));
+        if (sciezka.StartsWith("/api/v1/customer/subaccounts/", StringComparison.Ordinal))
+            return (404, Blad("SUBACCOUNT_NOT_FOUND", "Nie ma takiego konta pracownika."));
         if (sciezka.StartsWith("/api/v1/customer/licenses/", StringComparison.Ordinal)) return NieznanaLicencja;
 
         // Payments: offers empty, sessions created unpaid.
@@ -284,6 +298,8 @@ public sealed class SerwerLicencji
 
         return (404, Blad("NOT_FOUND", "Nieznana ścieżka " + sciezka));
     }
+
+    private JsonNode? Produkt(string id) => _katalog.FirstOrDefault(p => p?["productId"]?.ToString() == id);
 
     private object WydajTokeny(Konto konto)
     {
