@@ -525,8 +525,10 @@ public sealed partial class MainViewModel : ObservableObject
             if (e.Status < 0)
             {
                 State = InstallationState.DetectFailed;
+                ExitCode = e.Status;
                 FailureVm.SetError(e.Status, "Detect failed");
                 CurrentPage = FailureVm;
+                if (IsNonInteractive) RequestShutdown();
                 return;
             }
 
@@ -554,8 +556,10 @@ public sealed partial class MainViewModel : ObservableObject
             if (e.Status < 0)
             {
                 State = InstallationState.Failed;
+                ExitCode = e.Status;
                 FailureVm.SetError(e.Status, "Plan failed");
                 CurrentPage = FailureVm;
+                if (IsNonInteractive) RequestShutdown();
                 return;
             }
 
