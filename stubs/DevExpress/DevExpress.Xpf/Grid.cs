@@ -1,7 +1,7 @@
-// Stand-in for DevExpress.Xpf.Grid: a GridControl that shows its rows in a WPF DataGrid (columns, sorting with the
-// CustomColumnSort event, one level of grouping with negative group row handles, selection, editing events,
-// CSV/XLSX export). The filter row is only an empty FilterRowCellEditor in a StackVisibleIndexPanel, so lookups find it.
-// Only the members the projects call.
+// Stand-in for DevExpress.Xpf.Grid: a GridControl that shows its rows in a WPF DataGrid (columns, bool fields as check
+// boxes, read-only columns, sorting with the CustomColumnSort event, one level of grouping with negative group row
+// handles, selection, editing events, CSV/XLSX export). The filter row is only an empty FilterRowCellEditor in a
+// StackVisibleIndexPanel, so lookups find it. Only the members the projects call.
 using System.Collections;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -248,6 +248,9 @@ namespace DevExpress.Xpf.Grid
 
         private ICollectionView CollectionView => DataGrid.Items;
 
+        /// <summary>The row type, from the source's IEnumerable&lt;T&gt;.</summary>
+        private Type ItemType => ItemsSource?.GetType().GetInterfaces().FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>))?.GetGenericArguments()[0];
+
         private List<GridColumn> GroupedColumns => Columns.Where(c => c.IsGrouped).OrderBy(c => c.GroupIndex).ToList();
 
         public int GroupCount => GroupedColumns.Count;
@@ -407,16 +410,17 @@ namespace DevExpress.Xpf.Grid
             DataGrid.Columns.Clear();
             foreach (var column in Columns.Where(c => c.Visible).OrderBy(c => c.VisibleIndex < 0 ? int.MaxValue : c.VisibleIndex))
             {
-                DataGrid.Columns.Add(new DataGridTextColumn
-                {
-                    Header = column.Header,
-                    Binding = column.ValueBinding,
-                    SortMemberPath = column.FieldName,
-                    CanUserSort = column.AllowSorting != DefaultBoolean.False,
-                    IsReadOnly = column.ReadOnly,
-                    MinWidth = column.MinWidth,
-                    Width = double.IsNaN(column.Width) ? DataGridLength.Auto : new DataGridLength(column.Width)
-                });
+                // A bool field of the row type (no own binding) shows and edits as a check box, any other as text.
+                DataGridBoundColumn dataColumn = column.Binding == null && ItemType?.GetProperty(column.FieldName ?? "")?.PropertyType == typeof(bool)
+                    ? new DataGridCheckBoxColumn() : new DataGridTextColumn();
+                dataColumn.Header = column.Header;
+                dataColumn.Binding = column.ValueBinding;
+                dataColumn.SortMemberPath = column.FieldName;
+                dataColumn.CanUserSort = column.AllowSorting != DefaultBoolean.False;
+                dataColumn.IsReadOnly = column.ReadOnly;
+                dataColumn.MinWidth = column.MinWidth;
+                dataColumn.Width = double.IsNaN(column.Width) ? DataGridLength.Auto : new DataGridLength(column.Width);
+                DataGrid.Columns.Add(dataColumn);
             }
         }
 
@@ -450,6 +454,7 @@ namespace DevExpress.Xpf.Grid
         private void OnItemsSourceChanged()
         {
             DataGrid.ItemsSource = ItemsSource as IEnumerable;
+            SyncColumns();
             ApplySortAndGroups();
         }
 
