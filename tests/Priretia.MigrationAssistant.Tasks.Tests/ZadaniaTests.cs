@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Reflection;
 using Microsoft.Extensions.DependencyInjection;
 using Priretia.MigrationAssistant.Core.Execution;
@@ -12,6 +13,7 @@ using Priretia.MigrationAssistant.Tasks;
 using Priretia.MigrationAssistant.Tasks.Dokumenty;
 using Priretia.MigrationAssistant.Tasks.Kontrahenci;
 using Priretia.MigrationAssistant.Tasks.Magazyny;
+using Priretia.MigrationAssistant.Tasks.Rozrachunki;
 using Priretia.MigrationAssistant.Tasks.Slowniki;
 using Xunit;
 
@@ -136,6 +138,18 @@ namespace Priretia.MigrationAssistant.Testy
             var undo = File.ReadAllText(wynik.SciezkaUndo);
             Assert.Contains("SET IDENTITY_INSERT sl_Kategoria ON;", undo);
             Assert.Contains("INSERT INTO sl_Kategoria (kat_Id, kat_Nazwa)", undo);
+        }
+
+        [Fact]
+        public void Kwota_wpisana_w_kulturze_operatora_znaczy_te_kwote_a_tekst_profilu_jest_niezmienny()
+        {
+            var p = new RozliczGroszeParams();
+            var prog = ParameterInspector.Opisz(p).Single(o => o.Nazwa == nameof(RozliczGroszeParams.Prog));
+
+            prog.Ustaw(p, "0,05", CultureInfo.GetCultureInfo("pl-PL"));
+            Assert.Equal(0.05m, p.Prog);
+            prog.Ustaw(p, "1.5");
+            Assert.Equal(1.5m, p.Prog);
         }
 
         [Fact]

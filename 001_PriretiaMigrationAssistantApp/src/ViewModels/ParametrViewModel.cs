@@ -101,7 +101,7 @@ namespace Priretia.MigrationAssistant.App.ViewModels
                 }
                 else
                 {
-                    _opis.Ustaw(_parametry, value);
+                    _opis.Ustaw(_parametry, value, System.Globalization.CultureInfo.CurrentCulture);
                 }
                 // All three derived views are refreshed before the owner is told of the change.
                 Powiadom(nameof(Wartosc));

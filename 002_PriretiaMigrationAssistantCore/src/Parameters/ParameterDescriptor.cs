@@ -96,10 +96,11 @@ namespace Priretia.MigrationAssistant.Core.Parameters
 
         public object Pobierz(ITaskParameters parametry) => _wlasciwosc.GetValue(parametry, null);
 
-        public void Ustaw(ITaskParameters parametry, object wartosc)
+        /// <param name="kultura">Kultura tekstu liczby (wpisanego przez operatora); domyślnie niezmienna, jak w profilu.</param>
+        public void Ustaw(ITaskParameters parametry, object wartosc, IFormatProvider kultura = null)
         {
             if (TylkoDoOdczytu) throw new InvalidOperationException($"Parametr {Nazwa} jest tylko do odczytu.");
-            _wlasciwosc.SetValue(parametry, Skonwertuj(wartosc), null);
+            _wlasciwosc.SetValue(parametry, Skonwertuj(wartosc, kultura ?? CultureInfo.InvariantCulture), null);
         }
 
         /// <summary>
@@ -133,7 +134,7 @@ namespace Priretia.MigrationAssistant.Core.Parameters
             return Convert.ToString(wartosc, CultureInfo.InvariantCulture);
         }
 
-        private object Skonwertuj(object wartosc)
+        private object Skonwertuj(object wartosc, IFormatProvider kultura)
         {
             // Null is set as is, which throws for a non-nullable value type inside SetValue.
             if (wartosc == null) return null;
@@ -153,7 +154,7 @@ namespace Priretia.MigrationAssistant.Core.Parameters
                     tablica.SetValue(Convert.ChangeType(elementy[i], element, CultureInfo.InvariantCulture), i);
                 return tablica;
             }
-            return Convert.ChangeType(wartosc, cel, CultureInfo.InvariantCulture);
+            return Convert.ChangeType(wartosc, cel, kultura);
         }
 
         private static ParamKind Rozpoznaj(Type typ, ParamAttribute atrybut)
