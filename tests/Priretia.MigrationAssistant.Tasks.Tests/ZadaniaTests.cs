@@ -116,7 +116,7 @@ namespace Priretia.MigrationAssistant.Testy
         }
 
         [Fact]
-        public async Task Usuniecie_SQL_odtwarza_pelny_wiersz_a_wiersz_ktory_zniknal_jest_bledem()
+        public async Task Usuniecie_SQL_odtwarza_pelny_wiersz_a_wiersz_ktory_zniknal_jest_pominiety()
         {
             _konteksty.Sql.Wiersze = sql => sql.StartsWith("SELECT * FROM sl_Kategoria")
                 ? new[] { SesjaTestowa.Wiersz(("kat_Id", 5), ("kat_Nazwa", "Stara")) }
@@ -133,7 +133,8 @@ namespace Priretia.MigrationAssistant.Testy
 
             Assert.Equal(new[] { Severity.Czysty, Severity.Wykluczony, Severity.Czysty }, analiza.Findings.Select(f => f.Waga));
             Assert.Equal(1, wynik.Zmienionych);
-            Assert.Equal(1, wynik.Blednych);
+            Assert.Equal(1, wynik.Pominietych);
+            Assert.Equal(0, wynik.Blednych);
             Assert.Equal("DELETE FROM sl_Kategoria WHERE kat_Id = @klucz;", Assert.Single(_konteksty.Sql.Zapisy).Sql);
             var undo = File.ReadAllText(wynik.SciezkaUndo);
             Assert.Contains("SET IDENTITY_INSERT sl_Kategoria ON;", undo);

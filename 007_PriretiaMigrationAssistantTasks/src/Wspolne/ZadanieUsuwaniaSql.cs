@@ -31,7 +31,7 @@ public abstract class ZadanieUsuwaniaSql<TParams> : ZadanieSqloweBase<TParams>
             var wiersze = await ctx.Sql.QueryRowsAsync(SqlPelnegoWiersza, new { id }, token).ConfigureAwait(false);
             var wiersz = wiersze.FirstOrDefault();
             if (wiersz == null)
-                throw new InvalidOperationException("Rekord " + Tabela + " (" + id + ") zniknął między analizą a wykonaniem — usunięcie pominięte.");
+                throw new NicDoPoprawieniaException("Rekord " + Tabela + " (" + id + ") zniknął między analizą a wykonaniem — usunięcie pominięte.");
             await ctx.Sql.ExecuteAsync(SqlKomendy.Usun(Tabela, KolumnaKlucza, id, wiersz, f.Etykieta), token).ConfigureAwait(false);
             return "usunięty (undo odtwarza " + wiersz.Count + " kolumn)";
         }, ct);
