@@ -14,7 +14,7 @@ namespace Priretia.MigrationAssistant.Reporting
     public sealed class XlsxExporter : IXlsxExporter
     {
         public string EksportujAnalize(TaskDescriptor deskryptor, ITaskParameters parametry,
-            AnalysisResult wynik, RunContext run, string sciezka)
+            AnalysisResult wynik, RunContext run, string sciezka = null)
         {
             if (deskryptor == null) { throw new ArgumentNullException(nameof(deskryptor)); }
             if (wynik == null) { throw new ArgumentNullException(nameof(wynik)); }
@@ -41,7 +41,7 @@ namespace Priretia.MigrationAssistant.Reporting
         }
 
         public string EksportujWykonanie(TaskDescriptor deskryptor, ITaskParameters parametry,
-            ExecutionResult wynik, RunContext run, string sciezka)
+            ExecutionResult wynik, RunContext run, string sciezka = null)
         {
             if (deskryptor == null) { throw new ArgumentNullException(nameof(deskryptor)); }
             if (wynik == null) { throw new ArgumentNullException(nameof(wynik)); }

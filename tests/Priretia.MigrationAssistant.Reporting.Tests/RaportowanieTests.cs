@@ -60,7 +60,7 @@ namespace Priretia.MigrationAssistant.Testy
         public async Task Eksport_XLSX_analizy_i_wykonania_trafia_do_raportow_przebiegu()
         {
             var (analiza, wykonanie) = await Przebiegnij();
-            IXlsxExporter eksport = new XlsxExporter();
+            var eksport = new XlsxExporter();
 
             string plikAnalizy = eksport.EksportujAnalize(_deskryptor, _parametry, analiza, _przebieg.Run);
             string plikWykonania = eksport.EksportujWykonanie(_deskryptor, _parametry, wykonanie, _przebieg.Run);
