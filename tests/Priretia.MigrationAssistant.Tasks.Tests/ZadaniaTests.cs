@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Reflection;
 using Microsoft.Extensions.DependencyInjection;
 using Priretia.MigrationAssistant.Core.Execution;
@@ -12,6 +13,7 @@ using Priretia.MigrationAssistant.Tasks;
 using Priretia.MigrationAssistant.Tasks.Dokumenty;
 using Priretia.MigrationAssistant.Tasks.Kontrahenci;
 using Priretia.MigrationAssistant.Tasks.Magazyny;
+using Priretia.MigrationAssistant.Tasks.Rozrachunki;
 using Priretia.MigrationAssistant.Tasks.Slowniki;
 using Xunit;
 
@@ -114,7 +116,7 @@ namespace Priretia.MigrationAssistant.Testy
         }
 
         [Fact]
-        public async Task Usuniecie_SQL_odtwarza_pelny_wiersz_a_wiersz_ktory_zniknal_jest_bledem()
+        public async Task Usuniecie_SQL_odtwarza_pelny_wiersz_a_wiersz_ktory_zniknal_jest_pominiety()
         {
             _konteksty.Sql.Wiersze = sql => sql.StartsWith("SELECT * FROM sl_Kategoria")
                 ? new[] { SesjaTestowa.Wiersz(("kat_Id", 5), ("kat_Nazwa", "Stara")) }
@@ -131,11 +133,24 @@ namespace Priretia.MigrationAssistant.Testy
 
             Assert.Equal(new[] { Severity.Czysty, Severity.Wykluczony, Severity.Czysty }, analiza.Findings.Select(f => f.Waga));
             Assert.Equal(1, wynik.Zmienionych);
-            Assert.Equal(1, wynik.Blednych);
+            Assert.Equal(1, wynik.Pominietych);
+            Assert.Equal(0, wynik.Blednych);
             Assert.Equal("DELETE FROM sl_Kategoria WHERE kat_Id = @klucz;", Assert.Single(_konteksty.Sql.Zapisy).Sql);
             var undo = File.ReadAllText(wynik.SciezkaUndo);
             Assert.Contains("SET IDENTITY_INSERT sl_Kategoria ON;", undo);
             Assert.Contains("INSERT INTO sl_Kategoria (kat_Id, kat_Nazwa)", undo);
+        }
+
+        [Fact]
+        public void Kwota_wpisana_w_kulturze_operatora_znaczy_te_kwote_a_tekst_profilu_jest_niezmienny()
+        {
+            var p = new RozliczGroszeParams();
+            var prog = ParameterInspector.Opisz(p).Single(o => o.Nazwa == nameof(RozliczGroszeParams.Prog));
+
+            prog.Ustaw(p, "0,05", CultureInfo.GetCultureInfo("pl-PL"));
+            Assert.Equal(0.05m, p.Prog);
+            prog.Ustaw(p, "1.5");
+            Assert.Equal(1.5m, p.Prog);
         }
 
         [Fact]
