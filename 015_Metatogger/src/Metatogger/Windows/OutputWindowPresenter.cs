@@ -442,11 +442,14 @@ namespace Metatogger.Windows
             // Files already gone from disk are dropped so MoveToRecycleBin only sees existing
             // paths.
             files.RemoveAll(file => !File.Exists(file.FullPath));
+            List<Exception> exceptions = new List<Exception>();
 
             foreach(AudioFile file in files)
             {
-                FileOperation.MoveToRecycleBin(file.FullPath);
+                FileOperation.MoveToRecycleBin(file.FullPath, exceptions);
             }
+
+            ShowMessageFromExceptions(exceptions);
 
             Logger.Instance.LogMetrics(MetricsType.TrashItems, files, process.ToString());
         }
