@@ -5,7 +5,7 @@ using Metatogger.Data;
 namespace Metatogger.Business;
 
 /// <summary>
-/// Undo and redo of edits on files (tag values, checks). The changes made between StartAudioFileEdition and the matching
+/// Undo and redo of edits on files (tag values, checks, covers). The changes made between StartAudioFileEdition and the matching
 /// StopAudioFileEdition are one step; a change outside an edition is a step of its own.
 /// </summary>
 public sealed class HistoryManager
@@ -56,6 +56,11 @@ public sealed class HistoryManager
 	internal void RecordCheckChange(AudioFile file, bool oldValue, bool newValue)
 	{
 		Record(undo => file.X = undo ? oldValue : newValue);
+	}
+
+	internal void RecordCoverChange(AudioFile file, Cover oldValue, Cover newValue)
+	{
+		Record(undo => file.Cover = undo ? oldValue : newValue);
 	}
 
 	private void Record(Action<bool> change)

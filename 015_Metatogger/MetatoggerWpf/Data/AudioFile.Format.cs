@@ -53,6 +53,8 @@ namespace Metatogger.Data
 			get => cover;
 			set
 			{
+				if (!ReferenceEquals(cover, value))
+					HistoryManager.Instance.RecordCoverChange(this, cover, value);
 				cover = value;
 				OnPropertyChanged(nameof(Cover));
 				RefreshChanges();
