@@ -1,4 +1,6 @@
+using System.Xml.Linq;
 using Metatogger.Business;
+using Metatogger.Data;
 using Xunit;
 
 namespace Metatogger.Tests;
@@ -22,5 +24,20 @@ public class WindowJobsTests
 		Assert.Contains(path, Assert.Single(exceptions).Message);
 		Assert.True(File.Exists(path));
 		Directory.Delete(folder, true);
+	}
+
+	// TagEditor takes the list of a genre, language or (typed) track number editor from these App.xaml resources.
+	[Theory]
+	[InlineData("languagesData", "eng")]
+	[InlineData("tracknumberData", "12")]
+	public void TagEditorListsAreAppResources(string key, string item)
+	{
+		string appXaml = Path.Combine(AppContext.BaseDirectory, "../../../../../015_Metatogger/MetatoggerWpf/App.xaml");
+		XNamespace x = "http://schemas.microsoft.com/winfx/2006/xaml";
+		XElement resource = XDocument.Load(appXaml).Descendants().Single(e => (string)e.Attribute(x + "Key") == key);
+
+		Assert.Equal("clr-namespace:Metatogger.Data", resource.Name.NamespaceName);
+		var list = (List<string>)Activator.CreateInstance(typeof(GenreCollection).Assembly.GetType("Metatogger.Data." + resource.Name.LocalName, true)!)!;
+		Assert.Contains(item, list);
 	}
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace Metatogger.Data
@@ -10,6 +11,27 @@ namespace Metatogger.Data
 	public sealed class GenreCollection : List<string>
 	{
 		public GenreCollection() : base(TagLib.Genres.Audio.Order(StringComparer.CurrentCultureIgnoreCase))
+		{
+		}
+	}
+
+	/// <summary>
+	/// Languages offered in the language editors: the ISO 639-2 codes (the form of the ID3v2 language frame, TLAN) of the
+	/// languages the system knows.
+	/// </summary>
+	public sealed class LanguageCollection : List<string>
+	{
+		public LanguageCollection() : base(CultureInfo.GetCultures(CultureTypes.NeutralCultures).Where(c => c.Name.Length != 0).Select(c => c.ThreeLetterISOLanguageName).Distinct().Order(StringComparer.Ordinal))
+		{
+		}
+	}
+
+	/// <summary>
+	/// Track numbers offered in the track number editor of manual tagging: 1 to 99, the most tracks an audio CD holds.
+	/// </summary>
+	public sealed class TrackNumberCollection : List<string>
+	{
+		public TrackNumberCollection() : base(Enumerable.Range(1, 99).Select(n => n.ToString(CultureInfo.InvariantCulture)))
 		{
 		}
 	}
