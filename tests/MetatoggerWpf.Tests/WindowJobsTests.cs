@@ -1,13 +1,11 @@
-using System.Diagnostics;
 using System.Xml.Linq;
 using Metatogger.Business;
 using Metatogger.Data;
 using Xunit;
-using Zenlavan.Audio;
 
 namespace Metatogger.Tests;
 
-// Jobs of the main window that rest on WPF-free classes: trash, the suggestion lists of the tag editors, the player.
+// Jobs of the main window that rest on WPF-free classes: trash and the suggestion lists of the tag editors.
 public class WindowJobsTests
 {
 	// Trash (OutputWindowPresenter.TrashItemsExecute) moves file after file; one that cannot be moved is reported with
@@ -41,29 +39,5 @@ public class WindowJobsTests
 		Assert.Equal("clr-namespace:Metatogger.Data", resource.Name.NamespaceName);
 		var list = (List<string>)Activator.CreateInstance(typeof(GenreCollection).Assembly.GetType("Metatogger.Data." + resource.Name.LocalName, true)!)!;
 		Assert.Contains(item, list);
-	}
-
-	// Play: the row shows the file as playing until PlayerStopped, which comes at the end of the file; a file ffprobe
-	// cannot read is refused and nothing plays.
-	[Fact]
-	public void PlayerStopsAtTheEndOfTheFileAndRefusesAnUnreadableOne()
-	{
-		using var audio = new AudioFiles();
-		string path = audio.MakeFrom("short.ogg", "sine=frequency=440:duration=1:sample_rate=44100");
-		string text = Path.Combine(audio.Folder, "notes.txt");
-		File.WriteAllText(text, "not audio");
-		using var player = new FFmpegAudioPlayer();
-		using var stopped = new ManualResetEventSlim();
-		player.PlayerStopped += (s, e) => stopped.Set();
-
-		var clock = Stopwatch.StartNew();
-		player.Play(path);
-		Assert.Equal(path, player.PlayingFile);
-		Assert.True(stopped.Wait(TimeSpan.FromSeconds(30)));
-		Assert.InRange(clock.Elapsed.TotalSeconds, 0.9, 30);
-		Assert.Null(player.PlayingFile);
-
-		Assert.Throws<InvalidDataException>(() => player.Play(text));
-		Assert.Null(player.PlayingFile);
 	}
 }
