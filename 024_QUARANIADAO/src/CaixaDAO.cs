@@ -73,6 +73,8 @@ namespace QUARANIA.DAO
             {
                 Batteries_V2.Init();
                 var result = conexao.Execute(query, new { itens.VlCaixaFechamento, itens.IdUsuarioFechamento, ID = caixa_id });
+                // A till the back office confirmed while open is listed again, so its closing is sent.
+                conexao.Execute(" update Caixa set Sincronizado = 0 where ID = @ID ", new { ID = caixa_id });
             }
         }
 

@@ -97,6 +97,23 @@ namespace IxdeMex.Tests
         }
 
         [Fact]
+        public void Timer_confirma_o_caixa_e_envia_o_fechamento_depois()
+        {
+            CarregaLoja();
+            Loga();
+            AbreCaixa();
+
+            Sincroniza();
+            Assert.Equal(1, Valor<int>("select Sincronizado from Caixa"));
+            Assert.Empty(new QUARANIA.Service.CaixaService().ListaDadosCaixa(new QUARANIA.DAO.Model.CaixaSQL()));
+
+            new QUARANIA.Service.CaixaService().InsereFechamentoCaixa(new QUARANIA.DAO.Model.CaixaSQL { VlCaixaFechamento = "50", IdUsuarioFechamento = 7 });
+            Sincroniza();
+            Assert.Equal("50", (string)DadosBackOffice()["Caixas"].Single()["VlCaixaFechamento"]);
+            Assert.Equal(1, Valor<int>("select Sincronizado from Caixa"));
+        }
+
+        [Fact]
         public void Botao_sincronizar_pedidos_envia_e_o_timer_marca()
         {
             CarregaLoja();

@@ -635,6 +635,11 @@ namespace IxdeMex
                 resposta.Close();
 
                 var DadosCaixaJson = Newtonsoft.Json.JsonConvert.DeserializeObject<Sincronismo>(varResposta.ToString());
+
+                if (DadosCaixaJson != null)
+                {
+                    ServiceSincronizacao.ConfirmaSincronismoCaixas(String.Join(",", DadosCaixaJson.Caixas.Select(x => x.IDCaixa)));
+                }
                 #endregion
             }
             catch (Exception)

@@ -30,9 +30,15 @@ namespace IxdeMex.Models
     }
 
     /// <summary>
-    /// The back office's answer about the tills (GetDadosPDVOffCaixa).
+    /// The back office's answer about the tills (GetDadosPDVOffCaixa): the tills it has.
     /// </summary>
     public class Sincronismo
     {
+        public List<CaixaRecebido> Caixas { get; set; }
+    }
+
+    public class CaixaRecebido
+    {
+        public int IDCaixa { get; set; }
     }
 }

@@ -14,6 +14,7 @@ namespace QUARANIA.Service
         public List<ProdutoSincSQL> ListarProdutosPendentes(int IDPedido) { return dao.ListarProdutosPendentes(IDPedido); }
         public List<PagamentoSincSQL> ListaPagamentosPendentes(int IDPedido) { return dao.ListaPagamentosPendentes(IDPedido); }
         public void ConfirmaSincronismo(string Ids) { dao.ConfirmaSincronismo(Ids); }
+        public void ConfirmaSincronismoCaixas(string Ids) { dao.ConfirmaSincronismoCaixas(Ids); }
         public void InsereMenus(List<MenusSQL> Itens) { dao.InsereMenus(Itens); }
         public void AjustaRelacionamentos() { dao.AjustaRelacionamento(); }
         public void InsereUsuarios(List<UsuariosSQL> Itens) { dao.InsereUsuarios(Itens); }
