@@ -175,8 +175,10 @@ namespace IxdeMex.Tests
             Assert.Equal(20, suco.Cells[5].Value);
 
             suco.Cells[6].Value = 5;
+            suco.Cells[7].Value = "Compra";
 
             Assert.Equal(25, Valor<int>("select QtdEstoque from Produtos where Nome = 'Suco'"));
+            Assert.Equal(25, suco.Cells[5].Value);
         }
 
         [Fact]

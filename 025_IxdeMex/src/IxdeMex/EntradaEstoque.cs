@@ -60,8 +60,9 @@ namespace IxdeMex
 
         private void DgProdutos_CellValueChanged(object sender, DataGridViewCellEventArgs e)
         {
-            // Header cells report a row index of -1.
-            if (e.RowIndex > -1)
+            // Header cells report a row index of -1. Only the entered quantity (column 6) moves
+            // the stock; typing the justification must not apply it again.
+            if (e.RowIndex > -1 && e.ColumnIndex == 6)
             {
                 // Column 0 gives the id used to load the product, while column 3 supplies
                 // idProduto in the record.
@@ -73,6 +74,7 @@ namespace IxdeMex
                 produto.QtdEstoque = produto.QtdEstoque + Convert.ToInt32(DgProdutos.Rows[e.RowIndex].Cells[6].Value);
 
                 produtosService.Update(produto);
+                DgProdutos.Rows[e.RowIndex].Cells[5].Value = produto.QtdEstoque;
 
                 // A removal builds a movement record only when a justification is filled in. An
                 // addition always builds one, and zero builds none.
