@@ -114,6 +114,21 @@ namespace IxdeMex.Tests
         }
 
         [Fact]
+        public void Recarga_de_produtos_mantem_os_itens_da_venda_pendente()
+        {
+            CarregaLoja();
+            Vende();
+            var ajustes = new Ajustes();
+            ajustes.Show();
+
+            Invoca(ajustes, "button2_Click");
+            Assert.Contains(Mensagens, m => m.Contains("Todos os registros sincronizados"));
+            Sincroniza();
+
+            Assert.Equal(new[] { 101, 102 }, DadosBackOffice()["Pedidos"].Single()["Produtos"].Select(p => (int)p["IdExterno"]).OrderBy(i => i));
+        }
+
+        [Fact]
         public void Botao_sincronizar_pedidos_envia_e_o_timer_marca()
         {
             CarregaLoja();

@@ -56,9 +56,10 @@ namespace QUARANIA.Service
                 conexao.Execute("update " + Tabela + " set " + sets + " where ID = @ID", item);
         }
 
+        /// <summary>Inserts the row; an ID of 0 lets SQLite number it, another ID is kept.</summary>
         public void Insert(T item)
         {
-            var query = "insert into " + Tabela + " (" + string.Join(", ", Colunas) + ") values (" + string.Join(", ", Colunas.Select(c => "@" + c)) + ")";
+            var query = "insert into " + Tabela + " (ID, " + string.Join(", ", Colunas) + ") values (nullif(@ID, 0), " + string.Join(", ", Colunas.Select(c => "@" + c)) + ")";
             using (var conexao = Conexao())
                 conexao.Execute(query, item);
         }

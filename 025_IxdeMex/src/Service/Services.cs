@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using QUARANIA.DAO;
 using QUARANIA.DAO.Model;
 using QUARANIA.DAO.Model.Tabelas;
@@ -19,13 +20,16 @@ namespace QUARANIA.Service
         public void AjustaRelacionamentos() { dao.AjustaRelacionamento(); }
         public void InsereUsuarios(List<UsuariosSQL> Itens) { dao.InsereUsuarios(Itens); }
 
-        /// <summary>Replaces the products with the back office's list.</summary>
+        /// <summary>Replaces the products with the back office's list; a product already here
+        /// (same IdExterno) keeps its local ID, which the items of pending orders refer to.</summary>
         public void InsereProdutos(List<Produtos> Itens)
         {
+            var locais = new Repositorio<Produtos>().GetAll().ToList();
             dao.ApagaProdutosSinc();
             var repositorio = new Repositorio<Produtos>();
             foreach (var i in Itens)
             {
+                i.ID = locais.Where(p => p.IdExterno == i.IdExterno).Select(p => p.ID).FirstOrDefault();
                 repositorio.Insert(i);
             }
         }
