@@ -129,6 +129,28 @@ namespace IxdeMex.Tests
         }
 
         [Fact]
+        public void Fechamento_imprime_o_total_das_vendas_com_centavos()
+        {
+            CarregaLoja();
+            var tela = TelaDeVendas();
+            Clica(BotoesDeProduto(tela)["Suco"]);
+            Invoca(tela, "BtnFinalizar_Click");
+            var caixa = System.Windows.Forms.Application.OpenForms.OfType<Caixa>().Single();
+            Espera(() => caixa.Controls.Find("TxForma", true).Length == 3);
+            caixa.Controls.Find("TxForma", true)[0].Text = 6.5m.ToString();
+            Clica(Acha(caixa, "BtnConfirmar"));
+
+            var ajustes = new Ajustes();
+            ajustes.Show();
+            Espera(() => ajustes.Controls.Find("TxForma", true).Length == 3);
+            foreach (var forma in ajustes.Controls.Find("TxForma", true)) forma.Text = "0";
+            Acha(ajustes, "TxFechamento").Text = "50";
+            Invoca(ajustes, "BtnFundo_Click");
+
+            Assert.Contains(Impresso().Split('\n'), l => l.StartsWith("Total Pedidos=1") && l.TrimEnd().EndsWith("R$" + 6.5m.ToString("N2")));
+        }
+
+        [Fact]
         public void Botao_sincronizar_pedidos_envia_e_o_timer_marca()
         {
             CarregaLoja();

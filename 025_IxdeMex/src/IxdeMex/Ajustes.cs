@@ -292,8 +292,8 @@ namespace IxdeMex
             print.WriteLine("Fechamento de caixa");
             print.WriteLine("Resumo do dia");
             print.AlignLeft();
-            // ",00" is appended to ValorTotal as given, so a total of 150 prints as "R$150,00".
-            print.WriteLine(Uteis.CalculaLinha("Total Pedidos=" + Soma.QtdPedidos.ToString(), "R$" + Soma.ValorTotal + ",00", Ajustes.ColunasImpressora, "."));
+            // ValorTotal is SQLite's sum, with a point before its cents (null with no orders).
+            print.WriteLine(Uteis.CalculaLinha("Total Pedidos=" + Soma.QtdPedidos.ToString(), "R$" + Convert.ToDecimal(Soma.ValorTotal, System.Globalization.CultureInfo.InvariantCulture).ToString("N2"), Ajustes.ColunasImpressora, "."));
             print.AlignCenter();
             print.BoldMode("*Resumo dos Pagamentos");
             print.AlignLeft();
