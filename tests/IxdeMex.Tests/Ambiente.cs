@@ -104,7 +104,7 @@ namespace IxdeMex.Tests
             File.WriteAllText(ArquivoBackOffice, "{\"api_key\":\"" + chave + "\",\"nome_loja\":\"Lanchonete Teste\",\"thema_b64\":\"\",\"tipo_loja\":\"Alimentacao\"," +
                 "\"Usuario\":[{\"id\":7,\"nome\":\"Caixa 1\",\"login\":\"caixa\",\"senha\":\"1234\"}]," +
                 "\"Categoria\":[{\"id\":10,\"nome\":\"Bebidas\",\"imagem\":\"\"},{\"id\":20,\"nome\":\"Lanches\",\"imagem\":\"\"}]," +
-                "\"Produto\":[{\"id\":101,\"nome\":\"Suco\",\"preco\":6.5,\"id_categoria\":10,\"estoque\":20},{\"id\":102,\"nome\":\"Agua\",\"preco\":3.0,\"id_categoria\":10,\"estoque\":30}," +
+                "\"Produto\":[{\"id\":101,\"nome\":\"Suco\",\"preco\":6.5,\"id_categoria\":10,\"ncm\":\"20098990\",\"estoque\":20},{\"id\":102,\"nome\":\"Agua\",\"preco\":3.0,\"id_categoria\":10,\"estoque\":30}," +
                 "{\"id\":201,\"nome\":\"X-Burguer\",\"preco\":18.0,\"id_categoria\":20,\"estoque\":10}],\"Pedidos\":[],\"Caixas\":[]}");
             var raiz = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../.."));
             var dll = new[] { "Debug", "Release" }.Select(c => Path.Combine(raiz, "stubs/BackOffice/bin", c, "net10.0/BackOffice.dll")).First(File.Exists);

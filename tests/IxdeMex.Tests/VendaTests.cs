@@ -45,6 +45,9 @@ namespace IxdeMex.Tests
             Assert.Equal(16m, Valor<decimal>("select sum(VlTotal) from Pedido_Pagamento"));
             Assert.Contains(Program.UltimoXml.InfCFe.Id, Valor<string>("select XmlNota from Pedido"));
             Assert.Equal(16m, Program.UltimoXml.InfCFe.Total.VCFe);
+            var suco = Program.UltimoXml.InfCFe.Det.Single(d => d.XProd == "Suco");
+            Assert.Equal("101", suco.CProd);
+            Assert.Equal("20098990", suco.NCM);
             var recibo = Impresso();
             Assert.Contains("2 x Suco", recibo);
             Assert.Contains("TOTAL R$", recibo);

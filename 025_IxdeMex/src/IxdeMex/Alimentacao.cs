@@ -175,6 +175,10 @@ namespace IxdeMex
                         p.LbText = prod.Nome.Trim();
                         p.LbPreco = prod.Preco;
                         p.qtd = 1;
+                        // The fiscal coupon's item takes the back office's code and the NCM.
+                        var cadastro = new ProdutosService().GetById(prod.ID);
+                        p.IdExterno = cadastro.IdExterno.ToString();
+                        p.NCM = cadastro.NCM;
 
                         Program.ModelTela.Add(p);
                         DesenhaProdutos();
