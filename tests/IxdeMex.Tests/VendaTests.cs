@@ -45,6 +45,9 @@ namespace IxdeMex.Tests
             Assert.Equal(16m, Valor<decimal>("select sum(VlTotal) from Pedido_Pagamento"));
             Assert.Contains(Program.UltimoXml.InfCFe.Id, Valor<string>("select XmlNota from Pedido"));
             Assert.Equal(16m, Program.UltimoXml.InfCFe.Total.VCFe);
+            var suco = Program.UltimoXml.InfCFe.Det.Single(d => d.XProd == "Suco");
+            Assert.Equal("101", suco.CProd);
+            Assert.Equal("20098990", suco.NCM);
             var recibo = Impresso();
             Assert.Contains("2 x Suco", recibo);
             Assert.Contains("TOTAL R$", recibo);
@@ -94,6 +97,60 @@ namespace IxdeMex.Tests
             Assert.Equal(1, (int)pedido["Pagamentos"].Single()["Id_Externo"]);
             Assert.Equal(1, Valor<int>("select Sincronizado from Pedido"));
             Assert.Single(DadosBackOffice()["Caixas"]);
+        }
+
+        [Fact]
+        public void Timer_confirma_o_caixa_e_envia_o_fechamento_depois()
+        {
+            CarregaLoja();
+            Loga();
+            AbreCaixa();
+
+            Sincroniza();
+            Assert.Equal(1, Valor<int>("select Sincronizado from Caixa"));
+            Assert.Empty(new QUARANIA.Service.CaixaService().ListaDadosCaixa(new QUARANIA.DAO.Model.CaixaSQL()));
+
+            new QUARANIA.Service.CaixaService().InsereFechamentoCaixa(new QUARANIA.DAO.Model.CaixaSQL { VlCaixaFechamento = "50", IdUsuarioFechamento = 7 });
+            Sincroniza();
+            Assert.Equal("50", (string)DadosBackOffice()["Caixas"].Single()["VlCaixaFechamento"]);
+            Assert.Equal(1, Valor<int>("select Sincronizado from Caixa"));
+        }
+
+        [Fact]
+        public void Recarga_de_produtos_mantem_os_itens_da_venda_pendente()
+        {
+            CarregaLoja();
+            Vende();
+            var ajustes = new Ajustes();
+            ajustes.Show();
+
+            Invoca(ajustes, "button2_Click");
+            Assert.Contains(Mensagens, m => m.Contains("Todos os registros sincronizados"));
+            Sincroniza();
+
+            Assert.Equal(new[] { 101, 102 }, DadosBackOffice()["Pedidos"].Single()["Produtos"].Select(p => (int)p["IdExterno"]).OrderBy(i => i));
+        }
+
+        [Fact]
+        public void Fechamento_imprime_o_total_das_vendas_com_centavos()
+        {
+            CarregaLoja();
+            var tela = TelaDeVendas();
+            Clica(BotoesDeProduto(tela)["Suco"]);
+            Invoca(tela, "BtnFinalizar_Click");
+            var caixa = System.Windows.Forms.Application.OpenForms.OfType<Caixa>().Single();
+            Espera(() => caixa.Controls.Find("TxForma", true).Length == 3);
+            caixa.Controls.Find("TxForma", true)[0].Text = 6.5m.ToString();
+            Clica(Acha(caixa, "BtnConfirmar"));
+
+            var ajustes = new Ajustes();
+            ajustes.Show();
+            Espera(() => ajustes.Controls.Find("TxForma", true).Length == 3);
+            foreach (var forma in ajustes.Controls.Find("TxForma", true)) forma.Text = "0";
+            Acha(ajustes, "TxFechamento").Text = "50";
+            Invoca(ajustes, "BtnFundo_Click");
+
+            Assert.Contains(Impresso().Split('\n'), l => l.StartsWith("Total Pedidos=1") && l.TrimEnd().EndsWith("R$" + 6.5m.ToString("N2")));
         }
 
         [Fact]
