@@ -247,6 +247,20 @@ namespace MetatOGGer.Tests
 		}
 
 		[Fact]
+		public void VersionCheckAddressIsKeptThroughCloseAndRestart()
+		{
+			Ui.Run(() => {
+				string address = (string)Settings.Default.Properties["UrlUpdate"].DefaultValue;
+				for (int start = 0; start < 2; start++) {
+					using (Window w = new Window())
+						w.Form.Close();
+					Settings.Default.Reload();
+					Assert.Equal(address, Settings.Default.UrlUpdate);
+				}
+			});
+		}
+
+		[Fact]
 		public void ClosingKeepsTheSettings()
 		{
 			Ui.Run(() => {

@@ -12,6 +12,17 @@ namespace MetatOGGer.Properties
 
 		public static Settings Default { get { return defaultInstance; } }
 
+		/// <summary>
+		/// Mono writes a setting that still holds its default (or was never read) as empty, and reads
+		/// that back at the next start; giving each its own value first has it written as it is.
+		/// </summary>
+		protected override void OnSettingsSaving(object sender, System.ComponentModel.CancelEventArgs e)
+		{
+			foreach (SettingsPropertyValue value in PropertyValues)
+				value.PropertyValue = value.PropertyValue;
+			base.OnSettingsSaving(sender, e);
+		}
+
 		/// <summary>Look for a new version when the window opens.</summary>
 		[UserScopedSetting, DefaultSettingValue("True")]
 		public bool CheckNewVersion {
