@@ -271,9 +271,8 @@ namespace MetatOGGer.StdInput
         {
             get
             {
-                // The tagger's own SortedList is returned, not a copy, so callers that add to or
-                // remove from it change the tagger's list directly.
-                return ogg.OtherTags;
+                // A copy, as MP3 gives: the caller keeps it, and ClearAllOtherTag empties only the tagger's.
+                return new SortedList<string, List<string>>(ogg.OtherTags);
             }
         }
 

@@ -322,6 +322,28 @@ namespace MetatOGGer.Tests
 		}
 
 		[Fact]
+		public void SavingAnOggFileKeepsItsOtherTags()
+		{
+			Ui.Run(() => {
+				string b = temp.Audio("b.ogg", 1);
+				using (Window w = new Window()) {
+					IMetatoggerPlugin before = OnDisk(w, b);
+					before.AddOtherTag("MOOD", "calm");
+					before.SaveTag();
+					FileBrowser bf = w.Get<FileBrowser>("bf");
+					bf.AddFolder(temp.Path, false);
+					Check(w, "EditTitle", "New");
+					w.Click("tsbApply");
+					Assert.Equal(string.Empty, bf.SaveChanges());
+					IMetatoggerPlugin saved = OnDisk(w, b);
+					Assert.Equal("New", saved.Title);
+					Assert.Equal(new[] { "calm" }, saved.OtherTags["MOOD"]);
+					Assert.Contains("ENCODER", saved.OtherTags.Keys);
+				}
+			});
+		}
+
+		[Fact]
 		public void SaveErrorIsReportedForThatFile()
 		{
 			Ui.Run(() => {
