@@ -614,6 +614,8 @@ namespace MetatOGGer
 			this.dataGridOrganize.DragOver += new System.Windows.Forms.DragEventHandler(this.dataGrid_DragOver);
 			this.colOrganizeCopy.FillWeight = 25F;
 			this.dataGridOrganize.DefaultValuesNeeded += new System.Windows.Forms.DataGridViewRowEventHandler(this.dataGridOrganize_DefaultValuesNeeded);
+			// Mono never raises DefaultValuesNeeded; it raises UserAddedRow for the row for new records instead.
+			this.dataGridOrganize.UserAddedRow += new System.Windows.Forms.DataGridViewRowEventHandler(this.dataGridOrganize_DefaultValuesNeeded);
 			this.dataGridOrganize.CellContentClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.dataGridOrganize_CellContentClick);
 			this.btnInvertGridRename.Text = "⇅ Swap";
 			this.btnInvertGridRename.Location = new System.Drawing.Point(3, 138);

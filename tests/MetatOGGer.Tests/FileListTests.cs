@@ -267,6 +267,34 @@ namespace MetatOGGer.Tests
 		}
 
 		[Fact]
+		public void OrganizeFromARowAddedInTheGrid()
+		{
+			Ui.Run(() => {
+				string a = temp.Audio("in/a.ogg", 1, "X");
+				string root = Path.Combine(temp.Path, "out");
+				using (Window w = new Window()) {
+					w.Get<FileBrowser>("bf").AddFolder(Path.GetDirectoryName(a), false);
+					w.Click("tsbRenameFileFromTags");
+					w.Call("btnInvertGridTag_Click");
+					DataGridView g = w.Get<DataGridView>("dataGridOrganize");
+					int row = g.NewRowIndex;
+					g.CurrentCell = g[1, row];
+					g.BeginEdit(true);
+					g.EditingControl.Text = "|ARTIST|";
+					g.NotifyCurrentCellDirty(true);
+					g.EndEdit();
+					Assert.True(Path.IsPathRooted((string)g[0, row].Value));
+					w.Get<FolderBrowserDialog>("folderRoot").SelectedPath = root;
+					w.Call("dataGridOrganize_CellContentClick", g, new DataGridViewCellEventArgs(0, row));
+					g.CurrentCell = g[1, row];
+					w.Click("tsbApply");
+					Assert.Equal(string.Empty, w.Get<FileBrowser>("bf").SaveChanges());
+					Assert.True(System.IO.File.Exists(Path.Combine(root, "X", "a.ogg")));
+				}
+			});
+		}
+
+		[Fact]
 		public void SortByTitleDescending()
 		{
 			Ui.Run(() => {

@@ -74,7 +74,7 @@ namespace MetatOGGer {
 					if (currentGrid == dataGridOrganize) {
 						// These are the same defaults as in dataGridOrganize_DefaultValuesNeeded,
 						// so keep the two in step.
-						currentGrid.Rows.Add(@"C:\", string.Empty, false);
+						currentGrid.Rows.Add(Path.GetPathRoot(Application.StartupPath), string.Empty, false);
 						currentGrid.CurrentCell = currentGrid[1, currentGrid.Rows.Count - 2];
 					} else {
 						currentGrid.Rows.Add();
@@ -205,7 +205,7 @@ namespace MetatOGGer {
 		#region ORGANIZE FOLDERS
 
 		private void dataGridOrganize_DefaultValuesNeeded(object sender, System.Windows.Forms.DataGridViewRowEventArgs e) {
-			e.Row.Cells[0].Value = @"C:\";
+			e.Row.Cells[0].Value = Path.GetPathRoot(Application.StartupPath);
 			e.Row.Cells[1].Value = string.Empty;
 			e.Row.Cells[2].Value = false;
 		}
