@@ -308,18 +308,24 @@ namespace MetatOGGer.Tests
 					File("c.ogg").Title = "Alpha";
 					using (SortForm f = new SortForm()) {
 						f.Show();
-						int[] indices = (int[])typeof(SortForm).GetField("indices", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(f);
-						indices[0] = 10;
 						DataGridView g = (DataGridView)f.Controls["dgvSort"];
-						g[1, 0].Value = ResourceStrings.sItemsColumns.Split(';')[10];
-						DataGridViewComboBoxCell order = (DataGridViewComboBoxCell)g[2, 0];
-						order.Items.AddRange(ResourceStrings.sStringAsc, ResourceStrings.sStringDesc);
-						order.Value = ResourceStrings.sStringDesc;
-						typeof(SortForm).GetMethod("btnOK_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(f, new object[] { f, EventArgs.Empty });
+						Choose(g, 1, Array.IndexOf(ResourceStrings.sItemsColumns.Split(';'), "Title"));
+						Choose(g, 2, 1);
+						Assert.Equal(ResourceStrings.sStringDesc, g[2, 0].Value);
+						((Button)f.Controls["btnOK"]).PerformClick();
 					}
 					Assert.Equal(new[] { "Gamma", "Beta", "Alpha" }, Singleton.FileProcessList.Select(fp => fp.Title));
 				}
 			});
+		}
+
+		/// <summary>Opens a combo cell of the first level and picks an item, as a click and a choice do.</summary>
+		static void Choose(DataGridView g, int column, int item)
+		{
+			g.CurrentCell = g[column, 0];
+			g.BeginEdit(true);
+			((ComboBox)g.EditingControl).SelectedIndex = item;
+			g.EndEdit();
 		}
 
 		[Fact]

@@ -24,6 +24,9 @@ namespace MetatOGGer
             // The criterion items must be added after InitializeComponent, because colCombo is
             // created there.
             InitializeComponent();
+            // Mono makes the form's BindingContext when a combo cell first asks for it, and the grid's
+            // rebinding then ends that first edit, so no criterion could be chosen: make it now.
+            BindingContext = new BindingContext();
             // Add items of the column
             colCombo.Items.AddRange(ResourceStrings.sItemsColumns.Split(';'));
             // Add a new empty first level
