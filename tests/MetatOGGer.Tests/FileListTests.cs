@@ -378,6 +378,28 @@ namespace MetatOGGer.Tests
 		}
 
 		[Fact]
+		public void TrackOfATotalAndAFullDateAreReadAndReplaced()
+		{
+			Ui.Run(() => {
+				string a = temp.Audio("a.mp3", 1, null, " -metadata track=3/12 -metadata date=2004-05-01");
+				using (Window w = new Window()) {
+					FileBrowser bf = w.Get<FileBrowser>("bf");
+					bf.AddFolder(temp.Path, false);
+					Assert.Equal("3", File("a.mp3").Track);
+					Assert.Equal("2004", File("a.mp3").Date);
+					Check(w, "EditTrack", "4");
+					w.Click("tsbApply");
+					Assert.Equal(string.Empty, bf.SaveChanges());
+				}
+				using (TagLib.File f = TagLib.File.Create(a)) {
+					TagLib.Id3v2.Tag tag = (TagLib.Id3v2.Tag)f.GetTag(TagLib.TagTypes.Id3v2);
+					Assert.Equal("4", ((TagLib.Id3v2.TextInformationFrame)Assert.Single(tag.GetFrames("TRCK"))).Text.Single());
+					Assert.Equal(2004u, f.Tag.Year);
+				}
+			});
+		}
+
+		[Fact]
 		public void SaveErrorIsReportedForThatFile()
 		{
 			Ui.Run(() => {

@@ -134,13 +134,13 @@ namespace MetatOGGer.Tests
 
 		public void Dispose() { Directory.Delete(Path, true); }
 
-		public string Audio(string relative, int seconds, string artist = null)
+		public string Audio(string relative, int seconds, string artist = null, string metadata = "")
 		{
 			string path = System.IO.Path.Combine(Path, relative);
 			Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path));
 			string codec = path.EndsWith(".mp3") ? "-c:a libmp3lame" : "-c:a libvorbis";
 			var psi = new ProcessStartInfo("ffmpeg", "-y -loglevel error -f lavfi -i sine=frequency=440:duration=" + seconds + " " + codec +
-				(artist != null ? " -metadata artist=\"" + artist + "\"" : "") + " \"" + path + "\"") { UseShellExecute = false };
+				(artist != null ? " -metadata artist=\"" + artist + "\"" : "") + metadata + " \"" + path + "\"") { UseShellExecute = false };
 			using (Process p = Process.Start(psi)) {
 				p.WaitForExit();
 				Assert.Equal(0, p.ExitCode);
