@@ -267,6 +267,34 @@ namespace MetatOGGer.Tests
 		}
 
 		[Fact]
+		public void OrganizeFromARowAddedInTheGrid()
+		{
+			Ui.Run(() => {
+				string a = temp.Audio("in/a.ogg", 1, "X");
+				string root = Path.Combine(temp.Path, "out");
+				using (Window w = new Window()) {
+					w.Get<FileBrowser>("bf").AddFolder(Path.GetDirectoryName(a), false);
+					w.Click("tsbRenameFileFromTags");
+					w.Call("btnInvertGridTag_Click");
+					DataGridView g = w.Get<DataGridView>("dataGridOrganize");
+					int row = g.NewRowIndex;
+					g.CurrentCell = g[1, row];
+					g.BeginEdit(true);
+					g.EditingControl.Text = "|ARTIST|";
+					g.NotifyCurrentCellDirty(true);
+					g.EndEdit();
+					Assert.True(Path.IsPathRooted((string)g[0, row].Value));
+					w.Get<FolderBrowserDialog>("folderRoot").SelectedPath = root;
+					w.Call("dataGridOrganize_CellContentClick", g, new DataGridViewCellEventArgs(0, row));
+					g.CurrentCell = g[1, row];
+					w.Click("tsbApply");
+					Assert.Equal(string.Empty, w.Get<FileBrowser>("bf").SaveChanges());
+					Assert.True(System.IO.File.Exists(Path.Combine(root, "X", "a.ogg")));
+				}
+			});
+		}
+
+		[Fact]
 		public void SortByTitleDescending()
 		{
 			Ui.Run(() => {
@@ -280,18 +308,24 @@ namespace MetatOGGer.Tests
 					File("c.ogg").Title = "Alpha";
 					using (SortForm f = new SortForm()) {
 						f.Show();
-						int[] indices = (int[])typeof(SortForm).GetField("indices", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(f);
-						indices[0] = 10;
 						DataGridView g = (DataGridView)f.Controls["dgvSort"];
-						g[1, 0].Value = ResourceStrings.sItemsColumns.Split(';')[10];
-						DataGridViewComboBoxCell order = (DataGridViewComboBoxCell)g[2, 0];
-						order.Items.AddRange(ResourceStrings.sStringAsc, ResourceStrings.sStringDesc);
-						order.Value = ResourceStrings.sStringDesc;
-						typeof(SortForm).GetMethod("btnOK_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(f, new object[] { f, EventArgs.Empty });
+						Choose(g, 1, Array.IndexOf(ResourceStrings.sItemsColumns.Split(';'), "Title"));
+						Choose(g, 2, 1);
+						Assert.Equal(ResourceStrings.sStringDesc, g[2, 0].Value);
+						((Button)f.Controls["btnOK"]).PerformClick();
 					}
 					Assert.Equal(new[] { "Gamma", "Beta", "Alpha" }, Singleton.FileProcessList.Select(fp => fp.Title));
 				}
 			});
+		}
+
+		/// <summary>Opens a combo cell of the first level and picks an item, as a click and a choice do.</summary>
+		static void Choose(DataGridView g, int column, int item)
+		{
+			g.CurrentCell = g[column, 0];
+			g.BeginEdit(true);
+			((ComboBox)g.EditingControl).SelectedIndex = item;
+			g.EndEdit();
 		}
 
 		[Fact]
@@ -317,6 +351,50 @@ namespace MetatOGGer.Tests
 					Assert.False(File("a.mp3").HasChanges);
 					Assert.Equal(string.Empty, bf.SaveChanges());
 					Assert.Equal("New", OnDisk(w, a).Artist);
+				}
+			});
+		}
+
+		[Fact]
+		public void SavingAnOggFileKeepsItsOtherTags()
+		{
+			Ui.Run(() => {
+				string b = temp.Audio("b.ogg", 1);
+				using (Window w = new Window()) {
+					IMetatoggerPlugin before = OnDisk(w, b);
+					before.AddOtherTag("MOOD", "calm");
+					before.SaveTag();
+					FileBrowser bf = w.Get<FileBrowser>("bf");
+					bf.AddFolder(temp.Path, false);
+					Check(w, "EditTitle", "New");
+					w.Click("tsbApply");
+					Assert.Equal(string.Empty, bf.SaveChanges());
+					IMetatoggerPlugin saved = OnDisk(w, b);
+					Assert.Equal("New", saved.Title);
+					Assert.Equal(new[] { "calm" }, saved.OtherTags["MOOD"]);
+					Assert.Contains("ENCODER", saved.OtherTags.Keys);
+				}
+			});
+		}
+
+		[Fact]
+		public void TrackOfATotalAndAFullDateAreReadAndReplaced()
+		{
+			Ui.Run(() => {
+				string a = temp.Audio("a.mp3", 1, null, " -metadata track=3/12 -metadata date=2004-05-01");
+				using (Window w = new Window()) {
+					FileBrowser bf = w.Get<FileBrowser>("bf");
+					bf.AddFolder(temp.Path, false);
+					Assert.Equal("3", File("a.mp3").Track);
+					Assert.Equal("2004", File("a.mp3").Date);
+					Check(w, "EditTrack", "4");
+					w.Click("tsbApply");
+					Assert.Equal(string.Empty, bf.SaveChanges());
+				}
+				using (TagLib.File f = TagLib.File.Create(a)) {
+					TagLib.Id3v2.Tag tag = (TagLib.Id3v2.Tag)f.GetTag(TagLib.TagTypes.Id3v2);
+					Assert.Equal("4", ((TagLib.Id3v2.TextInformationFrame)Assert.Single(tag.GetFrames("TRCK"))).Text.Single());
+					Assert.Equal(2004u, f.Tag.Year);
 				}
 			});
 		}
