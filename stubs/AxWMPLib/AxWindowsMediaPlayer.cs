@@ -2,7 +2,8 @@
 // plain dark panel. Setting URL reads the clip's duration and frame rate with ffprobe (Debian package ffmpeg),
 // raises OpenStateChange (media open) and starts playing; a file ffprobe cannot read raises MediaError instead.
 // play/pause/stop change playState and raise PlayStateChange; while playing, the position advances with the clock
-// (times settings.rate) and the player stops at either end of the clip. Keys reach the form, not KeyUpEvent.
+// (times settings.rate) from a posted call, as the control starts playing after the caller returns, and the player
+// stops at either end of the clip. Keys reach the form, not KeyUpEvent.
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -153,9 +154,11 @@ namespace AxWMPLib
 			{
 				mPosition = 0;
 			}
-			mClock.Restart();
-			mEndWatch.Start();
+			mClock.Reset();
 			SetPlayState(WMPPlayState.wmppsPlaying);
+			// Like the ActiveX control, playback starts once the message loop runs, so a pause in the same handler
+			// leaves the position where it was.
+			Post(() => { if (mPlayState == WMPPlayState.wmppsPlaying) { mClock.Restart(); mEndWatch.Start(); } });
 		}
 
 		public void pause()

@@ -122,7 +122,7 @@ namespace Editor.Tests
 
 			form.lvPositions.Items[0].Selected = true;
 			Application.DoEvents();
-			Assert.InRange(form.mPlayer.Ctlcontrols.currentPosition, 1.0, 1.1);   // the player may already be running on
+			Assert.Equal(1.0, form.mPlayer.Ctlcontrols.currentPosition, 3);
 			Assert.Equal(32, form.PanelFine.Height);
 
 			form.MenuItem9.PerformClick();             // copy
