@@ -672,7 +672,7 @@ namespace Editor
 		/// <summary>
 		/// Cached list items for the segment list view.
 		/// </summary>
-		private System.Windows.Forms.ListViewItem[] mItems;
+		private System.Windows.Forms.ListViewItem[] mItems = new System.Windows.Forms.ListViewItem[1];
 		private MediaTypes mTypes;
 		private bool mFFwd;
 		private bool mFRev;

@@ -145,6 +145,17 @@ namespace Editor.Tests
 			Assert.Equal(new[] { "00:01.000-00:02.000", "00:03.000-00:03.500" }, Rows(form));
 		}
 
+		[Fact]
+		public void SegmentMenu_BeforeAnyFileIsOpen_ShowsWithPasteGreyedOut()
+		{
+			using (frmMain form = Shared.FormBeforeAnyOpen())
+			{
+				typeof(ContextMenu).GetMethod("OnPopup", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form.SegMenu, new object[] { EventArgs.Empty });
+
+				Assert.False(form.MenuItem11.Enabled);
+			}
+		}
+
 		[Theory]
 		[InlineData("a.mpg")]
 		[InlineData("w.wmv")]

@@ -47,6 +47,24 @@ namespace Editor.Tests
 			}
 		}
 
+		/// <summary>A main form as the program starts, before any file is open. It keeps its Edit.Trace in a folder of
+		/// its own, since the shared form holds the one in the application folder open.</summary>
+		public static frmMain FormBeforeAnyOpen()
+		{
+			AppDomainSetup setup = (AppDomainSetup)typeof(AppDomain).GetProperty("SetupInformationNoCopy", BindingFlags.Instance | BindingFlags.NonPublic)
+				.GetValue(AppDomain.CurrentDomain);
+			string appBase = setup.ApplicationBase;
+			setup.ApplicationBase = Directory.CreateDirectory(Path.Combine(Dir, "second")).FullName + "/";
+			try
+			{
+				return new frmMain();
+			}
+			finally
+			{
+				setup.ApplicationBase = appBase;
+			}
+		}
+
 		/// <summary>A 4 s, 25 fps MPEG-1 clip (or WMV2 when the name ends .wmv), made once per name. The MPEG clip
 		/// has only key frames, so mpgtx can cut it near the asked times.</summary>
 		public static string Clip(string Name, int Seconds = 4)
