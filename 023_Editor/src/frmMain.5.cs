@@ -88,7 +88,9 @@ namespace Editor
 
 			// The handler is chosen by extension here, before any save or info request can use
 			// mHandler for this file.
-			CreateHandler(FIn.Extension);
+			if (!CreateHandler(FIn.Extension)) {
+				return;
+			}
 			ResetTrace();
 			UpdateSplitOptions();
 		}

@@ -146,6 +146,20 @@ namespace Editor.Tests
 		}
 
 		[Fact]
+		public void OpenOfAnUnsupportedType_StopsAfterTheBox()
+		{
+			frmMain form = Shared.Form;
+			form.mainTabs.SelectedTab = form.tabPlayer;
+			string notes = Path.Combine(Shared.Dir, "notes.txt");
+			File.WriteAllText(notes, "not a clip");
+
+			int boxes = Shared.ClosingBoxes(() => { form.mnuOpen.PerformClick(); Application.DoEvents(); }, notes);
+
+			Assert.Equal(2, boxes);                    // the player's error, then "Filetype not supported"
+			Assert.Null(Field<AbstractMediaHandler>(form, "mHandler"));
+		}
+
+		[Fact]
 		public void SegmentMenu_BeforeAnyFileIsOpen_ShowsWithPasteGreyedOut()
 		{
 			using (frmMain form = Shared.FormBeforeAnyOpen())

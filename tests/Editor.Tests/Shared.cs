@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Editor;
@@ -116,8 +117,9 @@ namespace Editor.Tests
 				.Invoke(Bar, new object[] { new ToolBarButtonClickEventArgs(Button) });
 		}
 
-		/// <summary>Runs Work while closing every modal box that opens; returns how many were closed.</summary>
-		public static int ClosingBoxes(Action Work)
+		/// <summary>Runs Work while closing every modal box that opens; returns how many were closed. Given a
+		/// FileName, the first file dialog gets it typed in its name box and its Open or Save button pressed.</summary>
+		public static int ClosingBoxes(Action Work, string FileName = null)
 		{
 			int closed = 0;
 			using (Timer t = new Timer())
@@ -125,14 +127,19 @@ namespace Editor.Tests
 				t.Interval = 200;
 				t.Tick += (s, e) =>
 				{
-					foreach (System.Windows.Forms.Form f in Application.OpenForms)
+					// The last open box is the top one: a box opened from another's message loop must close first.
+					System.Windows.Forms.Form f = Application.OpenForms.Cast<System.Windows.Forms.Form>().LastOrDefault(o => o.Modal && o.Visible);
+					ComboBox name = f == null ? null : f.Controls.OfType<ComboBox>().FirstOrDefault(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown);
+					if (FileName != null && name != null)
 					{
-						if (f.Modal)
-						{
-							f.Close();
-							closed++;
-							break;
-						}
+						name.Text = FileName;
+						FileName = null;
+						((Button)f.AcceptButton).PerformClick();
+					}
+					else if (f != null)
+					{
+						f.Close();
+						closed++;
 					}
 				};
 				t.Start();
