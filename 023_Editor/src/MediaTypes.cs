@@ -30,8 +30,8 @@ namespace Editor
 			// Linear search over the formats; the first format listing the extension wins.
 			for (int i = 0; i <= Information.UBound(Formats, 1); i++)
 			{
-				// Matching is case-sensitive and expects the leading dot, e.g. ".wmv".
-				if (Array.IndexOf(Formats[i].Extensions, Extension) > -1)
+				// Matching ignores case, as CreateHandler does, and expects the leading dot, e.g. ".wmv".
+				if (Array.IndexOf(Formats[i].Extensions, Strings.LCase(Extension)) > -1)
 				{
 					return Formats[i];
 				}
@@ -44,7 +44,7 @@ namespace Editor
 		public bool ExtSupported(Format SelectedFormat, string Extension)
 		{
 			// An empty Format from FindFormat has null Extensions, for which Array.IndexOf throws.
-			if (Array.IndexOf(SelectedFormat.Extensions, Extension) > -1)
+			if (Array.IndexOf(SelectedFormat.Extensions, Strings.LCase(Extension)) > -1)
 			{
 				return true;
 			}

@@ -61,6 +61,22 @@ namespace Editor.Tests
 		}
 
 		[Fact]
+		public void JoinTabOpen_WithAutoDetect_FindsUpperCaseParts()
+		{
+			frmMain form = JoinTab();
+			string dir = Directory.CreateDirectory(Path.Combine(Shared.Dir, "upper")).FullName;
+			string first = Path.Combine(dir, "CAP1.MPG"), second = Path.Combine(dir, "CAP2.MPG");
+			File.Copy(Shared.Clip("a.mpg"), first, true);
+			File.Copy(Shared.Clip("b.mpg"), second, true);
+			form.lvFiles.Items.Clear();
+			form.chkAuto.Checked = true;
+
+			Shared.ClosingBoxes(() => Shared.Click(form.tbJoin, form.cOpen), first);
+
+			Assert.Equal(new[] { first, second }, Items(form.lvFiles));
+		}
+
+		[Fact]
 		public void JoinList_UpDownSortRemoveClear()
 		{
 			frmMain form = JoinTab();
