@@ -280,7 +280,7 @@ namespace Editor {
             this.mAllowListIndexChange = true;
             switch (e.KeyCode) {
                 case Keys.Delete:
-                    this.DeleteSelected();
+                    this.DeleteSelected(view);
                     break;
 
                 case Keys.F11:
@@ -292,19 +292,19 @@ namespace Editor {
                     break;
 
                 case Keys.C:
-                    if (e.Control) {
+                    if (e.Control && view == this.lvPositions) {
                         this.CopySelected();
                     }
                     break;
 
                 case Keys.V:
-                    if (e.Control) {
+                    if (e.Control && view == this.lvPositions) {
                         this.PasteSelected();
                     }
                     break;
 
                 case Keys.Left:
-                    if (e.Control) {
+                    if (e.Control || view != this.lvPositions) {
                         return;
                     }
                     // An arrow key adjusts the sliders and must not re-seek the player through
@@ -331,7 +331,7 @@ namespace Editor {
                     break;
 
                 case Keys.Right:
-                    if (e.Control) {
+                    if (e.Control || view != this.lvPositions) {
                         return;
                     }
                     this.mAllowListIndexChange = false;
@@ -510,16 +510,16 @@ namespace Editor {
             if ((this.lvPositions.SelectedItems.Count) == 0) {
                 return;
             }
-            this.DeleteSelected();
+            this.DeleteSelected(this.lvPositions);
         }
 
         private void MenuItem11_Click(object sender, EventArgs e) {
             this.PasteSelected();
         }
 
-        private void DeleteSelected() {
-            foreach (ListViewItem item in lvPositions.SelectedItems) {
-                lvPositions.Items.Remove(item);
+        private void DeleteSelected(ListView lView) {
+            foreach (ListViewItem item in lView.SelectedItems) {
+                lView.Items.Remove(item);
             }
         }
 

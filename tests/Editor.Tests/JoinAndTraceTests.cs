@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -74,6 +75,28 @@ namespace Editor.Tests
 			Shared.ClosingBoxes(() => Shared.Click(form.tbJoin, form.cOpen), first);
 
 			Assert.Equal(new[] { first, second }, Items(form.lvFiles));
+		}
+
+		[Fact]
+		public void JoinListKeys_ActOnTheJoinListNotTheSegments()
+		{
+			frmMain form = JoinTab();
+			form.lvPositions.Items.Clear();
+			form.lvPositions.Items.Add("00:01.000").SubItems.Add("00:02.000");
+			form.lvPositions.Items[0].Selected = true;
+			form.lvFiles.Items.Clear();
+			form.lvFiles.Items.Add("a.mpg").Selected = true;
+			form.lvFiles.Items.Add("b.mpg");
+			MethodInfo keyUp = typeof(Control).GetMethod("OnKeyUp", BindingFlags.Instance | BindingFlags.NonPublic);
+
+			foreach (Keys key in new[] { Keys.Control | Keys.C, Keys.Control | Keys.V, Keys.Right, Keys.Delete })
+			{
+				keyUp.Invoke(form.lvFiles, new object[] { new KeyEventArgs(key) });
+			}
+
+			Assert.Equal(new[] { "b.mpg" }, Items(form.lvFiles));
+			Assert.Equal(new[] { "00:01.000" }, Items(form.lvPositions));
+			Assert.Equal("00:02.000", form.lvPositions.Items[0].SubItems[1].Text);
 		}
 
 		[Fact]
