@@ -239,15 +239,15 @@ namespace Editor
 					
 					
 					// Pieces are written to the input file's directory under the stripped output
-					// name.
-					string args = "-i \""+ mInFile+ "\"" + " -s MovicaTemp.@@@ -sep -o \"" + GetDefaultDir() + StripExtension(Filename) + "{000}.asf\"" + " -unique -y";
+					// name, or where the output name points when it is an absolute path.
+					string args = "-i \""+ mInFile+ "\"" + " -s MovicaTemp.@@@ -sep -o \"" + Path.Combine(GetDefaultDir(), StripExtension(Filename)) + "{000}.asf\"" + " -unique -y";
 					
 					RunConverter(args, true);
 					
-					DirectoryInfo Dir = new DirectoryInfo(GetDefaultDir());
+					DirectoryInfo Dir = new FileInfo(Path.Combine(GetDefaultDir(), Filename)).Directory;
 					// Every file in that directory whose name starts with the stripped name counts
 					// towards the expected total.
-					if (Dir.GetFiles(StripExtension(Filename) + "*").Length >= NumSegments)
+					if (Dir.GetFiles(StripExtension(Path.GetFileName(Filename)) + "*").Length >= NumSegments)
 					{
 						Ret = true;
 					}
@@ -310,12 +310,12 @@ namespace Editor
 					SegList.Close();
 					//Default output directory is input directory
 					
-					string args = "-i \""+ mInFile + "\"" + " -s MovicaTemp.@@@ -sep -o \"" + GetDefaultDir() + StripExtension(Filename) + "{000}.asf\"" + " -unique -y";
+					string args = "-i \""+ mInFile + "\"" + " -s MovicaTemp.@@@ -sep -o \"" + Path.Combine(GetDefaultDir(), StripExtension(Filename)) + "{000}.asf\"" + " -unique -y";
 					
 					RunConverter(args, true);
 					
-					DirectoryInfo Dir = new DirectoryInfo(GetDefaultDir());
-					if (Dir.GetFiles(StripExtension(Filename) + "*").Length >= Pieces)
+					DirectoryInfo Dir = new FileInfo(Path.Combine(GetDefaultDir(), Filename)).Directory;
+					if (Dir.GetFiles(StripExtension(Path.GetFileName(Filename)) + "*").Length >= Pieces)
 					{
 						Ret = true;
 					}

@@ -218,6 +218,30 @@ namespace Editor.Tests
 			Assert.True(Directory.GetFiles(Shared.Dir, Path.GetFileNameWithoutExtension(Name) + "_part*").Length >= Math.Min(Pieces, 2));
 		}
 
+		[Theory]
+		[InlineData("a.mpg")]
+		[InlineData("w.wmv")]
+		public void Split_ToANameChosenWithBrowse_WritesThePiecesThere(string Name)
+		{
+			frmMain form = Open(Shared.Clip(Name));
+			string dir = Directory.CreateDirectory(Path.Combine(Shared.Dir, "browsed_" + Path.GetExtension(Name).Substring(1))).FullName;
+			foreach (string f in Directory.GetFiles(dir))
+			{
+				File.Delete(f);
+			}
+			form.mainTabs.SelectedTab = form.tabSplit;
+			Application.DoEvents();
+			form.numPcs.Value = 2;
+			form.radPieces.Checked = true;
+
+			Shared.ClosingBoxes(() => form.cSplitBrw.PerformClick(), Path.Combine(dir, "piece" + Path.GetExtension(Name)));
+			Assert.Equal(Path.Combine(dir, "piece" + Path.GetExtension(Name)), form.tSplitName.Text);
+			Assert.Equal(0, Shared.ClosingBoxes(() => Shared.Call(form, "cSplit_Click", form.cSplit, EventArgs.Empty)));
+
+			Assert.EndsWith("Success !\r\n", form.rtfTrace.Text.Replace("\n", "\r\n").Replace("\r\r", "\r"));
+			Assert.Equal(2, Directory.GetFiles(dir, "piece*").Length);
+		}
+
 		[Fact]
 		public void PlaySelected_StepsThroughTheSegmentsThenStops()
 		{
