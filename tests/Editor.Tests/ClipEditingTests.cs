@@ -122,7 +122,7 @@ namespace Editor.Tests
 
 			form.lvPositions.Items[0].Selected = true;
 			Application.DoEvents();
-			Assert.InRange(form.mPlayer.Ctlcontrols.currentPosition, 1.0, 1.1);   // the player may already be running on
+			Assert.Equal(1.0, form.mPlayer.Ctlcontrols.currentPosition, 3);
 			Assert.Equal(32, form.PanelFine.Height);
 
 			form.MenuItem9.PerformClick();             // copy
@@ -143,6 +143,31 @@ namespace Editor.Tests
 
 			form.MenuItem10.PerformClick();            // delete
 			Assert.Equal(new[] { "00:01.000-00:02.000", "00:03.000-00:03.500" }, Rows(form));
+		}
+
+		[Fact]
+		public void OpenOfAnUnsupportedType_StopsAfterTheBox()
+		{
+			frmMain form = Shared.Form;
+			form.mainTabs.SelectedTab = form.tabPlayer;
+			string notes = Path.Combine(Shared.Dir, "notes.txt");
+			File.WriteAllText(notes, "not a clip");
+
+			int boxes = Shared.ClosingBoxes(() => { form.mnuOpen.PerformClick(); Application.DoEvents(); }, notes);
+
+			Assert.Equal(2, boxes);                    // the player's error, then "Filetype not supported"
+			Assert.Null(Field<AbstractMediaHandler>(form, "mHandler"));
+		}
+
+		[Fact]
+		public void SegmentMenu_BeforeAnyFileIsOpen_ShowsWithPasteGreyedOut()
+		{
+			using (frmMain form = Shared.FormBeforeAnyOpen())
+			{
+				typeof(ContextMenu).GetMethod("OnPopup", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form.SegMenu, new object[] { EventArgs.Empty });
+
+				Assert.False(form.MenuItem11.Enabled);
+			}
 		}
 
 		[Theory]
@@ -191,6 +216,30 @@ namespace Editor.Tests
 
 			Assert.EndsWith("Success !\r\n", form.rtfTrace.Text.Replace("\n", "\r\n").Replace("\r\r", "\r"));
 			Assert.True(Directory.GetFiles(Shared.Dir, Path.GetFileNameWithoutExtension(Name) + "_part*").Length >= Math.Min(Pieces, 2));
+		}
+
+		[Theory]
+		[InlineData("a.mpg")]
+		[InlineData("w.wmv")]
+		public void Split_ToANameChosenWithBrowse_WritesThePiecesThere(string Name)
+		{
+			frmMain form = Open(Shared.Clip(Name));
+			string dir = Directory.CreateDirectory(Path.Combine(Shared.Dir, "browsed_" + Path.GetExtension(Name).Substring(1))).FullName;
+			foreach (string f in Directory.GetFiles(dir))
+			{
+				File.Delete(f);
+			}
+			form.mainTabs.SelectedTab = form.tabSplit;
+			Application.DoEvents();
+			form.numPcs.Value = 2;
+			form.radPieces.Checked = true;
+
+			Shared.ClosingBoxes(() => form.cSplitBrw.PerformClick(), Path.Combine(dir, "piece" + Path.GetExtension(Name)));
+			Assert.Equal(Path.Combine(dir, "piece" + Path.GetExtension(Name)), form.tSplitName.Text);
+			Assert.Equal(0, Shared.ClosingBoxes(() => Shared.Call(form, "cSplit_Click", form.cSplit, EventArgs.Empty)));
+
+			Assert.EndsWith("Success !\r\n", form.rtfTrace.Text.Replace("\n", "\r\n").Replace("\r\r", "\r"));
+			Assert.Equal(2, Directory.GetFiles(dir, "piece*").Length);
 		}
 
 		[Fact]
