@@ -244,10 +244,9 @@ namespace Editor
 					
 					RunConverter(args, true);
 					
-					DirectoryInfo Dir = new FileInfo(Path.Combine(GetDefaultDir(), Filename)).Directory;
 					// Every file in that directory whose name starts with the stripped name counts
 					// towards the expected total.
-					if (Dir.GetFiles(StripExtension(Path.GetFileName(Filename)) + "*").Length >= NumSegments)
+					if (CountOutputFiles(Filename) >= NumSegments)
 					{
 						Ret = true;
 					}
@@ -314,8 +313,7 @@ namespace Editor
 					
 					RunConverter(args, true);
 					
-					DirectoryInfo Dir = new FileInfo(Path.Combine(GetDefaultDir(), Filename)).Directory;
-					if (Dir.GetFiles(StripExtension(Path.GetFileName(Filename)) + "*").Length >= Pieces)
+					if (CountOutputFiles(Filename) >= Pieces)
 					{
 						Ret = true;
 					}

@@ -371,6 +371,16 @@ namespace Editor
 				return null;
 			}
 		}
+
+		/// <summary>
+		/// Counts the files whose name starts with Filename's stripped name, in the folder Filename
+		/// points to (the input's folder for a bare name, as GetDefaultDir gives).
+		/// </summary>
+		protected int CountOutputFiles(string Filename)
+		{
+			FileInfo Output = new FileInfo(Path.Combine(GetDefaultDir(), Filename));
+			return Output.Directory.GetFiles(StripExtension(Output.Name) + "*").Length;
+		}
 		#endregion
 	}
 	

@@ -172,11 +172,9 @@ namespace Editor
 				RunConverter(Command, true);
 
 				// Check if output has been generated & return output
-				System.IO.DirectoryInfo dI = new System.IO.FileInfo(System.IO.Path.Combine(GetDefaultDir(), Filename)).Directory;
-
 				// Success is judged by counting files that match the base name, so stray files
 				// with that prefix count too.
-				if (dI.GetFiles(StripExtension(System.IO.Path.GetFileName(Filename)) + "*").Length >= iParts)
+				if (CountOutputFiles(Filename) >= iParts)
 				{
 					return true;
 				}
@@ -195,9 +193,7 @@ namespace Editor
 				" -f -b " + "\"" + StripExtension(mOutFile) + "\"", true);
 
 			// Check if output has been generated & return output
-			System.IO.DirectoryInfo dI = new System.IO.FileInfo(System.IO.Path.Combine(GetDefaultDir(), Filename)).Directory;
-
-			if (dI.GetFiles(StripExtension(System.IO.Path.GetFileName(Filename)) + "*").Length >= Pieces)
+			if (CountOutputFiles(Filename) >= Pieces)
 			{
 				return true;
 			}
@@ -241,10 +237,8 @@ namespace Editor
 				Interaction.MsgBox(E.Message, MsgBoxStyle.OkOnly);
 			}
 
-			System.IO.DirectoryInfo dI = new System.IO.FileInfo(System.IO.Path.Combine(GetDefaultDir(), Filename)).Directory;
-
 			// More than one matching file counts as success.
-			if (dI.GetFiles(StripExtension(System.IO.Path.GetFileName(Filename)) + "*").Length > 1)
+			if (CountOutputFiles(Filename) > 1)
 			{
 				return true;
 			}
