@@ -24,9 +24,9 @@ namespace QUARANIA.Service
         /// (same IdExterno) keeps its local ID, which the items of pending orders refer to.</summary>
         public void InsereProdutos(List<Produtos> Itens)
         {
-            var locais = new Repositorio<Produtos>().GetAll().ToList();
-            dao.ApagaProdutosSinc();
             var repositorio = new Repositorio<Produtos>();
+            var locais = repositorio.GetAll().ToList();
+            dao.ApagaProdutosSinc();
             foreach (var i in Itens)
             {
                 i.ID = locais.Where(p => p.IdExterno == i.IdExterno).Select(p => p.ID).FirstOrDefault();
