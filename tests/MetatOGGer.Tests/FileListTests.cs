@@ -278,14 +278,14 @@ namespace MetatOGGer.Tests
 					w.Call("btnInvertGridTag_Click");
 					DataGridView g = w.Get<DataGridView>("dataGridOrganize");
 					int row = g.NewRowIndex;
-					g.CurrentCell = g[1, row];
-					g.BeginEdit(true);
-					g.EditingControl.Text = "|ARTIST|";
-					g.NotifyCurrentCellDirty(true);
-					g.EndEdit();
-					Assert.True(Path.IsPathRooted((string)g[0, row].Value));
+					// the root chosen first, then the pattern: the row keeps that root
 					w.Get<FolderBrowserDialog>("folderRoot").SelectedPath = root;
 					w.Call("dataGridOrganize_CellContentClick", g, new DataGridViewCellEventArgs(0, row));
+					TypeIn(g, row, "|ARTIST|");
+					Assert.Equal(root, g[0, row].Value);
+					// the pattern alone: the row takes the default root
+					TypeIn(g, g.NewRowIndex, "|ALBUM|");
+					Assert.Equal(Path.GetPathRoot(Application.StartupPath), g[0, row + 1].Value);
 					g.CurrentCell = g[1, row];
 					w.Click("tsbApply");
 					Assert.Equal(string.Empty, w.Get<FileBrowser>("bf").SaveChanges());
@@ -317,6 +317,15 @@ namespace MetatOGGer.Tests
 					Assert.Equal(new[] { "Gamma", "Beta", "Alpha" }, Singleton.FileProcessList.Select(fp => fp.Title));
 				}
 			});
+		}
+
+		static void TypeIn(DataGridView g, int row, string pattern)
+		{
+			g.CurrentCell = g[1, row];
+			g.BeginEdit(true);
+			g.EditingControl.Text = pattern;
+			g.NotifyCurrentCellDirty(true);
+			g.EndEdit();
 		}
 
 		/// <summary>Opens a combo cell of the first level and picks an item, as a click and a choice do.</summary>

@@ -216,6 +216,10 @@ namespace MetatOGGer {
 		private void dataGridOrganize_CellContentClick(object sender, System.Windows.Forms.DataGridViewCellEventArgs e) {
 			if (e.ColumnIndex == 0) {
 				if (folderRoot.ShowDialog() == DialogResult.OK) {
+					// A root picked in the row for new records first makes it a row of its own, with the
+					// defaults, so that the defaults given when its pattern cell is entered don't replace that root.
+					if (e.RowIndex == this.dataGridOrganize.NewRowIndex)
+						this.dataGridOrganize_DefaultValuesNeeded(sender, new DataGridViewRowEventArgs(this.dataGridOrganize.Rows[this.dataGridOrganize.Rows.Add()]));
 					this.dataGridOrganize[e.ColumnIndex, e.RowIndex].Value = folderRoot.SelectedPath;
 					this.PreviewOrganizeFilesFromTags();
 				}
