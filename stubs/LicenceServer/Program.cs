@@ -3,7 +3,8 @@
 // refuses: validation, activation and feature consumption answer with the SDK's own refusal
 // codes, and no licence is ever issued. Accounts live in memory: register, verify (8-digit code readable
 // through the test-only /_stub/verification-code path), log in, refresh, log out, reset the password
-// (8-digit code readable through /_stub/reset-code); unknown or unverified accounts are refused.
+// (8-digit code readable through /_stub/reset-code; a reset ends the account's sessions); unknown or
+// unverified accounts are refused.
 // Employee accounts: none exist, so every id is not found and invitations hit the limit.
 // The product catalogue (products, tiers, features) is read from a JSON data file, the second
 // argument (default: katalog.json beside the program). Payments: checkout sessions are created but
@@ -204,6 +205,8 @@ public sealed class SerwerLicencji
                 return (400, Blad("INVALID_RESET_TOKEN", "Link do zmiany hasła jest nieważny."));
             konto.Haslo = Tekst(d, "newPassword");
             konto.TokenResetu = null;
+            foreach (var t in _tokenyDostepu.Where(t => t.Value == konto)) _tokenyDostepu.TryRemove(t);
+            foreach (var t in _tokenyOdswiezania.Where(t => t.Value == konto)) _tokenyOdswiezania.TryRemove(t);
             return (200, new { reset = true });
         }
         if (metoda == "POST" && sciezka == "/api/v1/auth/login")

@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using Moq;
 using ZensaLor.SDK.Client.Core.Api;
 using ZensaLor.SDK.Client.Core.Core;
+using ZensaLor.SDK.Client.Core.Exceptions;
 using ZensaLor.SDK.Client.Core.Models;
 using ZensaLor.Ui.Presentation;
 
@@ -110,6 +111,7 @@ public class SerwerLicencjiTests : IClassFixture<SerwerZKatalogiem>
     {
         string email = await PotwierdzoneKontoAsync();
         const string nowe = "Haslo-po-resecie-2";
+        var stare = await Auth.LoginAsync(email, Haslo);
         using var reset = new StanResetuHasla(Auth, email);
         string? ustawiono = null;
         reset.Ustawiono += (_, adres) => ustawiono = adres;
@@ -121,6 +123,9 @@ public class SerwerLicencjiTests : IClassFixture<SerwerZKatalogiem>
         reset.PowtorzHaslo = nowe;
         await reset.UstawHaslo.WykonajAsync();
         Assert.Equal(email, ustawiono);
+        // The reset ends the sessions opened before it.
+        Assert.Equal(401, (await Assert.ThrowsAsync<ApiException>(() => new CustomerApiService(_serwer.Http).GetMyLicensesAsync(stare.AccessToken))).StatusCode);
+        Assert.Equal(401, (await Assert.ThrowsAsync<ApiException>(() => Auth.RefreshTokenAsync(stare.RefreshToken))).StatusCode);
 
         using var sesja = Sesja();
         Assert.False(await ZalogujAsync(sesja, email, Haslo));
