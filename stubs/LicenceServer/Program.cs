@@ -6,7 +6,7 @@
 // (8-digit code readable through /_stub/reset-code; a reset ends the account's sessions); unknown or
 // unverified accounts are refused.
 // Employee accounts: none exist, so every id is not found and invitations hit the limit.
-// The product catalogue (products, tiers, features) is read from a JSON data file, the second
+// The product catalogue (products, tiers, features, versions) is read from a JSON data file, the second
 // argument (default: katalog.json beside the program). Payments: checkout sessions are created but
 // stay unpaid; only a test's own call to POST /_stub/checkout/{id}/paid marks one paid, and even
 // then no licence changes.
@@ -234,6 +234,12 @@ public sealed class SerwerLicencji
             return (200, (zPoziomami["tiers"] as JsonArray ?? new JsonArray()).Where(t => r.QueryString["includeDemo"] == "true" || t?["isDemoTier"]?.GetValue<bool>() != true));
         if (cz.Length == 5 && cz[2] == "features" && cz[3] == "product" && Produkt(cz[4]) is JsonNode zFunkcjami)
             return (200, zFunkcjami["features"] ?? new JsonArray());
+        if (cz.Length == 4 && cz[2] == "products" && Produkt(cz[3]) is JsonNode produkt)
+            return (200, new { id = produkt["productId"], internalName = produkt["symbol"], displayName = produkt["name"], description = produkt["description"], isActive = true, tiers = produkt["tiers"] ?? new JsonArray(), versions = produkt["versions"] ?? new JsonArray() });
+        if (cz.Length == 5 && cz[2] == "products" && cz[4] == "versions" && Produkt(cz[3]) is JsonNode zWersjami)
+            return (200, zWersjami["versions"] ?? new JsonArray());
+        if (cz.Length == 5 && cz[3] == "by-symbol" && _katalog.FirstOrDefault(p => p?["symbol"]?.ToString() == cz[4]) is JsonNode zSymbolem)
+            return (200, new { productId = zSymbolem["productId"], symbol = zSymbolem["symbol"], name = zSymbolem["name"] });
         if (sciezka.StartsWith("/api/v1/products/", StringComparison.Ordinal) || sciezka.StartsWith("/api/v1/features/product/", StringComparison.Ordinal))
             return (404, Blad("PRODUCT_NOT_FOUND", "Nie ma takiego produktu."));
 

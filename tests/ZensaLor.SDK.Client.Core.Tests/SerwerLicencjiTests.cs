@@ -169,6 +169,24 @@ public class SerwerLicencjiTests : IClassFixture<SerwerTestowy>
         Assert.Equal(401, bezLogowania.StatusCode);
     }
 
+    [Fact]
+    public async Task Produkt_PoIdWersjachISymbolu_ZKatalogu_NieznanyNieZnaleziony()
+    {
+        using var fabryka = _serwer.Fabryka();
+        var produkty = new ProductApiService(fabryka.GetClient());
+
+        Assert.Equal(1, await produkty.GetProductIdBySymbolAsync("KADRY"));
+        var kadry = await produkty.GetProductAsync(1);
+        Assert.Equal(("Kadry", "KADRY"), (kadry.DisplayName, kadry.InternalName));
+        Assert.Equal(new[] { "standard", "pro" }, kadry.Tiers.Select(t => t.TierCode));
+        Assert.Empty(kadry.Versions);
+        Assert.Empty(await produkty.GetProductVersionsAsync(1));
+
+        Assert.Equal(404, (await Assert.ThrowsAsync<ApiException>(() => produkty.GetProductIdBySymbolAsync("BRAK"))).StatusCode);
+        Assert.Equal(404, (await Assert.ThrowsAsync<ApiException>(() => produkty.GetProductAsync(99))).StatusCode);
+        Assert.Equal(404, (await Assert.ThrowsAsync<ApiException>(() => produkty.GetProductVersionsAsync(99))).StatusCode);
+    }
+
     private static LicenseInfo LicencjaZLimitem() => new()
     {
         LicenseKey = "KLUCZ-NIEZNANY",
