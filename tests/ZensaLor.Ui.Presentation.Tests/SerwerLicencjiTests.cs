@@ -26,13 +26,18 @@ public sealed class SerwerZKatalogiem : IDisposable
                  { "id": 71, "tierCode": "pro", "tierName": "Pro", "displayOrder": 1, "includedFeatures": ["OCR"],
                    "prices": [{ "priceType": "monthly", "displayPrice": "99 zł" }, { "priceType": "yearly", "displayPrice": "990 zł" }] }] }]
             """);
+        Serwer = new SerwerLicencji(WolnyPort(), _plik);
+        Serwer.Start();
+        Fabryka = new ApiClientFactory("http://127.0.0.1:" + Serwer.Port, "sekret-testowy");
+    }
+
+    public static int WolnyPort()
+    {
         var wolny = new TcpListener(IPAddress.Loopback, 0);
         wolny.Start();
         int port = ((IPEndPoint)wolny.LocalEndpoint).Port;
         wolny.Stop();
-        Serwer = new SerwerLicencji(port, _plik);
-        Serwer.Start();
-        Fabryka = new ApiClientFactory("http://127.0.0.1:" + port, "sekret-testowy");
+        return port;
     }
 
     public SerwerLicencji Serwer { get; }
@@ -191,5 +196,27 @@ public class SerwerLicencjiTests : IClassFixture<SerwerZKatalogiem>
         stan.Headers.Authorization = new AuthenticationHeaderValue("Bearer", await sesja.GetAccessTokenAsync());
         var odpowiedz = await (await _serwer.Http.SendAsync(stan)).Content.ReadFromJsonAsync<Dictionary<string, object>>();
         Assert.Equal("unpaid", odpowiedz!["paymentStatus"].ToString());
+    }
+
+    [Fact]
+    public async Task DomyslnyKatalogPokazujeCenyRazZOkresem()
+    {
+        var serwer = new SerwerLicencji(SerwerZKatalogiem.WolnyPort());
+        serwer.Start();
+        try
+        {
+            var katalog = new KatalogZApi(new ProductApiService(new HttpClient { BaseAddress = new Uri("http://127.0.0.1:" + serwer.Port) }));
+            using var sklep = new StanZakupu(katalog, Mock.Of<IOtwieraczAdresu>(), null, true);
+            await sklep.Wczytaj.WykonajAsync();
+            using var poziomy = new StanPoziomow(katalog, Assert.Single(sklep.Pozycje));
+            await poziomy.Wczytaj.WykonajAsync();
+            Assert.Equal(new[] { "490 zł netto + VAT / rok", "990 zł netto + VAT / rok" }, poziomy.Poziomy.Select(p => p.CenaZOkresem));
+            poziomy.RozliczenieRoczne = false;
+            Assert.Equal(new[] { "49 zł netto + VAT / miesiąc", "99 zł netto + VAT / miesiąc" }, poziomy.Poziomy.Select(p => p.CenaZOkresem));
+        }
+        finally
+        {
+            serwer.Stop();
+        }
     }
 }
