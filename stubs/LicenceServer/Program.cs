@@ -3,9 +3,10 @@
 // refuses: validation, activation and feature consumption answer with the SDK's own refusal
 // codes, and no licence is ever issued. Accounts live in memory: register, verify (8-digit code readable
 // through the test-only /_stub/verification-code path), log in, refresh, log out, reset the password
-// (8-digit code readable through /_stub/reset-code); unknown or unverified accounts are refused.
+// (8-digit code readable through /_stub/reset-code; a reset ends the account's sessions); unknown or
+// unverified accounts are refused.
 // Employee accounts: none exist, so every id is not found and invitations hit the limit.
-// The product catalogue (products, tiers, features) is read from a JSON data file, the second
+// The product catalogue (products, tiers, features, versions) is read from a JSON data file, the second
 // argument (default: katalog.json beside the program). Payments: checkout sessions are created but
 // stay unpaid; only a test's own call to POST /_stub/checkout/{id}/paid marks one paid, and even
 // then no licence changes.
@@ -204,6 +205,8 @@ public sealed class SerwerLicencji
                 return (400, Blad("INVALID_RESET_TOKEN", "Link do zmiany hasła jest nieważny."));
             konto.Haslo = Tekst(d, "newPassword");
             konto.TokenResetu = null;
+            foreach (var t in _tokenyDostepu.Where(t => t.Value == konto)) _tokenyDostepu.TryRemove(t);
+            foreach (var t in _tokenyOdswiezania.Where(t => t.Value == konto)) _tokenyOdswiezania.TryRemove(t);
             return (200, new { reset = true });
         }
         if (metoda == "POST" && sciezka == "/api/v1/auth/login")
@@ -231,6 +234,12 @@ public sealed class SerwerLicencji
             return (200, (zPoziomami["tiers"] as JsonArray ?? new JsonArray()).Where(t => r.QueryString["includeDemo"] == "true" || t?["isDemoTier"]?.GetValue<bool>() != true));
         if (cz.Length == 5 && cz[2] == "features" && cz[3] == "product" && Produkt(cz[4]) is JsonNode zFunkcjami)
             return (200, zFunkcjami["features"] ?? new JsonArray());
+        if (cz.Length == 4 && cz[2] == "products" && Produkt(cz[3]) is JsonNode produkt)
+            return (200, new { id = produkt["productId"], internalName = produkt["symbol"], displayName = produkt["name"], description = produkt["description"], isActive = true, tiers = produkt["tiers"] ?? new JsonArray(), versions = produkt["versions"] ?? new JsonArray() });
+        if (cz.Length == 5 && cz[2] == "products" && cz[4] == "versions" && Produkt(cz[3]) is JsonNode zWersjami)
+            return (200, zWersjami["versions"] ?? new JsonArray());
+        if (cz.Length == 5 && cz[3] == "by-symbol" && _katalog.FirstOrDefault(p => p?["symbol"]?.ToString() == cz[4]) is JsonNode zSymbolem)
+            return (200, new { productId = zSymbolem["productId"], symbol = zSymbolem["symbol"], name = zSymbolem["name"] });
         if (sciezka.StartsWith("/api/v1/products/", StringComparison.Ordinal) || sciezka.StartsWith("/api/v1/features/product/", StringComparison.Ordinal))
             return (404, Blad("PRODUCT_NOT_FOUND", "Nie ma takiego produktu."));
 

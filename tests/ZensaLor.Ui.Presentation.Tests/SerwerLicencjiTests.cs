@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using Moq;
 using ZensaLor.SDK.Client.Core.Api;
 using ZensaLor.SDK.Client.Core.Core;
+using ZensaLor.SDK.Client.Core.Exceptions;
 using ZensaLor.SDK.Client.Core.Models;
 using ZensaLor.Ui.Presentation;
 
@@ -25,13 +26,18 @@ public sealed class SerwerZKatalogiem : IDisposable
                  { "id": 71, "tierCode": "pro", "tierName": "Pro", "displayOrder": 1, "includedFeatures": ["OCR"],
                    "prices": [{ "priceType": "monthly", "displayPrice": "99 zł" }, { "priceType": "yearly", "displayPrice": "990 zł" }] }] }]
             """);
+        Serwer = new SerwerLicencji(WolnyPort(), _plik);
+        Serwer.Start();
+        Fabryka = new ApiClientFactory("http://127.0.0.1:" + Serwer.Port, "sekret-testowy");
+    }
+
+    public static int WolnyPort()
+    {
         var wolny = new TcpListener(IPAddress.Loopback, 0);
         wolny.Start();
         int port = ((IPEndPoint)wolny.LocalEndpoint).Port;
         wolny.Stop();
-        Serwer = new SerwerLicencji(port, _plik);
-        Serwer.Start();
-        Fabryka = new ApiClientFactory("http://127.0.0.1:" + port, "sekret-testowy");
+        return port;
     }
 
     public SerwerLicencji Serwer { get; }
@@ -110,6 +116,7 @@ public class SerwerLicencjiTests : IClassFixture<SerwerZKatalogiem>
     {
         string email = await PotwierdzoneKontoAsync();
         const string nowe = "Haslo-po-resecie-2";
+        var stare = await Auth.LoginAsync(email, Haslo);
         using var reset = new StanResetuHasla(Auth, email);
         string? ustawiono = null;
         reset.Ustawiono += (_, adres) => ustawiono = adres;
@@ -121,6 +128,9 @@ public class SerwerLicencjiTests : IClassFixture<SerwerZKatalogiem>
         reset.PowtorzHaslo = nowe;
         await reset.UstawHaslo.WykonajAsync();
         Assert.Equal(email, ustawiono);
+        // The reset ends the sessions opened before it.
+        Assert.Equal(401, (await Assert.ThrowsAsync<ApiException>(() => new CustomerApiService(_serwer.Http).GetMyLicensesAsync(stare.AccessToken))).StatusCode);
+        Assert.Equal(401, (await Assert.ThrowsAsync<ApiException>(() => Auth.RefreshTokenAsync(stare.RefreshToken))).StatusCode);
 
         using var sesja = Sesja();
         Assert.False(await ZalogujAsync(sesja, email, Haslo));
@@ -186,5 +196,27 @@ public class SerwerLicencjiTests : IClassFixture<SerwerZKatalogiem>
         stan.Headers.Authorization = new AuthenticationHeaderValue("Bearer", await sesja.GetAccessTokenAsync());
         var odpowiedz = await (await _serwer.Http.SendAsync(stan)).Content.ReadFromJsonAsync<Dictionary<string, object>>();
         Assert.Equal("unpaid", odpowiedz!["paymentStatus"].ToString());
+    }
+
+    [Fact]
+    public async Task DomyslnyKatalogPokazujeCenyRazZOkresem()
+    {
+        var serwer = new SerwerLicencji(SerwerZKatalogiem.WolnyPort());
+        serwer.Start();
+        try
+        {
+            var katalog = new KatalogZApi(new ProductApiService(new HttpClient { BaseAddress = new Uri("http://127.0.0.1:" + serwer.Port) }));
+            using var sklep = new StanZakupu(katalog, Mock.Of<IOtwieraczAdresu>(), null, true);
+            await sklep.Wczytaj.WykonajAsync();
+            using var poziomy = new StanPoziomow(katalog, Assert.Single(sklep.Pozycje));
+            await poziomy.Wczytaj.WykonajAsync();
+            Assert.Equal(new[] { "490 zł netto + VAT / rok", "990 zł netto + VAT / rok" }, poziomy.Poziomy.Select(p => p.CenaZOkresem));
+            poziomy.RozliczenieRoczne = false;
+            Assert.Equal(new[] { "49 zł netto + VAT / miesiąc", "99 zł netto + VAT / miesiąc" }, poziomy.Poziomy.Select(p => p.CenaZOkresem));
+        }
+        finally
+        {
+            serwer.Stop();
+        }
     }
 }
