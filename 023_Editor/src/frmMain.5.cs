@@ -237,7 +237,7 @@ namespace Editor
 		{
 			string OutFile;
 			string Path;
-			if (!FinishTheList()) {
+			if (mHandler == null || !FinishTheList()) {
 				return;
 			}
 

@@ -142,6 +142,10 @@ namespace Editor
 
 		private void cSplitBrw_Click(object sender, EventArgs e)
 		{
+			if (mHandler == null)
+			{
+				return;
+			}
 			dlgSaveFile.InitialDirectory = dlgOpenFile.InitialDirectory;
 			dlgSaveFile.DefaultExt = mHandler[false];
 			dlgSaveFile.FileName = mHandler.GetSplitName(tFile2Split.Text, 0);

@@ -146,17 +146,31 @@ namespace Editor.Tests
 		}
 
 		[Fact]
-		public void OpenOfAnUnsupportedType_StopsAfterTheBox()
+		public void OpenOfAnUnsupportedType_AfterAClip_StopsAfterTheBoxAndSaveAndBrowseDoNothing()
 		{
 			frmMain form = Shared.Form;
 			form.mainTabs.SelectedTab = form.tabPlayer;
-			string notes = Path.Combine(Shared.Dir, "notes.txt");
+			string clip = Shared.Clip("a.mpg"), notes = Path.Combine(Shared.Dir, "notes.txt");
 			File.WriteAllText(notes, "not a clip");
+			Shared.ClosingBoxes(() => form.mnuOpen.PerformClick(), clip);
+			Pump(() => form.mPlayer.playState == WMPPlayState.wmppsPlaying);
+			Mark(form, 1.0, Keys.End);
 
 			int boxes = Shared.ClosingBoxes(() => { form.mnuOpen.PerformClick(); Application.DoEvents(); }, notes);
 
 			Assert.Equal(2, boxes);                    // the player's error, then "Filetype not supported"
 			Assert.Null(Field<AbstractMediaHandler>(form, "mHandler"));
+			// Save Selected (F7), Delete Selected (Shift+F7) and the Split tab's Browse show no save dialog.
+			Assert.Equal(0, Shared.ClosingBoxes(() => { form.mnuSave.PerformClick(); form.mnuSaveX.PerformClick(); }));
+			form.mainTabs.SelectedTab = form.tabSplit;
+			Application.DoEvents();
+			Assert.Equal(0, Shared.ClosingBoxes(() => form.cSplitBrw.PerformClick()));
+
+			Shared.ClosingBoxes(() => form.mnuOpen.PerformClick(), clip);
+			Pump(() => form.mPlayer.playState == WMPPlayState.wmppsPlaying);
+			Assert.Equal("Movica - [a.mpg]", form.Text);
+			Assert.IsType<MPGhandler>(Field<AbstractMediaHandler>(form, "mHandler"));
+			Assert.Equal(new[] { "0" }, Rows(form));
 		}
 
 		[Fact]
