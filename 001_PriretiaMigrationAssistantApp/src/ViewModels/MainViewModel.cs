@@ -1583,6 +1583,7 @@ public sealed class MainViewModel : ObservableObject
         _biezaceParametry = ParameterInspector.Kopiuj(pozycja.Parametry);
         _parametryZadan[pozycja.Deskryptor.Id] = _biezaceParametry;
         ZbudujWiersze();
+        PoZmianieParametru();
     }
 
     // --- Uruchomienie ----------------------------------------------------
