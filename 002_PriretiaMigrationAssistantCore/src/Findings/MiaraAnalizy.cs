@@ -172,7 +172,7 @@ namespace Priretia.MigrationAssistant.Core.Findings
             // Any other value is read as text, first invariant (dot as decimal separator) and then
             // in the current culture, so both "1.5" and a Polish "1,5" parse.
             string tekst = Convert.ToString(wartosc, CultureInfo.InvariantCulture);
-            return decimal.TryParse(tekst, NumberStyles.Any, CultureInfo.InvariantCulture, out liczba)
+            return decimal.TryParse(tekst, NumberStyles.Any & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out liczba)
                 || decimal.TryParse(tekst, NumberStyles.Any, CultureInfo.CurrentCulture, out liczba);
         }
     }
