@@ -127,9 +127,9 @@ namespace Priretia.MigrationAssistant.Core.Findings
             }
             lock (_zamek)
             {
-                // Only Environment.NewLine is replaced; a lone "\n" on Windows stays and would
-                // push the rest of the text out of the comment.
-                _instrukcje.Add("-- " + tekst.Replace(Environment.NewLine, " "));
+                // Every line break ("\r\n", a lone "\r" or "\n") becomes a space, so the whole
+                // text stays inside the comment.
+                _instrukcje.Add("-- " + tekst.Replace("\r\n", " ").Replace('\r', ' ').Replace('\n', ' '));
             }
         }
 
