@@ -151,7 +151,9 @@ namespace Priretia.MigrationAssistant.Core.Parameters
                 var elementy = (wartosc as IEnumerable ?? new[] { wartosc }).Cast<object>().ToArray();
                 var tablica = Array.CreateInstance(element, elementy.Length);
                 for (int i = 0; i < elementy.Length; i++)
-                    tablica.SetValue(Convert.ChangeType(elementy[i], element, CultureInfo.InvariantCulture), i);
+                    tablica.SetValue(element.IsEnum
+                        ? (elementy[i] is string n ? Enum.Parse(element, n, true) : Enum.ToObject(element, elementy[i]))
+                        : Convert.ChangeType(elementy[i], element, CultureInfo.InvariantCulture), i);
                 return tablica;
             }
             return Convert.ChangeType(wartosc, cel, kultura);
