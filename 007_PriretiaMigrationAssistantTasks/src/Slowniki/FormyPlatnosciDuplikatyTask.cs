@@ -44,7 +44,7 @@ ORDER BY f.fp_Nazwa;", null, "FpId", new[] { "Nazwa" })
         protected override OcenaWiersza Ocen(IDictionary<string, object?> wiersz, FormyPlatnosciDuplikatyParams p)
         {
             var zNazwa = Liczba(wiersz, "Form z nazwą");
-            var uzyc = Liczba(wiersz, "Dokumentów");
+            var uzyc = Liczba(wiersz, "Kartotek");
 
             // A count of 1 means only this row has that name, so it is not a duplicate.
             if (zNazwa <= 1)
