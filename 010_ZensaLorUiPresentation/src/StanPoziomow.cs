@@ -241,6 +241,7 @@ namespace ZensaLor.Ui.Presentation
         {
             // Trwa depends on both commands, so it is raised whichever one changed.
             Zglos(nameof(Trwa));
+            Zglos(nameof(BrakPoziomow));
             Wczytaj.OdswiezDostepnosc();
             Kup.OdswiezDostepnosc();
         }
