@@ -58,7 +58,11 @@ namespace ZensaLor.Ui.Presentation
             Wczytaj = new Polecenie((anulowanie) => WczytajAsync(anulowanie));
             // Trwa only mirrors the command, so it is announced whenever the command starts or
             // stops.
-            Wczytaj.StanTrwaniaZmieniony += (_, _) => Zglos(nameof(Trwa));
+            Wczytaj.StanTrwaniaZmieniony += (_, _) =>
+            {
+                Zglos(nameof(Trwa));
+                Zglos(nameof(MaWszystko));
+            };
         }
 
         public Polecenie Wczytaj { get; }
