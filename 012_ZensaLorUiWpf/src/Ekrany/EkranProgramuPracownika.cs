@@ -52,6 +52,7 @@ internal sealed class EkranProgramuPracownika : UserControl
             // twice, and the state keeps the old control alive.
             _stan.Wczytano += PoWczytaniu;
             _stan.PropertyChanged += PoZmianieStanu;
+            _zaslona.Visibility = _stan.Trwa ? Visibility.Visible : Visibility.Collapsed;
             Przebuduj();
         };
         Unloaded += (_, _) =>
