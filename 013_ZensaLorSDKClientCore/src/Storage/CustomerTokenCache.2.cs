@@ -253,7 +253,7 @@ WHERE program_name = @programName", Wczytaj, new SqlParameter("@programName", _p
                         uzywalProtectedData = true;
                     }
                 }
-                catch (CryptographicException)
+                catch (Exception ex) when (ex is CryptographicException || ex is PlatformNotSupportedException)
                 {
                     // ProtectedData wymaga innej entropii niz podawana przy zapisie - sprobuj
                     // odszyfrowac szyfrogram wprost.
