@@ -62,7 +62,7 @@ internal sealed class ActionScope
 
             default:
                 counter--;
-                return false;
+                return counter > 0;
         }
     }
 }
