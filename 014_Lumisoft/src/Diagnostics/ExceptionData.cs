@@ -108,8 +108,8 @@ namespace Lumisoft.Diagnostics {
                 if (DiagnosticMethodInfo.Create(frame) is { } methodInfo) {
                     // Frames from these runtime helper types are skipped so rethrow and async
                     // plumbing does not clutter the trace or change the fingerprint.
-                    if (methodInfo.DeclaringTypeName.Equals("System.Runtime.CompilerServices", StringComparison.Ordinal)
-                        || methodInfo.DeclaringTypeName.Equals("System.Runtime.ExceptionServices", StringComparison.Ordinal)) {
+                    if (methodInfo.DeclaringTypeName.StartsWith("System.Runtime.CompilerServices.", StringComparison.Ordinal)
+                        || methodInfo.DeclaringTypeName.StartsWith("System.Runtime.ExceptionServices.", StringComparison.Ordinal)) {
                         continue;
                     }
                     methodName = methodInfo.DeclaringTypeName + "." + methodInfo.Name;
