@@ -83,8 +83,11 @@ public static class Path2
 		{
 			// Trim whitespaces and dots
 			string[] split = bob.ToString().Split(Path.DirectorySeparatorChar, StringSplitOptions.RemoveEmptyEntries);
+			int pos = 0;
 			foreach (string dir in split)
 			{
+				int index = bob.ToString().IndexOf(dir, pos, StringComparison.Ordinal);
+				int length = bob.Length;
 				if (isWindows)
 				{
 					/* https://learn.microsoft.com/en-us/windows/win32/fileio/naming-a-file#naming-conventions
@@ -96,7 +99,7 @@ public static class Path2
 					{
 						// Leading spaces and trailing dots or spaces are dropped, e.g. " docs. "
 						// becomes "docs".
-						bob.Replace(dir, dir.TrimStart(' ').TrimEnd('.', ' '));
+						bob.Replace(dir, dir.TrimStart(' ').TrimEnd('.', ' '), index, dir.Length);
 					}
 				}
 				else
@@ -104,9 +107,10 @@ public static class Path2
 					// Trim whitespaces
 					if (dir[^1] == ' ' || dir[0] == ' ')
 					{
-						bob.Replace(dir, dir.Trim(' '));
+						bob.Replace(dir, dir.Trim(' '), index, dir.Length);
 					}
 				}
+				pos = index + dir.Length + bob.Length - length;
 			}
 
 			// Collapsing runs after trimming, since removed characters can leave separators next
