@@ -66,18 +66,23 @@ public static class Path2
 
 		if (isPath)
 		{
-			// Replace acts on the whole builder, so a trimmed part also changes every other equal
-			// substring, e.g. "a \b\a " becomes "a\b\a".
+			// Each part is located in order and trimmed in place, so other equal substrings are
+			// left as they are.
+			int pos = 0;
 			foreach (string pathPart in sb.ToString().Split(Path.DirectorySeparatorChar, StringSplitOptions.RemoveEmptyEntries))
 			{
+				pos = sb.ToString().IndexOf(pathPart, pos, StringComparison.Ordinal);
+				string trimmed = pathPart;
 				// Parts are never empty here, since empty entries are removed by the split, so
 				// indexing the first and last char is in range.
 				if (pathPart[pathPart.Length - 1] == '.' ||
 				    pathPart[pathPart.Length - 1] == ' ' ||
 				    pathPart[0] == ' ')
 				{
-					sb.Replace(pathPart, pathPart.TrimStart(' ').TrimEnd('.', ' '));
+					trimmed = pathPart.TrimStart(' ').TrimEnd('.', ' ');
+					sb.Replace(pathPart, trimmed, pos, pathPart.Length);
 				}
+				pos += trimmed.Length;
 			}
 		}
 
