@@ -306,6 +306,12 @@ namespace Metatogger.Business
                 int openCaret = subject.LastIndexOf('<');
                 if (openCaret == -1) break;
                 int closeCaret = subject.IndexOf('>', openCaret);
+                // An opening bracket with no closing bracket after it is dropped on its own.
+                if (closeCaret == -1)
+                {
+                    sb.Remove(openCaret, 1);
+                    continue;
+                }
                 int len = closeCaret - openCaret + 1;
 
                 if (IsTemplateComplete(subject.Substring(openCaret, len), tags))
