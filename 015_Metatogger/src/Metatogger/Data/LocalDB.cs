@@ -133,7 +133,15 @@ END";
 						return await sql.ExecuteNonQueryAsync().ConfigureAwait(true);
 
 					case SqlCommandType.DataReader:
-						return await sql.ExecuteReaderAsync(CommandBehavior.CloseConnection).ConfigureAwait(true);
+						try
+						{
+							return await sql.ExecuteReaderAsync(CommandBehavior.CloseConnection).ConfigureAwait(true);
+						}
+						catch
+						{
+							sqlConnection.Close();
+							throw;
+						}
 
 					case SqlCommandType.Scalar:
 						return await sql.ExecuteScalarAsync().ConfigureAwait(true);
