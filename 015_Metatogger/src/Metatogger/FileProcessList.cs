@@ -71,6 +71,8 @@ namespace MetatOGGer
 			}
 			else
 				isSorted = false;
+
+			this.OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
 		}
 
 		protected override bool IsSortedCore
