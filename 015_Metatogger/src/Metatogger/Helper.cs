@@ -103,6 +103,7 @@ namespace MetatOGGer {
 					else {
 						// Literal text is skipped by its length only; its characters are not
 						// compared.
+						if (templateParts[j].Length > part.Length) break;
 						part = part.Remove(0, templateParts[j].Length);
 					}
 				}
@@ -153,6 +154,7 @@ namespace MetatOGGer {
 					part = part.Remove(0, subpart.Length);
 				}
 				else {
+					if (templateParts[j].Length > part.Length) break;
 					part = part.Remove(0, templateParts[j].Length);
 				}
 			}
