@@ -146,6 +146,10 @@ namespace MetatOGGer
                     {
                         if (fp.X)
                         {
+                            // Skip unchecked tracks
+                            while (this.listTrack.Items[count].Checked == false)
+                                count++;
+
                             // If preserve tags from file : the condition
                             if (chkDatabasePreserveTag.Checked == false || fp.Title == null)
                                 fp.Title = this.listTrack.Items[count].Text;
@@ -604,21 +608,24 @@ namespace MetatOGGer
                 // Close the stream object
                 sr.Close();
 
-                if (data == "1")
+                this.Invoke((MethodInvoker)delegate
                 {
-                    if(MessageBox.Show(ResourceStrings.sNewVersion, this.Text, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
+                    if (data == "1")
                     {
-                        this.menuWeb_Click(this, EventArgs.Empty);
+                        if(MessageBox.Show(ResourceStrings.sNewVersion, this.Text, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
+                        {
+                            this.menuWeb_Click(this, EventArgs.Empty);
+                        }
                     }
-                }
-                else if (reqVer.manual)
-                {
-                    MessageBox.Show(ResourceStrings.sNoNewVersion, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
-                }
+                    else if (reqVer.manual)
+                    {
+                        MessageBox.Show(ResourceStrings.sNoNewVersion, this.Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    }
 
-                Properties.Settings.Default.LastUpdate = DateTime.Today;
+                    Properties.Settings.Default.LastUpdate = DateTime.Today;
+                });
             }
-            catch(WebException) { }
+            catch(Exception) { }
         }
 
         private void menuLanguages_Click(object sender, EventArgs e)
