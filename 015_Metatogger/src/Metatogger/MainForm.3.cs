@@ -156,12 +156,10 @@ namespace MetatOGGer {
 				LinkLabel objDragObject = (LinkLabel)sender;
 				String strItemName = objDragObject.Text;
 				if (this.tabControl1.SelectedTab == tabAuto) {
-					this.dataGridTagFromFilename.DoDragDrop(strItemName, DragDropEffects.Copy);
-					this.dataGridTagFromPath.DoDragDrop(strItemName, DragDropEffects.Copy);
+					(this.dataGridTagFromFilename.Enabled ? this.dataGridTagFromFilename : this.dataGridTagFromPath).DoDragDrop(strItemName, DragDropEffects.Copy);
 				}
 				else if (this.tabControl1.SelectedTab == tabRename) {
-					this.dataGridRename.DoDragDrop(strItemName, DragDropEffects.Copy);
-					this.dataGridOrganize.DoDragDrop(strItemName, DragDropEffects.Copy);
+					(this.dataGridRename.Enabled ? this.dataGridRename : this.dataGridOrganize).DoDragDrop(strItemName, DragDropEffects.Copy);
 				}
 			}
 		}
