@@ -100,8 +100,8 @@ namespace MetatOGGer
 		#region Métodos
 
 		/// <summary>
-		/// The dragged row moves one place per step, and index follows it so the next step compares
-		/// against its new position.
+		/// The dragged row moves to the row under the pointer at each step, and index follows it so the
+		/// next step compares against its new position.
 		/// </summary>
 		protected override void OnMouseMove(MouseEventArgs e)
 		{
@@ -117,15 +117,17 @@ namespace MetatOGGer
 
 					if (l.Index < index)
 					{
-						Items.Insert(l.Index, (ListViewItem) (Items[l.Index+1].Clone()));
-						Items.RemoveAt (l.Index+1);	
-						index--;	
+						int target = l.Index;
+						Items.Insert(target, (ListViewItem) (Items[index].Clone()));
+						Items.RemoveAt (index+1);	
+						index = target;	
 					}
 					else
 					{
-						Items.Insert(l.Index+1, (ListViewItem) (Items[l.Index-1].Clone()));
-						Items.RemoveAt (l.Index-1);	
-						index++;
+						int target = l.Index;
+						Items.Insert(target+1, (ListViewItem) (Items[index].Clone()));
+						Items.RemoveAt (index);	
+						index = target;
 					}
 				}
 			}
@@ -181,8 +183,8 @@ namespace MetatOGGer
 			else
 				if (e.KeyChar == ((char) 27))
 				{
-					editBox.Hide();
 					editing = false;
+					editBox.Hide();
 				}
 		}
 
@@ -191,6 +193,8 @@ namespace MetatOGGer
 		/// </summary>
 		private void FocusLosted (Object sender, EventArgs e)
 		{
+			if (!editing)
+				return;
 			lvi.SubItems[1].Text = editBox.Text;
 			editBox.Hide();
 			editing = false;
