@@ -60,9 +60,12 @@ namespace MetatOGGer
 				mail.Body = msg.ToString();
 				mail.Priority = MailPriority.High;
 				SmtpClient client = new SmtpClient("smtp.free.fr");
-				// This sends synchronously from the failing thread, and any SMTP exception raised
-				// here is not caught.
-				client.Send(mail);
+				// This sends synchronously from the failing thread; an SMTP exception raised
+				// here is ignored so the handler itself does not throw.
+				try {
+					client.Send(mail);
+				} catch (SmtpException) {
+				}
 			}
 		}
 	}
