@@ -26,6 +26,7 @@ namespace Cybevia.Framework.TCP
         private StreamReader _reader = null!;
         private StreamWriter _writer = null!;
         private CancellationTokenSource _cts = null!;
+        private readonly SemaphoreSlim _writeLock = new(1, 1);
 
         public event Func<BrokerMessage, Task>? MessageRejected;
         public event Func<BrokerMessage, Task>? UnhandledMessage;
@@ -123,7 +124,15 @@ namespace Cybevia.Framework.TCP
                 responseTask = tcs.Task;
             }
 
-            await _writer.WriteLineAsync(message.ToJson());
+            await _writeLock.WaitAsync();
+            try
+            {
+                await _writer.WriteLineAsync(message.ToJson());
+            }
+            finally
+            {
+                _writeLock.Release();
+            }
 
             if (responseTask == null)
                 return null;
@@ -166,35 +175,42 @@ namespace Cybevia.Framework.TCP
                     // the pending requests, which then wait until their timeout.
                     if (line == null) break;
 
-                    var msg = BrokerMessage.FromJson(line);
-
-                    // Resposta a request pendente?
-                    if (_pending.TryRemove(msg.RequestId, out var tcs))
+                    try
                     {
-                        tcs.TrySetResult(msg);
-                        continue;
+                        var msg = BrokerMessage.FromJson(line);
+
+                        // Resposta a request pendente?
+                        if (_pending.TryRemove(msg.RequestId, out var tcs))
+                        {
+                            tcs.TrySetResult(msg);
+                            continue;
+                        }
+
+                        // Erro retornado
+                        if (msg.Function == "Error")
+                        {
+                            // Handlers are awaited inside the loop, so a slow handler delays every
+                            // later message, including replies to pending requests.
+                            if (MessageRejected != null)
+                                await MessageRejected(msg);
+                            continue;
+                        }
+
+                        // Broadcast
+                        var key = $"{msg.Component}.{msg.Function}";
+
+                        if (_handlers.TryGetValue(key, out var handler))
+                        {
+                            await handler(msg);
+                        }
+                        else if (UnhandledMessage != null)
+                        {
+                            await UnhandledMessage(msg);
+                        }
                     }
-
-                    // Erro retornado
-                    if (msg.Function == "Error")
+                    catch (Exception) when (!ct.IsCancellationRequested)
                     {
-                        // Handlers are awaited inside the loop, so a slow handler delays every
-                        // later message, including replies to pending requests.
-                        if (MessageRejected != null)
-                            await MessageRejected(msg);
-                        continue;
-                    }
-
-                    // Broadcast
-                    var key = $"{msg.Component}.{msg.Function}";
-
-                    if (_handlers.TryGetValue(key, out var handler))
-                    {
-                        await handler(msg);
-                    }
-                    else if (UnhandledMessage != null)
-                    {
-                        await UnhandledMessage(msg);
+                        // A line that cannot be processed is skipped so the loop keeps receiving.
                     }
                 }
             }
