@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using HundredMilesSoftware.UltraID3Lib;
 using MetatOGGer.Plugins;
 
@@ -320,20 +321,22 @@ namespace MetatOGGer.StdInput
 
             //TRCK
             id3.ID3v23Tag.Frames.Remove(FrameTypes.TrackNumFrame);
-            if(tracknumber != null) {
-                // Convert.ToByte throws on anything that isn't a whole number from 0 to 255, such
-                // as "3/12", "256" or "". The throw comes before id3.Write, so the file is left as
-                // it was.
-                ID3TrackNumFrame id3tracknumber = new ID3TrackNumFrame(Convert.ToByte(tracknumber));
+            if(!string.IsNullOrEmpty(tracknumber)) {
+                // A cleared field ("") writes no frame, and only the part before any "/" is used,
+                // so "3/12" gives 3. Convert.ToByte throws on anything else that isn't a whole
+                // number from 0 to 255, such as "256". The throw comes before id3.Write, so the
+                // file is left as it was.
+                ID3TrackNumFrame id3tracknumber = new ID3TrackNumFrame(Convert.ToByte(tracknumber.Split('/')[0]));
                 id3.ID3v23Tag.Frames.Add(id3tracknumber);
             }
 
             //TYER
             id3.ID3v23Tag.Frames.Remove(FrameTypes.Recordingyear);
-            if(date != null) {
-                // short.Parse accepts only a plain integer within the short range, so "2004" works
-                // but "2004-05-01" or "" throws and nothing is written.
-                ID3YearFrame id3year = new ID3YearFrame(short.Parse(date));
+            if(!string.IsNullOrEmpty(date)) {
+                // A cleared field ("") writes no frame, and a full date such as "2004-05-01" gives
+                // its year. Otherwise short.Parse accepts only a plain integer within the short
+                // range, so "2004" works but "May 2004" throws and nothing is written.
+                ID3YearFrame id3year = new ID3YearFrame(DateTime.TryParseExact(date, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime fullDate) ? (short)fullDate.Year : short.Parse(date));
                 id3.ID3v23Tag.Frames.Add(id3year);
             }
 

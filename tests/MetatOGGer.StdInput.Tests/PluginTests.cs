@@ -102,9 +102,22 @@ namespace MetatOGGer.StdInput.Tests
 			string path = MakeAudio(dir, "b.mp3", "-c:a libmp3lame");
 			byte[] before = File.ReadAllBytes(path);
 			IMetatoggerPlugin file = Open("MP3", path);
-			file.TrackNumber = "3/12";
+			file.TrackNumber = "three";
 			Assert.Throws<FormatException>(() => file.SaveTag());
 			Assert.Equal(before, File.ReadAllBytes(path));
+		}
+
+		[Fact]
+		public void Mp3TrackWithTotalAndFullDateAreSavedAsNumbers()
+		{
+			string path = MakeAudio(dir, "d.mp3", "-c:a libmp3lame");
+			IMetatoggerPlugin file = Open("MP3", path);
+			file.TrackNumber = "3/12";
+			file.Date = "2005-05-01";
+			file.SaveTag();
+			IMetatoggerPlugin again = Open("MP3", path);
+			Assert.Equal("3", again.TrackNumber);
+			Assert.Equal("2005", again.Date);
 		}
 
 		[Fact]
