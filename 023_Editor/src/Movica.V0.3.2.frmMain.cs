@@ -225,7 +225,7 @@ namespace Editor {
             // Strips the extension so the trailing-digit scan below only sees the base name.
             baseName = baseName.Remove(checked(baseName.Length - info.Extension.Length), info.Extension.Length);
             // Walks backwards from the end: once a digit has been seen, the first non-digit marks
-            // where the numeric suffix begins, and everything from there on is cut off. Example:
+            // where the numeric suffix begins, and everything after it is cut off. Example:
             // "clip12" becomes "clip", so "clip*" matches "clip01", "clip13" and so on. If the
             // name has no trailing digits, or is all digits, the base name is left whole.
             for (int index = checked(baseName.Length - 1); index >= 0; index = checked(index - 1)) {
@@ -236,7 +236,7 @@ namespace Editor {
                 // The bitwise OR on two bools gives the same result as a logical OR here, since
                 // both operands are plain comparisons with no side effects.
                 if (digitFound && ((charCode > 57) | (charCode < 48))) {
-                    baseName = baseName.Remove(index, checked(baseName.Length - index));
+                    baseName = baseName.Remove(checked(index + 1), checked(baseName.Length - index - 1));
                     break;
                 }
             }
@@ -575,6 +575,10 @@ namespace Editor {
         private void DoFineTunerChanges(DoubleSliderEventArgs e) {
             double startPos;
             double stopPos;
+            // An unfinished row has no stop time to tune.
+            if (this.lvPositions.SelectedItems[0].SubItems.Count == 1) {
+                return;
+            }
             this.mPlayer.Ctlcontrols.pause();
             // The slider positions are offset by 20 so that the marks lvSelectionInit sets (20 and
             // 80) land exactly on the stored start and stop. Values below 20, or above Maximum
