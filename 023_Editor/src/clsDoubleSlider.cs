@@ -269,7 +269,7 @@ namespace Editor
                 {
                     // Free movement while clear of the right handle or while moving left;
                     // otherwise it stops touching the right handle.
-                    if (this.picLeft.Left < checked(this.picRight.Left - this.picRight.Width) || e.X < 0)
+                    if (checked(this.picLeft.Left + e.X) < checked(this.picRight.Left - this.picRight.Width) || e.X < 0)
                     {
                         this.picLeft.Left = checked(this.picLeft.Left + e.X);
                     }
@@ -305,7 +305,7 @@ namespace Editor
                 {
                     // Free movement while clear of the left handle or while moving right;
                     // otherwise it is pushed to sit just after the left handle.
-                    if (this.picRight.Left > checked(this.picLeft.Left + this.picLeft.Width) || e.X > 0)
+                    if (checked(e.X + this.picRight.Left) > checked(this.picLeft.Left + this.picLeft.Width) || e.X > 0)
                     {
                         this.picRight.Left = checked(e.X + this.picRight.Left);
                     }
