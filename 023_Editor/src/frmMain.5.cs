@@ -140,12 +140,15 @@ namespace Editor
 			}
 			MenuItem Item = (MenuItem)sender;
 			// This placeholder is replaced by the next assignment. Playback needs at least one
-			// element, which the Items.Count check above provides.
+			// element, which the checks here provide.
 			mPlaySegments = new Segment[1];
 			if (Item == this.mnuPlaySel) {
 				mPlaySegments = GetSegmentArray(AbstractMediaHandler.Mode.SaveSelected);
 			} else {
 				mPlaySegments = GetSegmentArray(AbstractMediaHandler.Mode.DeleteSelected);
+			}
+			if (mPlaySegments.Length == 0) {
+				return;
 			}
 			PlaySelectedSegments();
 		}
