@@ -19,9 +19,9 @@ namespace QUARANIA.DAO
         {
             try
             {
-                // Selects every property whose name does not contain "ID"; any missing column
+                // Selects every property other than ID; any missing column
                 // makes this query throw, which starts the per-property repair below.
-                var select = String.Join(",", t.GetType().GetProperties().Select(x => x.Name).Where(x => !x.Contains("ID")));
+                var select = String.Join(",", t.GetType().GetProperties().Select(x => x.Name).Where(x => x != "ID"));
                 // The table name is the last dotted segment of t.ToString(), so this relies on the
                 // default ToString returning the full type name.
                 var tabela = t.ToString().Split('.').Last();
