@@ -27,9 +27,8 @@ namespace IxdeMex
         private int passou = 0;
         private readonly TelaService Tela = new TelaService();
         /// <summary>
-        /// Maps a panel index to its menu ID, so it holds at most 10 menus. The builder writes
-        /// Paineis[j] for each menu, so an eleventh menu throws IndexOutOfRangeException, and the
-        /// hide loop in BtnClick only visits Painel_0 to Painel_9.
+        /// Maps a panel index to its menu ID. It starts with ten slots and grows when more menus
+        /// arrive; the hide loop in BtnClick visits the same indices.
         /// </summary>
         private int[] Paineis = new int[10];
 
@@ -186,6 +185,7 @@ namespace IxdeMex
                 }
                 else
                 {
+                    Program.ModelTela = new List<ProdutosTela>();
                     var prod = Tela.CapturaProduto(Convert.ToInt32(conf[1]));
                     ProdutosTela p = new ProdutosTela();
                     p.ID = prod.ID;
@@ -340,6 +340,8 @@ namespace IxdeMex
 
                         this.Controls.Add(Painel);
 
+                        if (j >= Paineis.Length)
+                            Array.Resize(ref Paineis, j + 1);
                         Paineis[j] = item.ID;
 
                         j++;
@@ -454,6 +456,14 @@ namespace IxdeMex
             {
                 var ListaProdutos = Program.ModelTela.ToArray().Reverse().ToList();
 
+                foreach (Control pedido in Painel4.Controls.Cast<Control>().ToList())
+                {
+                    var recursos = pedido.Controls.Cast<Control>()
+                        .Select(c => c is Button ? (IDisposable)((Button)c).Image : (c is Label ? c.Font : null))
+                        .Where(r => r != null).ToList();
+                    pedido.Dispose();
+                    recursos.ForEach(r => r.Dispose());
+                }
                 Painel4.Controls.Clear();
 
                 int j = 0;
