@@ -1,5 +1,6 @@
 using QUARANIA.Service;
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
 using IxdeMex.Models;
@@ -11,6 +12,7 @@ namespace IxdeMex
     public partial class EntradaEstoque : Form
     {
         private ProdutosService produtosService = new ProdutosService();
+        private Dictionary<int, int> quantidadesAplicadas = new Dictionary<int, int>();
 
         /// <summary>
         /// The parameterless constructor keeps this default instance, and its IdRemoto goes into
@@ -66,12 +68,17 @@ namespace IxdeMex
             {
                 // Column 0 gives the id used to load the product, while column 3 supplies
                 // idProduto in the record.
-                var produto = this.produtosService.GetById(Convert.ToInt32(DgProdutos.Rows[e.RowIndex].Cells[0].Value));
+                int idProdutoLinha = Convert.ToInt32(DgProdutos.Rows[e.RowIndex].Cells[0].Value);
+                var produto = this.produtosService.GetById(idProdutoLinha);
 
-                // Cell 6 holds a signed amount that is added to the stored stock. With 10 in
+                // Cell 6 holds a signed amount; the part not yet applied is added to the stored stock. With 10 in
                 // stock, entering 3 gives 13 and entering -3 gives 7. Convert.ToInt32 turns a null
                 // cell into 0, and non-numeric text throws.
-                produto.QtdEstoque = produto.QtdEstoque + Convert.ToInt32(DgProdutos.Rows[e.RowIndex].Cells[6].Value);
+                int qtdInformada = Convert.ToInt32(DgProdutos.Rows[e.RowIndex].Cells[6].Value);
+                int qtdAplicada;
+                quantidadesAplicadas.TryGetValue(idProdutoLinha, out qtdAplicada);
+                produto.QtdEstoque = produto.QtdEstoque + (qtdInformada - qtdAplicada);
+                quantidadesAplicadas[idProdutoLinha] = qtdInformada;
 
                 produtosService.Update(produto);
                 DgProdutos.Rows[e.RowIndex].Cells[5].Value = produto.QtdEstoque;
