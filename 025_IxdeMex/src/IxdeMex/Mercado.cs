@@ -138,6 +138,7 @@ namespace IxdeMex
                 }
                 else
                 {
+                    Program.ModelTela = new List<ProdutosTela>();
                     var Produto = Tela.CapturaProduto(Convert.ToInt32(Valores[1]));
                     var tb = new ProdutosTela();
                     tb.ID = Produto.ID;
@@ -174,6 +175,7 @@ namespace IxdeMex
             // Overrides the designer's 10000 ms. The "Timer" setting must be a positive integer in
             // milliseconds. A missing key converts to 0, and the Timer rejects that interval.
             TimerEnvioDados.Interval = Convert.ToInt32(value);
+            TimerEnvioDados.Enabled = true;
 
 
             // Centers the total label inside its panel using integer halves.
@@ -297,8 +299,10 @@ namespace IxdeMex
                         Painel.Name = "Painel_" + CountPainel.ToString();
                         Painel.AutoScroll = true;
                         this.Controls.Add(Painel);
-                        // Paineis has ten slots, so at most ten menus fit. The Menu_ branch in
-                        // BtnClick hides the panels by looping over these same ten indices.
+                        // Paineis starts with ten slots and grows when more menus arrive. The Menu_
+                        // branch in BtnClick hides the panels by looping over these same indices.
+                        if (CountPainel >= Paineis.Length)
+                            Array.Resize(ref Paineis, CountPainel + 1);
                         Paineis[CountPainel] = item.ID;
 
                         CountPainel++;
@@ -429,6 +433,14 @@ namespace IxdeMex
             // order.
             var list = Program.ModelTela.ToArray().Reverse().ToList();
 
+            foreach (Control pedido in Painel4.Controls.Cast<Control>().ToList())
+            {
+                var recursos = pedido.Controls.Cast<Control>()
+                    .Select(c => c is Button ? (IDisposable)((Button)c).Image : (c is Label ? c.Font : null))
+                    .Where(r => r != null).ToList();
+                pedido.Dispose();
+                recursos.ForEach(r => r.Dispose());
+            }
             Painel4.Controls.Clear();
             var CountPainel = 0;
 
