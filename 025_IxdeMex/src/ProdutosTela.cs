@@ -56,7 +56,7 @@ public class ProdutosTela
     }
 
     /// <summary>
-    /// Copies the layout, label, price, quantity and value fields from another entry. Strings are
+    /// Copies the layout, label, price, quantity, value and tax fields from another entry. Strings are
     /// immutable, so sharing their references leaves the two entries independent.
     /// </summary>
     public ProdutosTela(ProdutosTela Itens)
@@ -77,6 +77,9 @@ public class ProdutosTela
         this.DsProduto = Itens.DsProduto;
         this.qtd = Itens.qtd;
         this.Valor = Itens.Valor;
+        this.IdExterno = Itens.IdExterno;
+        this.NCM = Itens.NCM;
+        this.Aliquota = Itens.Aliquota;
     }
 
     public int ID 
