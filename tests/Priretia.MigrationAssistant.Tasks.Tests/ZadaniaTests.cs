@@ -197,7 +197,7 @@ namespace Priretia.MigrationAssistant.Testy
             _konteksty.Sql.Wiersze = sql => sql.Contains("SELECT CAST(ISNULL(kh_Zablokowany")
                 ? new[] { SesjaTestowa.Wiersz(("v", 0)) }
                 : new[] { SesjaTestowa.Wiersz(("KhId", 1), ("NIP", "1234567890"), ("Symbol", "K1"), ("Nazwa", "Alfa"), ("Zablokowany", false), ("Dokumentów", 9)),
-                          SesjaTestowa.Wiersz(("KhId", 2), ("NIP", "1234567890"), ("Symbol", "K2"), ("Nazwa", "Alfa bis"), ("Zablokowany", false), ("Dokumentów", 1)),
+                          SesjaTestowa.Wiersz(("KhId", 2), ("NIP", "1234567890"), ("Symbol", "K2"), ("Nazwa", "Alfa\r\nbis\nsp. j."), ("Zablokowany", false), ("Dokumentów", 1)),
                           SesjaTestowa.Wiersz(("KhId", 3), ("NIP", "9999999999"), ("Symbol", "K3"), ("Nazwa", "Solo"), ("Zablokowany", false), ("Dokumentów", 1)) };
             _konteksty.Sfera = () => throw new InvalidOperationException("bez flagi zapis idzie przez SQL");
             var p = new UporzadkujPowieloneNipyParams();
@@ -209,7 +209,22 @@ namespace Priretia.MigrationAssistant.Testy
             var wynik = await Wykonaj<UporzadkujPowieloneNipyTask>(p, analiza);
 
             Assert.Equal(1, wynik.Zmienionych);
-            Assert.Contains("UPDATE kh__Kontrahent SET kh_Zablokowany = 0 WHERE kh_Id = 2;", File.ReadAllText(wynik.SciezkaUndo));
+            var undo = File.ReadAllText(wynik.SciezkaUndo);
+            Assert.Contains("UPDATE kh__Kontrahent SET kh_Zablokowany = 0 WHERE kh_Id = 2;", undo);
+            // A name written on several lines stays inside its one comment line.
+            Assert.Contains("-- kh_Id=2 · K2 Alfa bis sp. j. · duplikat", undo);
+        }
+
+        [Fact]
+        public async Task Powtorzone_formy_platnosci_licza_kartoteki_ktore_ich_uzywaja()
+        {
+            Wiersze(SesjaTestowa.Wiersz(("FpId", 1), ("Nazwa", "Przelew"), ("Form z nazwą", 2), ("Kartotek", 4)),
+                    SesjaTestowa.Wiersz(("FpId", 2), ("Nazwa", "PRZELEW"), ("Form z nazwą", 2), ("Kartotek", 0)),
+                    SesjaTestowa.Wiersz(("FpId", 3), ("Nazwa", "Gotówka"), ("Form z nazwą", 1), ("Kartotek", 7)));
+
+            var analiza = await Analizuj<FormyPlatnosciDuplikatyTask>(new FormyPlatnosciDuplikatyParams());
+
+            Assert.Equal(new[] { "duplikat, 4 dok.", "duplikat bez użycia" }, analiza.Findings.Select(f => f.Ocena));
         }
     }
 }
