@@ -75,6 +75,25 @@ public class ZakupTests
         Assert.False(sklep.MaWszystko);
     }
 
+    /// <summary>A view reads a property when its change is announced, so an empty result is announced after the load ends.</summary>
+    [Fact]
+    public async Task PustaOfertaIBrakPoziomowSaOgloszonePoWczytaniu()
+    {
+        using var sklep = new StanZakupu(new KatalogZApi(Api().Object), Mock.Of<IOtwieraczAdresu>(), new[] { "kadry", "faktury" }, true);
+        var maWszystko = false;
+        sklep.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(StanZakupu.MaWszystko)) maWszystko = sklep.MaWszystko; };
+        await sklep.Wczytaj.WykonajAsync();
+        Assert.True(maWszystko);
+
+        var api = Api();
+        api.Setup(a => a.GetProductTiersAsync(2, It.IsAny<CancellationToken>())).ReturnsAsync(new List<TierInfo>());
+        using var poziomy = new StanPoziomow(new KatalogZApi(api.Object), new PozycjaOferty("Faktury", null, "", idProduktu: 2, symbol: "FAKT"));
+        var brakPoziomow = false;
+        poziomy.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(StanPoziomow.BrakPoziomow)) brakPoziomow = poziomy.BrakPoziomow; };
+        await poziomy.Wczytaj.WykonajAsync();
+        Assert.True(brakPoziomow);
+    }
+
     private static async Task<(StanPoziomow stan, Mock<IZakupLicencji> zakup)> Poziomy(bool zalogowany, WynikPlatnosci wynik)
     {
         var zakup = new Mock<IZakupLicencji>();
