@@ -48,6 +48,8 @@ public class TagProcessorTests
 		Assert.Equal("03 - AnnArtist - A Song.mp3", TagProcessor.RenameFromTags("|two_digits_tracknumber| - |artist|< - |title|>< [|album|]>", tags, ".MP3"));
 		// A template giving only blanks gives no name.
 		Assert.Null(TagProcessor.RenameFromTags("< |album|>", tags, ".mp3"));
+		// An opening bracket with no closing one is dropped.
+		Assert.Equal("A Song.mp3", TagProcessor.RenameFromTags("<|title|", tags, ".mp3"));
 	}
 
 	[Fact]
@@ -56,6 +58,9 @@ public class TagProcessorTests
 		string template = string.Join(Path.DirectorySeparatorChar, "", "music", "|artist|", "|title|");
 
 		Assert.Equal(string.Join(Path.DirectorySeparatorChar, "", "music", "AnnArtist", "A Song"), TagProcessor.PathFromTags(template, tags));
+		// A folder ending in a space is trimmed without touching the same text in the file name.
+		template = string.Join(Path.DirectorySeparatorChar, "", "music", "|artist| ", "|artist| - |title|");
+		Assert.Equal(string.Join(Path.DirectorySeparatorChar, "", "music", "AnnArtist", "AnnArtist - A Song"), TagProcessor.PathFromTags(template, tags));
 	}
 
 	// Without a network the AcoustID lookup is never reached for a missing or too short file.
