@@ -59,6 +59,19 @@ public class TefTcpClientTests(BrokerFixture broker) : IClassFixture<BrokerFixtu
     }
 
     [Fact]
+    public async Task ErroNoEventoDoAppNaoParaORecebimento()
+    {
+        var tef = await Conectado();
+        await tef.Inicializar();
+        tef.QuandoExibirMensagem += (_, _) => throw new InvalidOperationException("tela fechada");
+        tef.QuandoPerguntarMenu += (_, e) => e.ItemSelecionado = 0;
+
+        var ret = await tef.EfetuarPagamento("VENDA-5", 10m).WaitAsync(TimeSpan.FromSeconds(30));
+
+        Assert.True(ret!.Value.Sucesso);
+    }
+
+    [Fact]
     public async Task CancelaPagamentoAprovadoUmaVez()
     {
         var tef = await Conectado();
