@@ -49,6 +49,11 @@ namespace QUARANIA.DAO.Tests
             Assert.Equal(typeof(Caixa).GetProperties().Length, Colunas("Caixa").Count);
             Assert.Equal("100", Valor<string>("select VlCaixaAbertura from Caixa"));
             Assert.Equal(1, Valor<int>("select count(*) from Caixa"));
+
+            // A missing column whose name holds ID is added too.
+            Executa("create table Pedido_Pagamento (ID INTEGER PRIMARY KEY AUTOINCREMENT, ID_Pedido INTEGER, VlTotal TEXT, Sincronizado INTEGER)");
+            new AtualizacoesBDDAO<Pedido_Pagamento>().Checagem(new Pedido_Pagamento());
+            Assert.Contains("ID_Pagamento", Colunas("Pedido_Pagamento").Keys);
         }
     }
 }
