@@ -113,6 +113,10 @@ namespace MetatOGGer.Tests
 					w.Click("tsbApply");
 					Assert.Equal("03", File("03 - Intro.ogg").Track);
 					Assert.Equal("Intro", File("03 - Intro.ogg").Title);
+					// Leading text longer than the name finds nothing in it.
+					w.UsePattern("dataGridTagFromFilename", "Bonus track |TITLE|");
+					w.Click("tsbApply");
+					Assert.Equal("Intro", File("03 - Intro.ogg").Title);
 
 					w.Call("btnInvertGridTag_Click");
 					w.UsePattern("dataGridTagFromPath", "|ARTIST|\\|ALBUM|");
