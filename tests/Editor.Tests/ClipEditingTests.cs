@@ -143,6 +143,13 @@ namespace Editor.Tests
 
 			form.MenuItem10.PerformClick();            // delete
 			Assert.Equal(new[] { "00:01.000-00:02.000", "00:03.000-00:03.500" }, Rows(form));
+
+			// An unfinished row, with only its start, has nothing for the arrow keys to tune.
+			form.lvPositions.Items.Add("00:03.800");
+			form.lvPositions.SelectedItems.Cast<ListViewItem>().ToList().ForEach(i => i.Selected = false);
+			form.lvPositions.Items[2].Selected = true;
+			Shared.Call(form, "lvPositions_KeyUp", form.lvPositions, new KeyEventArgs(Keys.Left));
+			Assert.Equal("00:03.800", Rows(form)[2]);
 		}
 
 		[Fact]
@@ -282,6 +289,11 @@ namespace Editor.Tests
 			Assert.InRange(lowest, 0.5, 0.8);
 			Assert.InRange(highest, 2.9, 3.6);
 			Assert.NotEqual(WMPPlayState.wmppsPlaying, form.mPlayer.playState);
+
+			// A row over the whole clip leaves no deleted part to play.
+			SetRows(form, "0-" + Shared.Call(form, "SecToMin", Math.Round(form.mPlayer.currentMedia.duration, 3)));
+			form.mnuPlayUns.PerformClick();
+			Assert.False(Field<bool>(form, "mPlaySelected"));
 		}
 
 		[Fact]

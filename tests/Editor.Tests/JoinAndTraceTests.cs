@@ -69,6 +69,7 @@ namespace Editor.Tests
 			string first = Path.Combine(dir, "CAP1.MPG"), second = Path.Combine(dir, "CAP2.MPG");
 			File.Copy(Shared.Clip("a.mpg"), first, true);
 			File.Copy(Shared.Clip("b.mpg"), second, true);
+			File.Copy(Shared.Clip("b.mpg"), Path.Combine(dir, "CAB.MPG"), true);
 			form.lvFiles.Items.Clear();
 			form.chkAuto.Checked = true;
 
