@@ -179,6 +179,10 @@ namespace IxdeMex.Tests
 
             Assert.Equal(25, Valor<int>("select QtdEstoque from Produtos where Nome = 'Suco'"));
             Assert.Equal(25, suco.Cells[5].Value);
+
+            // A corrected quantity moves the stock by the difference only.
+            suco.Cells[6].Value = 7;
+            Assert.Equal(27, Valor<int>("select QtdEstoque from Produtos where Nome = 'Suco'"));
         }
 
         [Fact]
