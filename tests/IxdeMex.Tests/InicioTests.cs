@@ -6,7 +6,7 @@ using Xunit;
 
 namespace IxdeMex.Tests
 {
-    /// <summary>Issue 5: first data, login, sales screen, settings screen.</summary>
+    /// <summary>First data, login, sales screen, settings screen.</summary>
     public class InicioTests : Ambiente
     {
         [Fact]

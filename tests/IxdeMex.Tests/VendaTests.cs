@@ -4,7 +4,7 @@ using Xunit;
 
 namespace IxdeMex.Tests
 {
-    /// <summary>Issue 6: checkout, sending the sales to the back office, cancelling the last coupon.</summary>
+    /// <summary>Checkout, sending the sales to the back office, cancelling the last coupon.</summary>
     public class VendaTests : Ambiente
     {
         /// <summary>Two juices and a water on the sales screen, then "Finalizar Pedido".</summary>
