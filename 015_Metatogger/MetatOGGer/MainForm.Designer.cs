@@ -2,7 +2,7 @@ namespace MetatOGGer
 {
 	/// <summary>
 	/// The designer half of the main window: its controls and the wiring of the handlers that
-	/// MainForm.cs, MainForm.2.cs and MainForm.3.cs define.
+	/// MainForm.cs, MainForm.DatabaseAndWindow.cs and MainForm.PatternsAndDragDrop.cs define.
 	/// </summary>
 	partial class MainForm
 	{
