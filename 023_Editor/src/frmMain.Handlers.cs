@@ -125,8 +125,7 @@ namespace Editor
 				// the writer.
 				mTrace.AutoFlush = true;
 				Result = true;
-			} catch (Exception ExceptionVariable) {
-				Exception ex = ExceptionVariable;
+			} catch (Exception ex) {
 				Interaction.MsgBox("Error with Trace file creation. Exiting" + "\r\n" + ex.Message);
 				Result = false;
 			}
@@ -182,13 +181,10 @@ namespace Editor
 				return;
 			}
 			mPlaySegments = new Segment[ListItems.Count];
-			var _with2 = ListItems;
-			var _default3 = 0;
-			var _to5 = ListItems.Count - 1;
-			for (i = _default3; i <= _to5; i++) {
+			for (i = 0; i <= ListItems.Count - 1; i++) {
 				mPlaySegments[i] = new Segment();
-				mPlaySegments[i].Start = MinToSec(_with2[i].Text);
-				mPlaySegments[i].Finish = MinToSec(_with2[i].SubItems[1].Text);
+				mPlaySegments[i].Start = MinToSec(ListItems[i].Text);
+				mPlaySegments[i].Finish = MinToSec(ListItems[i].SubItems[1].Text);
 			}
 			PlaySelectedSegments();
 		}
@@ -273,8 +269,7 @@ namespace Editor
 							UpdateRTF("\r\nConversion Failed !!\r\n\r\n", modMain.MessageType.Failure);
 							ShowProcessStat(modMain.MessageType.Failure);
 						}
-					} catch (Exception ExceptionVariable) {
-						Exception ex = ExceptionVariable;
+					} catch (Exception ex) {
 						Interaction.MsgBox(ex.Message);
 					}
 					statMain.Text = "Done !";
@@ -314,29 +309,27 @@ namespace Editor
 						SArray[0].Finish = MinToSec(lvPositions.Items[0].Text);
 					j = 0;
 					}
-					var _with3 = lvPositions;
-					for (i = 1; i <= _with3.Items.Count - 1; i++) {
+					for (i = 1; i <= lvPositions.Items.Count - 1; i++) {
 						SArray[i - j] = new Segment();
-					SArray[i - j].Start = MinToSec(_with3.Items[i - 1].SubItems[1].Text);
-						SArray[i - j].Finish = MinToSec(_with3.Items[i].Text);
+					SArray[i - j].Start = MinToSec(lvPositions.Items[i - 1].SubItems[1].Text);
+						SArray[i - j].Finish = MinToSec(lvPositions.Items[i].Text);
 					}
 				// After the loop, i equals Items.Count, so i-1 is the last row. The comparison is
 				// on the formatted text, so it only matches when the row was filled from the
 				// rounded duration, as FinishTheList does.
-				if (Operators.CompareString(_with3.Items[i - 1].SubItems[1].Text, SecToMin(Math.Round(mPlayer.currentMedia.duration, 3)), false) == 0) {
-						SArray = (Segment[])Utils.CopyArray(SArray, new Segment[_with3.Items.Count - j]);
+				if (Operators.CompareString(lvPositions.Items[i - 1].SubItems[1].Text, SecToMin(Math.Round(mPlayer.currentMedia.duration, 3)), false) == 0) {
+						SArray = (Segment[])Utils.CopyArray(SArray, new Segment[lvPositions.Items.Count - j]);
 					} else {
 						SArray[i - j] = new Segment();
-					SArray[i - j].Start = MinToSec(_with3.Items[i - 1].SubItems[1].Text);
+					SArray[i - j].Start = MinToSec(lvPositions.Items[i - 1].SubItems[1].Text);
 						SArray[i - j].Finish = (Math.Round(mPlayer.currentMedia.duration, 3));
 					}
 					break;
 				case AbstractMediaHandler.Mode.SaveSelected:
-					var _with4 = lvPositions;
-					for (i = 0; i <= _with4.Items.Count - 1; i++) {
+					for (i = 0; i <= lvPositions.Items.Count - 1; i++) {
 						SArray[i] = new Segment();
-						SArray[i].Start = MinToSec(_with4.Items[i].Text);
-						SArray[i].Finish = MinToSec(_with4.Items[i].SubItems[1].Text);
+						SArray[i].Start = MinToSec(lvPositions.Items[i].Text);
+						SArray[i].Finish = MinToSec(lvPositions.Items[i].SubItems[1].Text);
 					}
 					break;
 			}
@@ -361,8 +354,7 @@ namespace Editor
 				mPlayer.Ctlcontrols.pause();
 				try {
 					mTrace.WriteLine(lvPositions.Items[Row].Text + ", " + lvPositions.Items[Row].SubItems[1].Text);
-				} catch (Exception ExceptionVariable) {
-					Exception ex = ExceptionVariable;
+				} catch (Exception ex) {
 					ResetTrace();
 				}
 				return true;
@@ -429,8 +421,7 @@ namespace Editor
 					}
 					f = null;
 				}
-			} catch (Exception ExceptionVariable) {
-				Exception ex = ExceptionVariable;
+			} catch (Exception ex) {
 				Interaction.MsgBox("Cannot check right now." + "\r\n" + 
 					"Please try again later.");
 
@@ -505,8 +496,7 @@ namespace Editor
 					if (isValidExtension(sFile)) {
 						OpenFile(sFile);
 					}
-				} catch (Exception ExceptionVariable) {
-					Exception ex = ExceptionVariable;
+				} catch (Exception ex) {
 					Interaction.MsgBox(ex.Message, MsgBoxStyle.Exclamation, "Invalid file format");
 				}
 			} else {
@@ -522,8 +512,7 @@ namespace Editor
 							Count += 1;
 							ValidFile = sFile;
 						}
-					} catch (Exception ExceptionVariable1) {
-						Exception ex = ExceptionVariable1;
+					} catch (Exception ex) {
 						Interaction.MsgBox(ex.Message, MsgBoxStyle.Exclamation, "Invalid file format");
 					}
 				}
