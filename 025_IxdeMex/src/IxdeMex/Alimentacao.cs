@@ -444,6 +444,22 @@ namespace IxdeMex
         }
 
         /// <summary>
+        /// Disposes the order rows drawn in the panel, with the fonts and images they were given,
+        /// before the panel is drawn again.
+        /// </summary>
+        internal static void DescartaPedidos(Control painel)
+        {
+            foreach (Control pedido in painel.Controls.Cast<Control>().ToList())
+            {
+                var recursos = pedido.Controls.Cast<Control>()
+                    .Select(c => c is Button ? (IDisposable)((Button)c).Image : (c is Label ? c.Font : null))
+                    .Where(r => r != null).ToList();
+                pedido.Dispose();
+                recursos.ForEach(r => r.Dispose());
+            }
+        }
+
+        /// <summary>
         /// Rebuilds the whole order panel from Program.ModelTela on every call. When ModelTela is
         /// null, nothing is drawn and the total and button are left as they are.
         /// </summary>
@@ -456,14 +472,7 @@ namespace IxdeMex
             {
                 var ListaProdutos = Program.ModelTela.ToArray().Reverse().ToList();
 
-                foreach (Control pedido in Painel4.Controls.Cast<Control>().ToList())
-                {
-                    var recursos = pedido.Controls.Cast<Control>()
-                        .Select(c => c is Button ? (IDisposable)((Button)c).Image : (c is Label ? c.Font : null))
-                        .Where(r => r != null).ToList();
-                    pedido.Dispose();
-                    recursos.ForEach(r => r.Dispose());
-                }
+                DescartaPedidos(Painel4);
                 Painel4.Controls.Clear();
 
                 int j = 0;

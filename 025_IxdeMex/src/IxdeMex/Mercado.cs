@@ -433,14 +433,7 @@ namespace IxdeMex
             // order.
             var list = Program.ModelTela.ToArray().Reverse().ToList();
 
-            foreach (Control pedido in Painel4.Controls.Cast<Control>().ToList())
-            {
-                var recursos = pedido.Controls.Cast<Control>()
-                    .Select(c => c is Button ? (IDisposable)((Button)c).Image : (c is Label ? c.Font : null))
-                    .Where(r => r != null).ToList();
-                pedido.Dispose();
-                recursos.ForEach(r => r.Dispose());
-            }
+            Alimentacao.DescartaPedidos(Painel4);
             Painel4.Controls.Clear();
             var CountPainel = 0;
 
