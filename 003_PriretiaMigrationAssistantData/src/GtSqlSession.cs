@@ -94,23 +94,20 @@ namespace Priretia.MigrationAssistant.Data
                 // Holds the affected row count returned by the command.
                 var dziesiatki = await con.ExecuteAsync(
                     new CommandDefinition(zapis.Sql, zapis.Parametry, transaction: tr, commandTimeout: 600, cancellationToken: ct)).ConfigureAwait(false);
-                // Commit happens before anything is written to the undo script, so a failed or
-                // rolled-back write leaves no reversal entry behind.
-                tr.Commit();
                 // Skrypt dopisuje się dopiero po skutecznym zapisie — nie ma
                 // sygnału bez instrukcji do jego usunięcia.
                 _undo.Dopisz(zapis.UndoSql);
                 // The description line is optional; with an empty Opis only the undo SQL is
                 // appended.
                 if (!string.IsNullOrEmpty(zapis.Opis)) _undo.DopiszKomentarz($"{zapis.Opis} ({dziesiatki} wierszy)");
+                // Commit comes after the undo script holds the reversal, so a failed append rolls
+                // the write back instead of leaving a change with no reversal recorded.
+                tr.Commit();
                 return dziesiatki;
             }
             catch (Exception ex)
             {
                 // A failed rollback is only logged, so the original exception is the one rethrown.
-                // If Commit succeeded but appending to the undo script then throws, Rollback runs
-                // on an already committed transaction and fails, and this change stays in the
-                // database with no reversal recorded.
                 try { tr.Rollback(); }
                 catch (Exception exRb) { _log?.Err($"Wycofanie transakcji nie udało się: {exRb.Message}"); }
                 _log?.Err($"Zapis '{zapis.Opis ?? zapis.Sql}' nie udał się: {ex.Message}");

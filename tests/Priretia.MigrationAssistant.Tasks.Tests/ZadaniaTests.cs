@@ -9,6 +9,7 @@ using Priretia.MigrationAssistant.Core.Tasks;
 using Priretia.MigrationAssistant.Data;
 using Priretia.MigrationAssistant.Reporting;
 using Priretia.MigrationAssistant.Sfera;
+using Priretia.MigrationAssistant.Sfera.Repositories;
 using Priretia.MigrationAssistant.Tasks;
 using Priretia.MigrationAssistant.Tasks.Dokumenty;
 using Priretia.MigrationAssistant.Tasks.Kontrahenci;
@@ -113,6 +114,53 @@ namespace Priretia.MigrationAssistant.Testy
             var zapis = Assert.Single(_konteksty.Sql.Zapisy);
             Assert.StartsWith("UPDATE adr__Ewid SET adr_Kod = @w0", zapis.Sql);
             Assert.Contains("UPDATE adr__Ewid SET adr_Kod = N'61123'", File.ReadAllText(wynik.SciezkaUndo));
+
+            // With only the space trimming chosen, an unrecognised code does not keep the town's spaces.
+            Wiersze(SesjaTestowa.Wiersz(("AdrId", 13), ("KhId", 4), ("Symbol", "K4"), ("Nazwa", "Delta"), ("Kod przed", "6"), ("Kod po", null), ("Miejscowość", " Poznań "), ("Ulica", "Długa")));
+            var spacje = new NormalizujAdresyParams { PoprawKodPocztowy = false };
+            var przyciete = await Wykonaj<NormalizujAdresyTask>(spacje, await Analizuj<NormalizujAdresyTask>(spacje));
+            Assert.Equal(1, przyciete.Zmienionych);
+            Assert.Contains("UPDATE adr__Ewid SET adr_Miejscowosc = N' Poznań '", File.ReadAllText(przyciete.SciezkaUndo));
+        }
+
+        [Fact]
+        public async Task Kompensaty_jednej_naleznosci_z_kilkoma_zobowiazaniami_nie_przekraczaja_jej_reszty()
+        {
+            Wiersze(SesjaTestowa.Wiersz(("FinId", 1), ("Id zobowiązania", 2), ("Symbol kontrahenta", "K1"), ("Należność", "FS 1"), ("Kwota należności", 100m), ("Kwota zobowiązania", 80m), ("Do kompensaty", 80m)),
+                    SesjaTestowa.Wiersz(("FinId", 1), ("Id zobowiązania", 3), ("Symbol kontrahenta", "K1"), ("Należność", "FS 1"), ("Kwota należności", 100m), ("Kwota zobowiązania", 60m), ("Do kompensaty", 60m)),
+                    SesjaTestowa.Wiersz(("FinId", 1), ("Id zobowiązania", 4), ("Symbol kontrahenta", "K1"), ("Należność", "FS 1"), ("Kwota należności", 100m), ("Kwota zobowiązania", 50m), ("Do kompensaty", 50m)));
+            var sfera = new RozrachunkiTestowe();
+            _konteksty.Sfera = () => sfera;
+            var runner = new TaskRunner(_konteksty, new ZadaniaTestowe { Tworz = t => new KompensatyTask(sfera) }, _limit);
+            var p = new KompensatyParams { WymagajPotwierdzenia = false };
+
+            var analiza = await runner.AnalizujAsync(TaskDescriptor.Dla(typeof(KompensatyTask)), _przebieg.Run, p, _log, null, CancellationToken.None);
+            var wynik = await runner.WykonajAsync(TaskDescriptor.Dla(typeof(KompensatyTask)), _przebieg.Run, p, analiza, analiza.Zatwierdzone, false, _log, null, CancellationToken.None);
+
+            Assert.Equal(new[] { (2, 80m), (3, 20m) }, sfera.Kompensaty);
+            Assert.Equal(2, wynik.Zmienionych);
+            Assert.Equal(1, wynik.Pominietych);
+        }
+
+        /// <summary>Sfera bez Subiekta GT: zapamiętuje kompensaty, o które prosi zadanie.</summary>
+        private sealed class RozrachunkiTestowe : IRozrachunkiSfera, ISferaSession
+        {
+            public List<(int, decimal)> Kompensaty { get; } = new();
+
+            public Task<string> KompensujAsync(ISferaSession sesja, int finIdNaleznosci, int finIdZobowiazania, decimal kwota, CancellationToken ct)
+            {
+                Kompensaty.Add((finIdZobowiazania, kwota));
+                return Task.FromResult("hash");
+            }
+
+            public Task<string> ZamknijResztaAsync(ISferaSession sesja, int finId, decimal kwota, RodzajRozrachunku rodzaj, CancellationToken ct) => throw new NotSupportedException();
+            public Task<string> RozliczSplataAsync(ISferaSession sesja, int finId, decimal kwota, RodzajRozrachunku rodzaj, DateTime data, string tytulem, CancellationToken ct) => throw new NotSupportedException();
+            public Task<string> ProbaRozliczeniaAsync(ISferaSession sesja, int finId, decimal kwota, RodzajRozrachunku rodzaj, DateTime data, string tytulem, CancellationToken ct) => throw new NotSupportedException();
+            public Task<string> UzupelnijRozrachunekAsync(ISferaSession sesja, int finIdSplaty, decimal kwota, RodzajRozrachunku rodzaj, DateTime data, string tytulem, CancellationToken ct) => throw new NotSupportedException();
+            public Task<string> ProbaUzupelnieniaAsync(ISferaSession sesja, int finIdSplaty, decimal kwota, RodzajRozrachunku rodzaj, DateTime data, string tytulem, CancellationToken ct) => throw new NotSupportedException();
+            public Task<T> NaWatkuStaAsync<T>(Func<T> praca, CancellationToken ct) => throw new NotSupportedException();
+            public Task NaWatkuStaAsync(Action praca, CancellationToken ct) => throw new NotSupportedException();
+            public void Dispose() { }
         }
 
         [Fact]

@@ -18,7 +18,7 @@ namespace Priretia.MigrationAssistant.Tasks.Kontrahenci
         protected override ZapytanieAnalizy Zapytanie(ITaskContext ctx, NormalizujAdresyParams p)
         {
             // Only primary addresses (adr_TypAdresu = 1) of non-one-off contractors are checked;
-            // "Kod po" is set only when the code has exactly 5 characters after removing dashes
+            // "Kod po" is set only when the code has exactly 5 digits after removing dashes
             // and spaces, e.g. "61 123" or "61123" gives "61-123", otherwise NULL.
             var z = new ZapytanieAnalizy(@"
 SELECT  a.adr_Id            AS AdrId,
@@ -27,7 +27,7 @@ SELECT  a.adr_Id            AS AdrId,
         a.adr_Nazwa         AS Nazwa,
         a.adr_Kod           AS [Kod przed],
         CASE
-            WHEN LEN(REPLACE(REPLACE(ISNULL(a.adr_Kod, ''), '-', ''), ' ', '')) = 5
+            WHEN REPLACE(REPLACE(ISNULL(a.adr_Kod, ''), '-', ''), ' ', '') LIKE '[0-9][0-9][0-9][0-9][0-9]'
                 THEN SUBSTRING(REPLACE(REPLACE(a.adr_Kod, '-', ''), ' ', ''), 1, 2) + '-' +
                      SUBSTRING(REPLACE(REPLACE(a.adr_Kod, '-', ''), ' ', ''), 3, 3)
             ELSE NULL
@@ -59,9 +59,9 @@ ORDER BY k.kh_Symbol;",
 
         protected override OcenaWiersza Ocen(IDictionary<string, object?> wiersz, NormalizujAdresyParams p)
         {
-            // A row whose postal code cannot be rebuilt is excluded, because writing "Kod po"
-            // would store NULL in adr_Kod.
-            if (!(wiersz.TryGetValue("Kod po", out var kodPo) && kodPo is not null))
+            // When the code is to be fixed, a row whose postal code cannot be rebuilt is excluded,
+            // because writing "Kod po" would store NULL in adr_Kod.
+            if (p.PoprawKodPocztowy && !(wiersz.TryGetValue("Kod po", out var kodPo) && kodPo is not null))
                 return OcenaWiersza.Wykluczony("kod nierozpoznany");
             // A missing town only raises a warning; this task has no value to fill in for it.
             if (wiersz.TryGetValue("Miejscowość", out var miejscowosc) && string.IsNullOrWhiteSpace(miejscowosc as string))

@@ -129,7 +129,10 @@ ORDER BY k.kh_Symbol, [Do kompensaty] DESC;", null, "FinId", new[] { "Symbol kon
             IReadOnlyList<Finding> zatwierdzone,
             CancellationToken ct)
         {
-            // Pairs are run one by one, and each one becomes its own offset in Sfera.
+            // Pairs are run one by one, and each one becomes its own offset in Sfera. A receivable
+            // or payable in several pairs is offset only up to what is left of it after the
+            // earlier pairs of this run.
+            var skompensowano = new Dictionary<int, decimal>();
             return WykonajPoKoleiAsync(ctx, zatwierdzone, async (f, token) =>
             {
                 var idZobowiazania = f.Wartosc<int>("Id zobowiązania");
@@ -141,8 +144,14 @@ ORDER BY k.kh_Symbol, [Do kompensaty] DESC;", null, "FinId", new[] { "Symbol kon
                     throw new InvalidOperationException("Para do kompensaty jest niepełna — analiza wymaga powtórzenia.");
 
                 var finId = f.KluczInt;
+                kwota = Math.Min(kwota, Math.Min(f.Wartosc<decimal>("Kwota należności") - skompensowano.GetValueOrDefault(finId),
+                                                 f.Wartosc<decimal>("Kwota zobowiązania") - skompensowano.GetValueOrDefault(idZobowiazania)));
+                if (kwota <= 0m)
+                    throw new NicDoPoprawieniaException("rozrachunek jest już skompensowany inną parą");
                 var hash = await _sfera.KompensujAsync(ctx.Sfera, finId, idZobowiazania, kwota, token)
                                         .ConfigureAwait(false);
+                skompensowano[finId] = skompensowano.GetValueOrDefault(finId) + kwota;
+                skompensowano[idZobowiazania] = skompensowano.GetValueOrDefault(idZobowiazania) + kwota;
 
                 // No SQL can undo this, so the undo log gets only a note with both ids, the amount
                 // and the returned hash. The amount uses the invariant culture so the log reads
