@@ -17,10 +17,10 @@ namespace Editor
 
 		public void Initialize(string Path)
 		{
-			// Path is prepended directly, so it must end with a separator.
-			mName = Path + mName +  ".Trace";
-			// mName already holds the full path here, so the backup name is built from that path.
+			// Path is prepended directly, so it must end with a separator. The backup name is built
+			// from the bare name, before mName takes the full path.
 			mBackname = Path + mName + "Last.Trace";
+			mName = Path + mName +  ".Trace";
 
 			mTrace = new StreamWriter(mName);
 		}

@@ -319,6 +319,18 @@ namespace MetatOGGer.Tests
 						((Button)f.Controls["btnOK"]).PerformClick();
 					}
 					Assert.Equal(new[] { "Gamma", "Beta", "Alpha" }, Singleton.FileProcessList.Select(fp => fp.Title));
+
+					// "Checked first" on the tick column puts the ticked file first
+					File("b.ogg").X = false;
+					File("c.ogg").X = false;
+					using (SortForm f = new SortForm()) {
+						f.Show();
+						DataGridView g = (DataGridView)f.Controls["dgvSort"];
+						Choose(g, 1, 0);
+						Choose(g, 2, ((DataGridViewComboBoxCell)g[2, 0]).Items.IndexOf(ResourceStrings.sCheckedDesc));
+						((Button)f.Controls["btnOK"]).PerformClick();
+					}
+					Assert.Equal("Beta", Singleton.FileProcessList[0].Title);
 				}
 			});
 		}

@@ -66,7 +66,9 @@ namespace MetatOGGer
 					client.Send(mail);
 				} catch (SmtpException) {
 				}
-			}
+			} else
+				// With no network to send the report, the error is shown instead of dropped
+				MessageBox.Show(ex.Message, "MetatOGGer", MessageBoxButtons.OK, MessageBoxIcon.Error);
 		}
 	}
 }

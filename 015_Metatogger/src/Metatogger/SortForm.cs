@@ -467,8 +467,8 @@ namespace MetatOGGer
                                 // Every branch adds exactly two items. The first one becomes the
                                 // default and is read as Ascending in btnOK_Click, so keep the
                                 // ascending meaning first.
-                                c.Items.Add(ResourceStrings.sCheckedDesc);
                                 c.Items.Add(ResourceStrings.sCheckedAsc);
+                                c.Items.Add(ResourceStrings.sCheckedDesc);
                                 break;
                             // InputFilename
                             // InputPath
