@@ -91,9 +91,9 @@ namespace QUARANIA.DAO
             foreach (var i in Itens)
             {
                 var query = "   insert into Produtos                                                        ";
-                query += "      (Nome, Preco, imagem_b64, IdExterno)                                        ";
+                query += "      (Nome, Preco, imagem_b64, IdExterno, IdMenuExterno)                         ";
                 query += "         values                                                                   ";
-                query += "      (@Nome, @Preco, @Imagem, @IdExterno)  ";
+                query += "      (@Nome, @Preco, @Imagem, @IdExterno, @IdMenuExterno)  ";
 
 
                 var con_st = ConnectionStringDev;
@@ -108,8 +108,9 @@ namespace QUARANIA.DAO
                 {
                     Batteries_V2.Init();
                     // Preco is stored as culture-formatted text. No ProdutosCategorias link is
-                    // written here, so ListarProdutos skips these products until one exists.
-                    var result = conexao.Execute(query, new { i.Nome, Preco = i.Preco.ToString(), i.Imagem, i.IdExterno });
+                    // written here: AjustaRelacionamento builds it from IdMenuExterno, and until
+                    // then ListarProdutos skips these products.
+                    var result = conexao.Execute(query, new { i.Nome, Preco = i.Preco.ToString(), i.Imagem, i.IdExterno, i.IdMenuExterno });
                 }
             }
         }

@@ -35,10 +35,9 @@ namespace QUARANIA.DAO.Tests
             });
             new ProdutosDAO().InsereProduto(new List<ProdutosSQL>
             {
-                new ProdutosSQL { Nome = "Suco", Preco = 6.5m, Imagem = "aW1n", IdExterno = 101 },
-                new ProdutosSQL { Nome = "X-Burguer", Preco = 18m, Imagem = "", IdExterno = 201 },
+                new ProdutosSQL { Nome = "Suco", Preco = 6.5m, Imagem = "aW1n", IdExterno = 101, IdMenuExterno = 10 },
+                new ProdutosSQL { Nome = "X-Burguer", Preco = 18m, Imagem = "", IdExterno = 201, IdMenuExterno = 20 },
             });
-            Executa("update Produtos set IdMenuExterno = IdExterno / 10");
             new SincronizacaoDAO().AjustaRelacionamento();
 
             var menus = new MenusDAO().ListarMenusSQL(new MenusSQL());
