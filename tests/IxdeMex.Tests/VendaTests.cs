@@ -28,9 +28,9 @@ namespace IxdeMex.Tests
             Clica(Acha(caixa, "BtnConfirmar"));
         }
 
-        private void Sincroniza()
+        private void Sincroniza(System.Windows.Forms.Form tela = null)
         {
-            var tela = new Alimentacao();
+            tela = tela ?? new Alimentacao();
             tela.GetType().GetMethod("TimerEnvioDados_Tick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tela, new object[] { null, System.EventArgs.Empty });
         }
 
@@ -114,6 +114,11 @@ namespace IxdeMex.Tests
             Sincroniza();
             Assert.Equal("50", (string)DadosBackOffice()["Caixas"].Single()["VlCaixaFechamento"]);
             Assert.Equal(1, Valor<int>("select Sincronizado from Caixa"));
+
+            // The older sales screen's timer marks the till it sent as well
+            new QUARANIA.Service.CaixaService().InsereAberturaCaixa(new QUARANIA.DAO.Model.CaixaSQL { VlCaixaAbertura = "20", IdUsuarioAbertura = 7 });
+            Sincroniza(new Mercado());
+            Assert.Empty(new QUARANIA.Service.CaixaService().ListaDadosCaixa(new QUARANIA.DAO.Model.CaixaSQL()));
         }
 
         [Fact]
@@ -183,6 +188,33 @@ namespace IxdeMex.Tests
 
             Assert.Empty(DadosBackOffice()["Pedidos"]);
             Assert.Equal(0, Valor<int>("select Sincronizado from Pedido"));
+
+            // The Sincronizar button reports the refusal instead of success
+            var ajustes = new Ajustes();
+            ajustes.Show();
+            Invoca(ajustes, "button1_ClickAsync");
+            Espera(() => Mensagens.Any(m => m.Contains("Erros encontrados")));
+            Assert.DoesNotContain(Mensagens, m => m.Contains("Sincronizados com sucesso"));
+        }
+
+        [Fact]
+        public void Ajustes_mostra_a_forma_sem_imagem_e_avisa_da_imagem_invalida()
+        {
+            Loga();
+            var pagamentos = new QUARANIA.Service.Repositorio<QUARANIA.DAO.Model.Tabelas.Pagamentos>();
+            var formas = pagamentos.GetAll().ToList();
+            formas[0].Imagem = "";
+            pagamentos.Update(formas[0]);
+            var ajustes = new Ajustes();
+            ajustes.Show();
+            Assert.Equal(3, ajustes.Controls.Find("TxForma", true).Length);
+            Assert.Empty(Mensagens);
+
+            formas[1].Imagem = "nao e imagem";
+            pagamentos.Update(formas[1]);
+            new Ajustes().Show();
+            Espera(() => Mensagens.Any());
+            Assert.Contains(Mensagens, m => m.Contains("Erros encontrados"));
         }
 
         [Fact]

@@ -92,23 +92,31 @@ namespace IxdeMex
         private async void button1_ClickAsync(object sender, EventArgs e)
         {
             button1.Enabled = false;
-            var Pedidos = Service.ListarPedidos(new PedidosSQL());
-            foreach (var x in Pedidos)
+            try
             {
-                ModelSinc Envio = new ModelSinc();
-                Envio.ID = x.ID;
-                Envio.DataHora = x.DataHora;
-                Envio.IdUsuario = x.IdUsuario;
-                // Each order is sent as one JSON body: its header plus the products and payments
-                // that ListarProdutosPendentes and ListaPagamentosPendentes return for its ID.
-                Envio.Produtos = Service.ListarProdutosPendentes(x.ID);
-                Envio.Pagamentos = Service.ListaPagamentosPendentes(x.ID);
-                string Json = JsonConvert.SerializeObject(Envio);
-                await EnviaPost(Json, x.ID, "SendDadosPDVOffPedidos");
+                var Pedidos = Service.ListarPedidos(new PedidosSQL());
+                foreach (var x in Pedidos)
+                {
+                    ModelSinc Envio = new ModelSinc();
+                    Envio.ID = x.ID;
+                    Envio.DataHora = x.DataHora;
+                    Envio.IdUsuario = x.IdUsuario;
+                    // Each order is sent as one JSON body: its header plus the products and payments
+                    // that ListarProdutosPendentes and ListaPagamentosPendentes return for its ID.
+                    Envio.Produtos = Service.ListarProdutosPendentes(x.ID);
+                    Envio.Pagamentos = Service.ListaPagamentosPendentes(x.ID);
+                    string Json = JsonConvert.SerializeObject(Envio);
+                    await EnviaPost(Json, x.ID, "SendDadosPDVOffPedidos");
+                }
+                MessageBox.Show("Registros Sincronizados com sucesso");
+                button1.Enabled = true;
+                Close();
             }
-            MessageBox.Show("Registros Sincronizados com sucesso");
-            button1.Enabled = true;
-            Close();
+            catch (Exception es)
+            {
+                MessageBox.Show("Erros encontrados, segue o log: " + es.Message);
+                button1.Enabled = true;
+            }
         }
 
         private void button2_Click(object sender, EventArgs e)
@@ -224,9 +232,10 @@ namespace IxdeMex
                     btn.Height = btn.Width;
                     btn.Click += new System.EventHandler(this.BtnClick);
                     btn.UseVisualStyleBackColor = false;
-                    // Imagem must be valid base64 image data. Otherwise the exception is swallowed
-                    // by the empty catch, and the remaining payments never get buttons.
-                    btn.Image = Image.FromStream((Stream)new MemoryStream(Convert.FromBase64String(x.Imagem)));
+                    // Imagem, when given, must be valid base64 image data. Otherwise the catch
+                    // reports the error, and the remaining payments never get buttons.
+                    if (!string.IsNullOrEmpty(x.Imagem))
+                        btn.Image = Image.FromStream((Stream)new MemoryStream(Convert.FromBase64String(x.Imagem)));
                     btn.FlatStyle = FlatStyle.Flat;
                     btn.FlatAppearance.BorderSize = 0;
                     btn.ImageAlign = ContentAlignment.TopCenter;
@@ -249,7 +258,9 @@ namespace IxdeMex
                 }
             }
             catch (Exception es)
-            { }
+            {
+                MessageBox.Show("Erros encontrados, segue o log: " + es.Message);
+            }
         }
 
         private void Ajustes_SizeChanged(object sender, EventArgs e)
@@ -438,6 +449,8 @@ namespace IxdeMex
             // Sends the body as UTF-8 application/json to the same endpoint as the GET, with the
             // method name in the query string.
             HttpResponseMessage result = await client.PostAsync(Url + "/api_exemplo.php?metodo=" + Metodo + "&api_key=" + Chave + "&id_loja=" + IDLoja, new StringContent(JsonSaida, Encoding.UTF8, "application/json")); ;
+            // A refused post throws, so the caller does not report the orders as sent.
+            result.EnsureSuccessStatusCode();
         }
 
         private void label4_Click(object sender, EventArgs e)

@@ -644,6 +644,12 @@ namespace IxdeMex
 
                 var api2 = Newtonsoft.Json.JsonConvert.DeserializeObject<Sincronismo>(result.ToString());
 
+                // The tills the service reports are marked as synced, so they are not posted again.
+                if (api2 != null)
+                {
+                    ServiceSincronizacao.ConfirmaSincronismoCaixas(string.Join(",", api2.Caixas.Select(x => x.IDCaixa)));
+                }
+
 
 
 
